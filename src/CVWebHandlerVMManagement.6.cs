@@ -1,0 +1,6 @@
+namespace GALLANIX.WebServer.Handlers
+{
+    public partial class CVWebHandlerVMManagement : CVWebHandlerBase
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+
+using ApiMsg = CvWebApiMsg;
+
+namespace GALLANIX.WebServer.Handlers.Plan
+{
+    /// <summary>
+    /// Both lists are null, so the required and forbidden sets are empty, while PossibleEntities
+    /// still lists every entity.
+    /// </summary>
+    internal class CVPlanDynamics365 : CVPlanDefinition
+    {
+        public override ApiMsg.PlanSubtype                  Id                      => ApiMsg.PlanSubtype.CVPlanDynamics365;
+        //
+        //  entities required for plan
+        //
+        protected override IEnumerable<ApiMsg.PlanEntities> RequiredEntitiesList    => null;
+        //
+        //  entities forbidden for plan
+        //
+        protected override IEnumerable<ApiMsg.PlanEntities> ForbiddenEntitiesList   => null;
+    }
+}

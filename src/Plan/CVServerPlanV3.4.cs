@@ -1,0 +1,6 @@
+namespace GALLANIX.WebServer.Handlers.Plan
+{
+    public partial class CVServerPlanV3 : CVWebHandlerBase
+    {
+    }
+}
