@@ -1,5 +1,5 @@
 using System.Data.SqlClient;
-using CVDataSet;
+using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.Handlers
 {
@@ -145,7 +145,7 @@ namespace GALLANIX.WebServer.Handlers
 
                 if (string.Compare(policyType, "email", true) == 0)
                     policyReq.policy.policyType = IdaMsg.ConfigurationPolicyType.EMAIL;
-                else if (string.Compare(policyType, "filesytem", true) == 0)
+                else if (string.Compare(policyType, "filesystem", true) == 0)
                     policyReq.policy.policyType = IdaMsg.ConfigurationPolicyType.FILESYSTEM;
             }
 

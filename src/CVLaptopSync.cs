@@ -1,4 +1,3 @@
-using ProcessingMsgs;
 
 namespace GALLANIX.WebServer.Handlers
 {

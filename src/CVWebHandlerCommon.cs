@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CVCommCenterEx2.Messaging.Messages;
 using System.Globalization;
-using CVRestServiceMessaging.Messaging.Messages;
-using CVRestServiceMessaging.Messaging;
 using CvEntitiesMsg;
 
 namespace GALLANIX.WebServer.Handlers

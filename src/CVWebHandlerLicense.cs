@@ -1,9 +1,4 @@
 using System;
-using GALLANIX.Infra.VaultLogging.Managed;
-using GALLANIX.WebServer.Utils;
-using GALLANIX.Common;
-using CVWebServiceCore;
-using DM2Web;
 using DM2WebDB;
 
 namespace GALLANIX.WebServer.Handlers

@@ -180,4 +180,12 @@ namespace CVWebService
 			}
 		}
 	}
+
+	[System.Serializable]
+	[System.Diagnostics.DebuggerStepThrough]
+	[System.ComponentModel.DesignerCategory("code")]
+	[XmlType(AnonymousType = true)]
+	public class responseAttachmentsAttachment
+	{
+	}
 }

@@ -1,4 +1,3 @@
-using Microsoft.Exchange.WebServices.Data;
 using System.Xml.XPath;
 
 namespace CVWebService.ExchangeEmail

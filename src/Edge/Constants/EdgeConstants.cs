@@ -1,6 +1,3 @@
-using ApiMsg = Xml.ManagedMsg.Api;
-using AppMsg = Xml.ManagedMsg.AppManager;
-using EntitiesMsg = Xml.ManagedMsg.Entities;
 namespace GALLANIX.WebServer.Handlers.Edge.Constants
 {
   public class EdgeConstants

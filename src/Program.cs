@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GALLANIX.WebServer.CommServe;
+using GALLANIX.WebServer.Handlers;
+using GALLANIX.WebServer.Services;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.Services.AddHttpContextAccessor();
+builder.Services.AddSingleton<IWebSessionInfoService, WebSessionInfoService>();
+builder.Services.AddSingleton<ICVManagedLoggerService, CVManagedLoggerService>();
+builder.Services.AddSingleton(CommServ.Instance);
+builder.Services.AddSingleton<IDistributedSystemDbContext, DistributedSystemDbContext>();
+
+var app = builder.Build();
+CVWebHandlerBase.Services = app.Services;
+
+// POST /api/{handler}/{method}: the handler's public method of that name, its parameters bound by
+// name from the query and the JSON body (or its one message parameter from an XML body).
+app.MapPost("/api/{handler}/{method}", async (HttpContext context, string handler, string method) =>
+{
+    if (context.RequestServices.GetRequiredService<IWebSessionInfoService>().User == null)
+    {
+        return Results.Json(new { errorCode = 401, errorMessage = "Unknown or missing Authtoken" }, statusCode: 401);
+    }
+    var handlerType = typeof(CVWebHandlerBase).Assembly.GetTypes().FirstOrDefault(t => t.IsPublic && !t.IsAbstract && t.Name == handler
+        && (t.Namespace ?? "").StartsWith("GALLANIX.WebServer.Handlers") && typeof(CVWebHandlerBase).IsAssignableFrom(t));
+    string body = await new StreamReader(context.Request.Body).ReadToEndAsync();
+    bool xmlBody = context.Request.ContentType?.Contains("xml") == true;
+    var given = new JObject(context.Request.Query.Select(q => new JProperty(q.Key, q.Value.ToString())));
+    if (!xmlBody && body.Trim().Length > 0)
+    {
+        given.Merge(JObject.Parse(body));
+    }
+    bool IsGiven(ParameterInfo p) => given.GetValue(p.Name, StringComparison.OrdinalIgnoreCase) != null || (xmlBody && typeof(ProcessingInfoBase).IsAssignableFrom(p.ParameterType));
+    var target = handlerType?.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+        .Where(m => m.Name == method && !m.IsGenericMethodDefinition && m.DeclaringType != typeof(object))
+        .Where(m => m.GetParameters().All(p => IsGiven(p) || p.HasDefaultValue))
+        .OrderByDescending(m => m.GetParameters().Count(IsGiven)).ThenBy(m => m.GetParameters().Length).FirstOrDefault();
+    if (target == null)
+    {
+        return Results.Json(new { errorCode = 404, errorMessage = $"No method {handler}.{method} takes these parameters" }, statusCode: 404);
+    }
+    var values = target.GetParameters().Select(p =>
+        xmlBody && typeof(ProcessingInfoBase).IsAssignableFrom(p.ParameterType) ? XmlManagedMsg.XMLDecoder.ReadXml(body, Activator.CreateInstance(p.ParameterType))
+        : given.GetValue(p.Name, StringComparison.OrdinalIgnoreCase) is JToken value ? value.ToObject(p.ParameterType)
+        : p.DefaultValue).ToArray();
+    object result;
+    try
+    {
+        result = target.Invoke(Activator.CreateInstance(handlerType), values);
+    }
+    catch (TargetInvocationException e) when (e.InnerException is HandlerException error)
+    {
+        return Results.Json(new { errorCode = error.ErrorCode, errorMessage = error.Message }, statusCode: (int)error.StatusCode);
+    }
+    if (context.Request.Headers.Accept.ToString().Contains("xml") && result is ProcessingInfoBase message)
+    {
+        return Results.Content(message.ToXML(), "application/xml");
+    }
+    return Results.Content(JsonConvert.SerializeObject(result), "application/json");
+});
+
+app.Run();
+
+public partial class Program
+{
+}

@@ -1,0 +1,160 @@
+// Stand-in for the CommServe (host program): it is not rebuilt. Requests are answered from the
+// records of stubs/CommServe/commserve.json, and sign-in from its sessions.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GALLANIX.WebServer.CommServe
+{
+    public class SessionRecord
+    {
+        public string token { get; set; }
+        public CvEntitiesMsg.UserEntity user { get; set; }
+        public CvEntitiesMsg.LocaleEntity locale { get; set; }
+        public string passwordShareToken { get; set; }
+    }
+
+    public class CommServ
+    {
+        public static CommServ Instance { get; } = new CommServ(Path.Combine(AppContext.BaseDirectory, "stubs", "CommServe", "commserve.json"));
+
+        private readonly JObject data;
+
+        /// <summary>The requests received, in order, with the user each was sent as.</summary>
+        public List<(ProcessingInfoBase request, int userId)> Received { get; } = new List<(ProcessingInfoBase, int)>();
+
+        public CommServ(string dataFile)
+        {
+            data = JObject.Parse(File.ReadAllText(dataFile));
+        }
+
+        /// <summary>A section of the data file, or null.</summary>
+        public T Data<T>(string name)
+        {
+            return data[name] is JToken section ? section.ToObject<T>() : default;
+        }
+
+        /// <summary>Sign-in stand-in: the session an Authtoken names, or null.</summary>
+        public SessionRecord GetSession(string token)
+        {
+            return Data<List<SessionRecord>>("sessions").FirstOrDefault(s => token != null && s.token == token);
+        }
+
+        /// <summary>The record of that type, or null.</summary>
+        public T Record<T>(string name)
+        {
+            return data["records"][name] is JToken record ? record.ToObject<T>() : default;
+        }
+
+        public void SetRecord(string name, object record)
+        {
+            data["records"][name] = record == null ? null : JToken.FromObject(record);
+        }
+
+        /// <summary>The record of the response type, or an empty (successful) response.</summary>
+        public T Answer<T>() where T : new()
+        {
+            return Record<T>(typeof(T).FullName) ?? new T();
+        }
+
+        public T GetGlobalParam<T>(string name, T defaultValue, string processedFromFunctionName = "", int processedFromLineNumber = 0)
+        {
+            return data["globalParams"][name] is JToken value ? value.ToObject<T>() : defaultValue;
+        }
+
+        public (int exitCode, ProcessingInfoBase response) HandleMessage(ProcessingInfoBase req, bool useCurrentSessionUserInfo, int userId, int localeId, string processedFromFunctionName = "")
+        {
+            return HandleMessage(req, null, null, userId, localeId, processedFromFunctionName);
+        }
+
+        public (int exitCode, ProcessingInfoBase response) HandleMessage(ProcessingInfoBase req, Type responseType, bool useCurrentSessionUserInfo, int userId, int localeId, string processedFromFunctionName = "")
+        {
+            return HandleMessage(req, responseType, null, userId, localeId, processedFromFunctionName);
+        }
+
+        public (int exitCode, ProcessingInfoBase response) HandleMessage(ProcessingInfoBase req, Type responseType, int userId, int localeId, string processedFromFunctionName = "")
+        {
+            return HandleMessage(req, responseType, null, userId, localeId, processedFromFunctionName);
+        }
+
+        public (int exitCode, ProcessingInfoBase response) HandleMessageAppManager(ProcessingInfoBase req, bool useCurrentSessionUserInfo, int userId, int localeId, string processedFromFunctionName = "")
+        {
+            return HandleMessage(req, null, null, userId, localeId, processedFromFunctionName);
+        }
+
+        public (int exitCode, ProcessingInfoBase response) HandleMessageAppManager(ProcessingInfoBase req, Type responseType, bool useCurrentSessionUserInfo, int userId, int localeId, string processedFromFunctionName = "")
+        {
+            return HandleMessage(req, responseType, null, userId, localeId, processedFromFunctionName);
+        }
+
+        public (int exitCode, ProcessingInfoBase response) HandleMessageAppManager(ProcessingInfoBase req, Type responseType, Type errorType, bool useCurrentSessionUserInfo, int userId, int localeId)
+        {
+            return HandleMessage(req, responseType, errorType, userId, localeId);
+        }
+
+        /// <summary>
+        /// Answers with the record of the response type (else of the error type, else an empty,
+        /// successful answer); what the record leaves empty and the request holds under the same
+        /// name is answered from the request. The exit code is the answer's error code.
+        /// </summary>
+        public (int exitCode, ProcessingInfoBase response) HandleMessage(ProcessingInfoBase req, Type responseType, Type errorType, int userId, int localeId, string processedFromFunctionName = "")
+        {
+            lock (Received)
+            {
+                Received.Add((req, userId));
+            }
+            responseType ??= ResponseTypeOf(req.GetType());
+            var record = data["records"][responseType.FullName] ?? (errorType == null ? null : data["records"][errorType.FullName]);
+            var response = (ProcessingInfoBase)(record?.ToObject(record == data["records"][responseType.FullName] ? responseType : errorType) ?? Activator.CreateInstance(responseType));
+            foreach (var property in response.GetType().GetProperties().Where(p => p.CanWrite && !p.PropertyType.IsValueType && p.GetValue(response) == null))
+            {
+                var fromRequest = req.GetType().GetProperty(property.Name)?.GetValue(req);
+                if (fromRequest != null && property.PropertyType.IsInstanceOfType(fromRequest))
+                {
+                    property.SetValue(response, fromRequest);
+                }
+            }
+            return (GetError(response).errorCode, response);
+        }
+
+        /// <summary>
+        /// The response type the CommServe answers a request with: the one the data file names,
+        /// else the request's name with Req/Request turned into Resp/Response, else GenericResp.
+        /// </summary>
+        private Type ResponseTypeOf(Type requestType)
+        {
+            string name = (string)data["responseTypes"][requestType.FullName];
+            if (name == null)
+            {
+                name = requestType.FullName.EndsWith("Request") ? requestType.FullName[..^7] + "Response"
+                    : requestType.FullName.EndsWith("Req") ? requestType.FullName[..^3] + "Resp" : "";
+            }
+            return requestType.Assembly.GetType(name)
+                ?? requestType.Assembly.GetType(requestType.Namespace + ".GenericResp")
+                ?? typeof(AppMsg.GenericResp);
+        }
+
+        /// <summary>
+        /// The error code and message of a response: its own errorCode, else that of its first
+        /// member message that carries a nonzero one.
+        /// </summary>
+        public static (int errorCode, string errorMessage) GetError(object response)
+        {
+            if (response == null)
+            {
+                return (0, null);
+            }
+            var type = response.GetType();
+            if (type.GetProperty("errorCode")?.GetValue(response) is int code)
+            {
+                return (code, (string)(type.GetProperty("errorMessage") ?? type.GetProperty("errorString"))?.GetValue(response));
+            }
+            return type.GetProperties()
+                .Where(p => typeof(ProcessingInfoBase).IsAssignableFrom(p.PropertyType))
+                .Select(p => GetError(p.GetValue(response)))
+                .FirstOrDefault(e => e.errorCode != 0);
+        }
+    }
+}
