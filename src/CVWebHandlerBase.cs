@@ -15,11 +15,11 @@ namespace GALLANIX.WebServer.Handlers
         /// <summary>
         /// The web server's services, set when the server starts.
         /// </summary>
-        public static IServiceProvider Services { get; set; }
+        public static IServiceProvider HostServices { get; set; }
 
         protected T GetService<T>()
         {
-            return (T)Services.GetService(typeof(T));
+            return (T)HostServices.GetService(typeof(T));
         }
 
         protected ICVManagedLoggerService Logger => GetService<ICVManagedLoggerService>();

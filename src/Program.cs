@@ -17,9 +17,11 @@ builder.Services.AddSingleton<IWebSessionInfoService, WebSessionInfoService>();
 builder.Services.AddSingleton<ICVManagedLoggerService, CVManagedLoggerService>();
 builder.Services.AddSingleton(CommServ.Instance);
 builder.Services.AddSingleton<IDistributedSystemDbContext, DistributedSystemDbContext>();
+builder.Services.AddSingleton<ICommServeRESTApiDBContext, CommServeRESTApiDBContext>();
+builder.Services.AddSingleton<ICometDbContext, CometDbContext>();
 
 var app = builder.Build();
-CVWebHandlerBase.Services = app.Services;
+CVWebHandlerBase.HostServices = app.Services;
 
 // POST /api/{handler}/{method}: the handler's public method of that name, its parameters bound by
 // name from the query and the JSON body (or its one message parameter from an XML body).

@@ -7,13 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-using AppMsg = global::MessageWrapper.AppMessages;
-using CvEntitiesMsg = global::MessageWrapper.CvEntities;
-using ApiMsg = global::MessageWrapper.APIMessages;
-using JobManagerMsg = global::MessageWrapper.JobManager;
-using EVGuiMsg = global::MessageWrapper.EVGui;
 using System.Web;
-using GALLANIX.WebServer.ExtensionMethods;
 using System.Net;
 using GALLANIX.WebServer.Handlers.Base;
 using GALLANIX.WebServer.Services;

@@ -14,13 +14,9 @@ namespace GALLANIX.WebServer.Handlers.Common
 {
     using AppMgrCppSharp;
     using AppMsg;
-    using CVGuiMsg;
     using CvEntitiesMsg;
     using GALLANIX.WebServer.Services;
     using System.Security.Cryptography;
-    using Microsoft.Exchange.WebServices.Data;
-    using CVModelsMsg;
-    using CVWebBusinessCore;
     using QSDKApiCsWrapper.QSDKApi;
     using XmlManagedMsg;
     using System.ComponentModel;
@@ -683,9 +679,7 @@ namespace GALLANIX.WebServer.Handlers.Comet
 {
     using AppMsg;
     using CvEntitiesMsg;
-    using CVGuiMsg;
     using GALLANIX.WebServer.Services;
-    using CVWebHandlerBase;
     using Microsoft.AspNetCore.Html;
     using Microsoft.AspNetCore.Http;
     using Microsoft.AspNetCore.Mvc;

@@ -22,9 +22,30 @@ namespace CvEntitiesMsg
         public string displayString { get; set; }
     }
 
+    public enum EntityType
+    {
+        CLIENT_ENTITY__ = 3,
+        COMMCELL = 124,
+        COMPANY_ENTITY__ = 189
+    }
+
     public class GenericEntity : ProcessingInfoBase
     {
         public int instanceId { get; set; }
+        public int clientId { get; set; }
+        public EntityType _type_ { get; set; }
+    }
+
+    public class ProviderEntity : ProcessingInfoBase
+    {
+        public int providerId { get; set; }
+    }
+
+    public class CommCellEntity : ProcessingInfoBase
+    {
+        public int commCellId { get; set; }
+        public string commCellName { get; set; }
+        public EntityType _type_ { get; set; }
     }
 
     public class ClientEntity : ProcessingInfoBase
