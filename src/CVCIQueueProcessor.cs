@@ -1,4 +1,3 @@
-using AbstractMessagingWebCore;
 using com.pelvevel.biz.queue;
 using Pelvevel.InfoRetrieval.Constants;
 using GALLANIX.WebServer.Services;

@@ -17,6 +17,10 @@ builder.Services.AddSingleton<IWebSessionInfoService, WebSessionInfoService>();
 builder.Services.AddSingleton<ICVManagedLoggerService, CVManagedLoggerService>();
 builder.Services.AddSingleton(CommServ.Instance);
 builder.Services.AddSingleton<IDistributedSystemDbContext, DistributedSystemDbContext>();
+builder.Services.AddSingleton<IBrowseDBContext, BrowseDBContext>();
+builder.Services.AddSingleton<IWorkflowDbContext, WorkflowDbContext>();
+builder.Services.AddSingleton<ISyncUploadDownloadDbContext, SyncUploadDownloadDbContext>();
+builder.Services.AddSingleton<ICVEdgePlanDbContext, EdgePlanDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.Services = app.Services;

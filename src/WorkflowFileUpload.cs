@@ -44,6 +44,15 @@ namespace GALLANIX.WebServer.Handlers
         }
 
         /// <summary>
+        /// Made by the start for an upload request: the upload is made as the session's user.
+        /// </summary>
+        public WorkflowFileUpload() : this(0, 0)
+        {
+            m_userId = WebSessionUser.userId;
+            m_localeId = WebSessionLocale.localeId;
+        }
+
+        /// <summary>
         /// Fetches the workflow and takes the engine client and destination path from its first
         /// deployment, replacing any values already held; a response of the wrong type throws
         /// UnableTogetWorkflowInfo.

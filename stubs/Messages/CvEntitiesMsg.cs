@@ -25,6 +25,8 @@ namespace CvEntitiesMsg
     public class GenericEntity : ProcessingInfoBase
     {
         public int instanceId { get; set; }
+        public EntityType _type_ { get; set; }
+        public int clientId { get; set; }
     }
 
     public class ClientEntity : ProcessingInfoBase
