@@ -19,6 +19,10 @@ builder.Services.AddSingleton(CommServ.Instance);
 builder.Services.AddSingleton<IDistributedSystemDbContext, DistributedSystemDbContext>();
 builder.Services.AddSingleton<ICommServeRESTApiDBContext, CommServeRESTApiDBContext>();
 builder.Services.AddSingleton<ICometDbContext, CometDbContext>();
+builder.Services.AddSingleton<IBrowseDBContext, BrowseDBContext>();
+builder.Services.AddSingleton<IWorkflowDbContext, WorkflowDbContext>();
+builder.Services.AddSingleton<ISyncUploadDownloadDbContext, SyncUploadDownloadDbContext>();
+builder.Services.AddSingleton<ICVEdgePlanDbContext, EdgePlanDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.HostServices = app.Services;

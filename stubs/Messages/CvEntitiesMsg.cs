@@ -24,7 +24,7 @@ namespace CvEntitiesMsg
 
     public enum EntityType
     {
-        CLIENT_ENTITY__ = 3,
+        CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3,
         COMMCELL = 124,
         COMPANY_ENTITY__ = 189
     }
