@@ -14,20 +14,14 @@ namespace GALLANIX.WebServer.Handlers
     using CVGuiMsg;
     using TMMsgMsg;
     using JobManagerMsg;
-    using DM2WebLib.Security;
     using ApiMsg;
     using AppMgrCppSharp;
     using XmlManagedMsg;
-    using GALLANIX.WebServer.Handlers.Helper;
-    using EvExternalCppSharp;
-    using CVBrowse;
     using DM2ContentIndexingMsg;
     using System.IO;
     using GALLANIX.WebServer.Handlers.Common;
     using AppMsg;
     using System.Text.RegularExpressions;
-    using SecurityHandler;
-    using GALLANIX.Extensions;
     
     /// <summary>
     /// Handlers for job queries and job control. Error handling differs per handler: some throw

@@ -19,6 +19,7 @@ builder.Services.AddSingleton(CommServ.Instance);
 builder.Services.AddSingleton<IDistributedSystemDbContext, DistributedSystemDbContext>();
 builder.Services.AddSingleton<ICommServeRESTApiDBContext, CommServeRESTApiDBContext>();
 builder.Services.AddSingleton<ICometDbContext, CometDbContext>();
+builder.Services.AddSingleton<IJobManagerDbContext, JobManagerDbContext>();
 builder.Services.AddSingleton<IBrowseDBContext, BrowseDBContext>();
 builder.Services.AddSingleton<IWorkflowDbContext, WorkflowDbContext>();
 builder.Services.AddSingleton<ISyncUploadDownloadDbContext, SyncUploadDownloadDbContext>();
@@ -65,6 +66,10 @@ app.MapPost("/api/{handler}/{method}", async (HttpContext context, string handle
     catch (TargetInvocationException e) when (e.InnerException is HandlerException error)
     {
         return Results.Json(new { errorCode = error.ErrorCode, errorMessage = error.Message }, statusCode: (int)error.StatusCode);
+    }
+    if (result is Stream stream)
+    {
+        return Results.Stream(stream, "application/octet-stream");
     }
     if (context.Request.Headers.Accept.ToString().Contains("xml") && result is ProcessingInfoBase message)
     {

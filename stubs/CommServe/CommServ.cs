@@ -106,8 +106,12 @@ namespace GALLANIX.WebServer.CommServe
                 Received.Add((req, userId));
             }
             responseType ??= ResponseTypeOf(req.GetType());
-            var record = data["records"][responseType.FullName] ?? (errorType == null ? null : data["records"][errorType.FullName]);
-            var response = (ProcessingInfoBase)(record?.ToObject(record == data["records"][responseType.FullName] ? responseType : errorType) ?? Activator.CreateInstance(responseType));
+            var record = RecordFor(responseType, req);
+            if (record == null && errorType != null && RecordFor(errorType, req) is JToken errorRecord)
+            {
+                (record, responseType) = (errorRecord, errorType);
+            }
+            var response = (ProcessingInfoBase)(record?.ToObject(responseType) ?? Activator.CreateInstance(responseType));
             foreach (var property in response.GetType().GetProperties().Where(p => p.CanWrite && !p.PropertyType.IsValueType && p.GetValue(response) == null))
             {
                 var fromRequest = req.GetType().GetProperty(property.Name)?.GetValue(req);
@@ -117,6 +121,27 @@ namespace GALLANIX.WebServer.CommServe
                 }
             }
             return (GetError(response).errorCode, response);
+        }
+
+        /// <summary>
+        /// The record of a type. A record given as a list holds answers for particular requests:
+        /// the first whose "match" fields all equal the request's is answered.
+        /// </summary>
+        private JToken RecordFor(Type type, ProcessingInfoBase req)
+        {
+            var record = data["records"][type.FullName];
+            if (record is JArray answers)
+            {
+                var request = JObject.FromObject(req);
+                return answers.FirstOrDefault(a => ((JObject)a["match"]).Properties().All(m => JToken.DeepEquals(m.Value, request[m.Name])))?["answer"];
+            }
+            return record;
+        }
+
+        /// <summary>Has the CommServe answer requests of one type with another response type.</summary>
+        public void SetResponseType(string requestType, string responseType)
+        {
+            data["responseTypes"][requestType] = responseType;
         }
 
         /// <summary>

@@ -163,36 +163,34 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void IdpMergesTheServiceCommcellsJobSummaries()
+        public async Task IdpMergesTheServiceCommcellsJobSummariesAndReportsTheFailedOne()
         {
-            Request("POST", "/api/CVJob/GetJobsSummaryHandler");
-            var local = new JobManagerMsg.JobSummaryResp { runningJobs = 1, failedJobs = 2 };
-            var merged = new CometHandlerIDP().PostResponseProcess(new AppMsg.CometServiceCCWebOperationList
+            Assert.NotNull(ServiceCommcell);
+            var request = new HttpRequestMessage(HttpMethod.Post, "/api/CVJob/GetJobsSummaryHandler")
             {
-                serviceCommcells = new List<AppMsg.CometServiceCCWebOperationInfo>
-                {
-                    Answer(200, new JobManagerMsg.JobSummaryResp { runningJobs = 4, anomalousJobs = 1 }, 3),
-                    Answer(200, new JobManagerMsg.JobSummaryResp { runningJobs = 10, failedJobs = 3 }, 4),
-                    Answer(503, new JobManagerMsg.JobSummaryResp { runningJobs = 100 }, 5)
-                }
-            }, local);
-            Assert.Same(local, merged);
-            Assert.Equal((15, 5, 1), (local.runningJobs, local.failedJobs, local.anomalousJobs));
+                Content = new StringContent("{\"request\":{}}", System.Text.Encoding.UTF8, "application/json")
+            };
+            request.Headers.Add("Authtoken", Server.AdminToken);
+            request.Headers.Add(CometConstant.CometIDPInfo, "1");
+            var response = await Server.Factory.CreateClient().SendAsync(request);
+            var summary = JObject.Parse(await response.Content.ReadAsStringAsync());
+
+            // The local summary plus service-east's and service-west's; service-offline fails.
+            Assert.Equal((9, 360), ((int)summary["runningJobs"], (int)summary["completedJobs"]));
+            var failed = JObject.Parse(response.Headers.GetValues(CometConstant.CometResponse).Single())["commcellInfo"].Single();
+            Assert.Equal((5, 500), ((int)failed["commcell"]["commCellId"], (int)failed["statusCode"]));
         }
 
         [Fact]
-        public void FailedServiceCommcellIsReportedInTheResponseHeader()
+        public void CommcellsHeaderNarrowsTheServiceCommcells()
         {
             Assert.NotNull(ServiceCommcell);
-            var context = Request("POST", "/api/CVWebHandlerLicense/GetLicenseList", "?userId=1&localeId=0", (CometConstant.CometIDPInfo, "1"), (CometConstant.CometCommcells, "3,5"));
+            Request("POST", "/api/CVWebHandlerLicense/GetLicenseList", "?userId=1&localeId=0", (CometConstant.CometIDPInfo, "1"), (CometConstant.CometCommcells, "service-west"));
             int sent = CommServ.Instance.Received.Count;
             var response = new TMMsgMsg.GetConsumedLicenseResp();
 
             Assert.Same(response, new CometHandler().ProcessOperationForCometContext(new TMMsgMsg.GetConsumedLicenseReq(), response));
-
             Assert.Equal(sent + 1, CommServ.Instance.Received.Count);
-            var failed = JObject.Parse(context.Response.Headers[CometConstant.CometResponse])["commcellInfo"].Single();
-            Assert.Equal((5, 500), ((int)failed["commcell"]["commCellId"], (int)failed["statusCode"]));
         }
 
         [Fact]

@@ -1,0 +1,13 @@
+// Stand-in for the product's message library CVGuiMsg (outside code): the types the handlers use.
+namespace CVGuiMsg
+{
+    public class GenericResp : ProcessingInfoBase
+    {
+        private int errorCodeValue;
+        private string errorMessageValue;
+        public int errorCode { get => errorCodeValue; set { errorCodeValue = value; iserrorCodeSet = true; } }
+        public string errorMessage { get => errorMessageValue; set { errorMessageValue = value; iserrorMessageSet = true; } }
+        public bool iserrorCodeSet { get; private set; }
+        public bool iserrorMessageSet { get; private set; }
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for the product's message library TMMsgMsg (outside code): the task types the job
+// handler uses.
+using System.Collections.Generic;
+
+namespace TMMsgMsg
+{
+    public class TaskInfo : ProcessingInfoBase
+    {
+        public int taskId { get; set; }
+        public string taskName { get; set; }
+        public int subtaskCount { get; set; }
+    }
+
+    public class GetTaskDetailByJobReq : ProcessingInfoBase
+    {
+        public int jobId { get; set; }
+    }
+
+    public class GetTaskDetailResp : ProcessingInfoBase
+    {
+        public TaskInfo taskInfo { get; set; }
+    }
+
+    public class CreateTaskReq : ProcessingInfoBase
+    {
+        public uint submitJobId { get; set; }
+        public TaskInfo taskInfo { get; set; }
+    }
+
+    public class CreateTaskResp : ProcessingInfoBase
+    {
+        public int taskId { get; set; }
+        public List<string> jobIds { get; set; }
+    }
+}
