@@ -17,6 +17,9 @@ builder.Services.AddSingleton<IWebSessionInfoService, WebSessionInfoService>();
 builder.Services.AddSingleton<ICVManagedLoggerService, CVManagedLoggerService>();
 builder.Services.AddSingleton(CommServ.Instance);
 builder.Services.AddSingleton<IDistributedSystemDbContext, DistributedSystemDbContext>();
+builder.Services.AddSingleton<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
+builder.Services.AddSingleton<IShareDBContext, ShareDBContext>();
+builder.Services.AddSingleton<IBackendProcessorService, BackendProcessorService>();
 
 var app = builder.Build();
 CVWebHandlerBase.Services = app.Services;

@@ -2,14 +2,8 @@ using System.Web;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-using CVDM2WebDB;
-using CVDM2WebBusiness;
 using CVWebService;
-using CVWebLib;
-using CVDLLUtils;
-using CVWebLib.CVDBCommon;
 using GALLANIX.WebServer.Services;
-using GALLANIX.Services.DiffPlex;
 
 
 namespace GALLANIX.WebServer.Handlers.Edge

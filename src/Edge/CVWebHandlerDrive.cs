@@ -3,14 +3,13 @@ using AppMsg;
 using GALLANIX.WebServer.Services;
 using DM2ContentIndexingMsg;
 using CvEntitiesMsg;
-using Microsoft.Exchange.WebServices.Data;
-using MongoDB.Bson;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using GenericResp = ApiMsg.GenericResp;
 namespace GALLANIX.WebServer.Handlers.Edge
 {
     public partial class CVWebHandlerDrive: CVWebHandlerBase
@@ -96,7 +95,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                             {
                                 // Only user entries are searched here, and each of them always has
                                 // userInfo.user set.
-                                var present = permissionsResp.permissions.FirstOrDefault(g => g.userInfo.userType == ShareUserType.User && g.userInfo.user.userId == item.id);
+                                var present = permissionsResp.permissions.FirstOrDefault(new UserShareMatcher { item = item }.IsUserShare);
                                 if (present != null)
                                 {
                                     present.allowPermissions = present.allowPermissions == null ? new List<SharePermission>() : present.allowPermissions;
@@ -162,7 +161,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                         {
                             foreach (var item in userDetails.Where(a => a.userType == ShareUserType.User && resultItem.shareDetails.permissions.allow.view.users.Any(userId => userId == a.id.ToString())))
                             {
-                                var present = permissionsResp.permissions.FirstOrDefault(g => g.userInfo.userType == ShareUserType.User && g.userInfo.user.userId == item.id);
+                                var present = permissionsResp.permissions.FirstOrDefault(new UserShareFinder { item = item }.IsUserShare);
                                 if (present != null)
                                 {
                                     present.allowPermissions = present.allowPermissions == null ? new List<SharePermission>() : present.allowPermissions;
@@ -235,7 +234,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                         {
                             foreach (var item in userDetails.Where(a => a.userType == ShareUserType.User && resultItem.shareDetails.permissions.deny.edit.users.Any(userId => userId == a.id.ToString())))
                             {
-                                var present = permissionsResp.permissions.FirstOrDefault(g => g.userInfo.userType == ShareUserType.User && g.userInfo.user.userId == item.id);
+                                var present = permissionsResp.permissions.FirstOrDefault(new UserShareLocator { item = item }.IsUserShare);
                                 if (present != null)
                                 {
                                     present.denyPermissions = present.denyPermissions == null ? new List<SharePermission>() : present.denyPermissions;
@@ -332,7 +331,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
             {
                 // Fallback path: one entry per userDetails row whose permission is not None. No
                 // deny lists are ever set here, so the final pass leaves these entries unchanged.
-                Logger.Write(Services.Severity.Verbose, string.Format("shared to users list have [{0}].", userDetails?.Count()), "CreateGetPermissionsResp", 4576);
+                Logger.Write(GALLANIX.WebServer.Services.Severity.Verbose, string.Format("shared to users list have [{0}].", userDetails?.Count()), "CreateGetPermissionsResp", 4576);
                 foreach (var item in userDetails)
                 {
                     // A row with None gives no entry, so a user or group with no rights is left

@@ -4,11 +4,7 @@ using System.IO;
 
 using CEN = CvEntitiesMsg;
 
-using GALLANIX.WebServer.DataEntity;
-using GALLANIX.WebServer.Ldap;
 using GALLANIX.WebServer.Services;
-using GALLANIX.WebServer.Workers;
-using GALLANIX.WebServer.Models;
 using GALLANIX.WebServer.Handlers.Edge.Helpers;
 
 namespace GALLANIX.WebServer.Handlers.Edge

@@ -13,6 +13,8 @@ namespace AppMsg
 
     public class Error : ProcessingInfoBase
     {
+        public const int errNone = 0;
+
         public int errorCode { get; set; }
         public string errorMessage { get; set; }
     }

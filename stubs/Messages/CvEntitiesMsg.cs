@@ -9,6 +9,7 @@ namespace CvEntitiesMsg
         public int userId { get; set; }
         public string userName { get; set; }
         public string userGUID { get; set; }
+        public string newName { get; set; }
     }
 
     public class LocaleEntity : ProcessingInfoBase
@@ -25,6 +26,9 @@ namespace CvEntitiesMsg
     public class GenericEntity : ProcessingInfoBase
     {
         public int instanceId { get; set; }
+        public int clientId { get; set; }
+        public int subclientId { get; set; }
+        public int userId { get; set; }
     }
 
     public class ClientEntity : ProcessingInfoBase

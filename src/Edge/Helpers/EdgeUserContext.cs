@@ -1,17 +1,8 @@
 using System;
 using System.Net;
 using DM2WebLib.DM2Cache;
-using ApiMsg = Xml.ManagedMsg.Api;
-using GetEdgeDriveUserInfoRequest = Xml.ManagedMsg.Api.GetEdgeDriveUserInfoRequest;
-using GetEdgeDriveUserInfoResponse = Xml.ManagedMsg.Api.GetEdgeDriveUserInfoResponse;
-using AppMsg = Xml.ManagedMsg.AppManager;
-using CvEntitiesMsg = Xml.ManagedMsg.Entities;
-using CvAppMgrMsg = Xml.ManagedMsg.AppManager;
-using ManagedMsg = Xml.ManagedMsg;
-using AbcommonRest;
 using GALLANIX.WebServer.Services;
 using System.Security.Cryptography;
-using Xml.ManagedMsg;
 
 namespace GALLANIX.WebServer.Handlers.Edge.Helpers
 {

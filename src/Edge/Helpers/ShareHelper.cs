@@ -3,12 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using AppMgrDataClasses = GALLANIX.WebServer.Handlers.AppMgrDataClasses;
-using ApiMsg = GALLANIX.WebServer.Handlers.EdgeServerMessages;
-using AppMsg = GALLANIX.WebServer.Handlers.ApplicationMessages;
-using CvEntitiesMsg = GALLANIX.WebServer.Handlers.CommonEntitiesMessages;
-using DM2ContentIndexingMsg = GALLANIX.WebServer.Handlers.DM2IndexMessages;
-using EvExternalCppSharp = GALLANIX.WebServer.Handlers.EvExternalCppSharp;
 
 
 // Services
@@ -18,7 +12,6 @@ using GALLANIX.WebServer.Handlers.Utils;
 using System.Xml.Linq;
 using Microsoft.Extensions.Primitives;
 using Microsoft.AspNetCore.Http;
-using GALLANIX.WebServer.Handlers.ClientManager;
 
 namespace GALLANIX.WebServer.Handlers.Edge.Helpers
 {
@@ -471,7 +464,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
                     // Search errors are kept as per-item errors alongside the permission errors.
                     if (edgeSearchResponse?.searchErrorList?.error?.Count > 0)
                         errorList.error.AddRange(edgeSearchResponse.searchErrorList.error);
-                    if (edgeSearchResponse.status == RetStatus.Done || edgeSearchResponse.status == RetStatus.Partial)
+                    if (edgeSearchResponse.status == RetStatus.Complete || edgeSearchResponse.status == RetStatus.Partial)
                     {
                         resultItemList = edgeSearchResponse.resultItemList; // It is safe to do it here as there are no exceptions thrown during the iteration.
                         var userNoPermission = new List<DM2ContentIndexingMsg.GResultItem>();
