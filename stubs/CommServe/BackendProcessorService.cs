@@ -53,7 +53,7 @@ namespace GALLANIX.WebServer.CommServe
             {
                 return new ApiMsg.GetEdgeDriveUserInfoResponse { error = new AppMsg.Error { errorCode = 2, errorMessage = "No edge drive has this subclient or sync web folder." } };
             }
-            return drive ?? new ApiMsg.GetEdgeDriveUserInfoResponse { error = new AppMsg.Error { errorCode = 0 } };
+            return drive ?? new ApiMsg.GetEdgeDriveUserInfoResponse();
         }
 
         private static AppMsg.CreateSyncWebFolderResp ConfigureEdgeDrive(int userId)

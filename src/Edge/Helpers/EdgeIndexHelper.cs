@@ -25,6 +25,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
     public class EdgeIndexHelper : CVWebHandlerBase
     {
         private readonly dmClient client = new dmClient();
+        private readonly Helper edgeHelper = new Helper();
 
         /// <summary>
         /// The display path of the item at path (or with that GUID) and, with getParentPath, the
@@ -71,7 +72,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
             foreach (var id in idList)
             {
                 var item = items.FirstOrDefault(i => byPath ? string.Equals(i.filePath, id, StringComparison.OrdinalIgnoreCase) : (i.documentId == id || i.turboGuid == id));
-                if (item == null || (underFolderPath != null && !new Helper().isChildPath(underFolderPath, item.filePath)))
+                if (item == null || (underFolderPath != null && !edgeHelper.isChildPath(underFolderPath, item.filePath)))
                 {
                     resp.searchErrorList.error.Add(new Error { itemId = id, error = new AppMsg.GenericResp { errorCode = (int)Constants.Common.HttpStatusCode.NotFound, errorMessage = "Item not found." } });
                     continue;
