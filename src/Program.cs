@@ -24,6 +24,9 @@ builder.Services.AddSingleton<IBrowseDBContext, BrowseDBContext>();
 builder.Services.AddSingleton<IWorkflowDbContext, WorkflowDbContext>();
 builder.Services.AddSingleton<ISyncUploadDownloadDbContext, SyncUploadDownloadDbContext>();
 builder.Services.AddSingleton<ICVEdgePlanDbContext, EdgePlanDbContext>();
+builder.Services.AddSingleton<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
+builder.Services.AddSingleton<IShareDBContext, ShareDBContext>();
+builder.Services.AddSingleton<IBackendProcessorService, BackendProcessorService>();
 
 var app = builder.Build();
 CVWebHandlerBase.HostServices = app.Services;

@@ -9,6 +9,7 @@ namespace CvEntitiesMsg
         public int userId { get; set; }
         public string userName { get; set; }
         public string userGUID { get; set; }
+        public string newName { get; set; }
     }
 
     public class LocaleEntity : ProcessingInfoBase
@@ -34,6 +35,8 @@ namespace CvEntitiesMsg
         public int instanceId { get; set; }
         public int clientId { get; set; }
         public EntityType _type_ { get; set; }
+        public int subclientId { get; set; }
+        public int userId { get; set; }
     }
 
     public class ProviderEntity : ProcessingInfoBase
