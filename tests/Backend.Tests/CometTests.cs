@@ -30,7 +30,7 @@ namespace Backend.Tests
         {
             Server.Factory.CreateClient();
             Server.SignIn(Server.AdminToken);
-            var context = Server.Factory.Services.GetRequiredService<IHttpContextAccessor>().HttpContext;
+            var context = Server.Services.GetRequiredService<IHttpContextAccessor>().HttpContext;
             context.Request.Method = method;
             context.Request.Path = path;
             context.Request.QueryString = new QueryString(query);
@@ -41,7 +41,7 @@ namespace Backend.Tests
             return context;
         }
 
-        private static IWebSessionInfoService WebSession => Server.Factory.Services.GetRequiredService<IWebSessionInfoService>();
+        private static IWebSessionInfoService WebSession => Server.Services.GetRequiredService<IWebSessionInfoService>();
 
         private static AppMsg.CometServiceCCWebOperationInfo Answer(int status, ProcessingInfoBase response, int commcellId = 3) => new AppMsg.CometServiceCCWebOperationInfo
         {

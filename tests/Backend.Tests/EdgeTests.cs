@@ -20,7 +20,7 @@ namespace Backend.Tests
             Server.SignIn(token);
             if (shareToken != null)
             {
-                Server.Factory.Services.GetRequiredService<IHttpContextAccessor>().HttpContext.Request.Headers["Authsharetoken"] = shareToken;
+                Server.Services.GetRequiredService<IHttpContextAccessor>().HttpContext.Request.Headers["Authsharetoken"] = shareToken;
             }
         }
 
@@ -222,7 +222,7 @@ namespace Backend.Tests
             var helper = new ShareHelper();
             helper.AddUpdateNotificationAndAlertSubscriptionsForShares(new ApiMsg.AddShareNotificationSubscriptionReq { shares = new List<ApiMsg.ShareNotificationSubscription> { new() { shareId = 104 } } }, out ApiMsg.GenericResp resp);
             Assert.Equal(0, resp.errorCode);
-            Assert.Contains((5, 104), ((ShareDBContext)Server.Factory.Services.GetRequiredService<IShareDBContext>()).Subscriptions);
+            Assert.Contains((5, 104), ((ShareDBContext)Server.Services.GetRequiredService<IShareDBContext>()).Subscriptions);
             Assert.True(new CVEdgeNotification.CVShareSubscriptionCache(30).IsSubscribed(104, 5));
 
             helper.AddUpdateNotificationAndAlertSubscriptionsForShares(new ApiMsg.AddShareNotificationSubscriptionReq { shares = new List<ApiMsg.ShareNotificationSubscription> { new() { shareId = 106 }, new() { shareId = 998 } } }, out resp);
@@ -283,7 +283,7 @@ namespace Backend.Tests
         {
             SignIn(Server.AdminToken);
             var log = new LogCapture();
-            Server.Factory.Services.GetRequiredService<ILoggerFactory>().AddProvider(log);
+            Server.Services.GetRequiredService<ILoggerFactory>().AddProvider(log);
             var client = CommServ.Instance.Record<CvEntitiesMsg.ClientEntity>("edgeDriveClient");
             CommServ.Instance.SetRecord("edgeDriveClient", null);
             try

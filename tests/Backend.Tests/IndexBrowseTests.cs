@@ -9,7 +9,7 @@ namespace Backend.Tests
     public class IndexBrowseTests
     {
         private static IdxBrowseClientCacheManagedEx Browser()
-            => new IdxBrowseClientCacheManagedEx(Server.Factory.Services.GetRequiredService<IBrowseDBContext>(), Server.Factory.Services.GetRequiredService<ICVManagedLoggerService>());
+            => new IdxBrowseClientCacheManagedEx(Server.Services.GetRequiredService<IBrowseDBContext>(), Server.Services.GetRequiredService<ICVManagedLoggerService>());
 
         private static BrowseRequest Request(uint sharedFolderId, params string[] paths) => new BrowseRequest
         {

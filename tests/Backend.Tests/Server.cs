@@ -22,6 +22,9 @@ namespace Backend.Tests
         public static readonly WebApplicationFactory<Program> Factory = new WebApplicationFactory<Program>();
         private static readonly HttpClient Client = Factory.CreateClient();
 
+        /// <summary>The services the handlers get (those of the server started last).</summary>
+        public static IServiceProvider Services => Client != null ? GALLANIX.WebServer.Handlers.CVWebHandlerBase.HostServices : null;
+
         public static async Task<(HttpStatusCode status, JToken answer)> Call(string path, object body, string token = AdminToken)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, "/api/" + path)
@@ -49,7 +52,7 @@ namespace Backend.Tests
         /// <summary>Sets the session of a direct call, as a request with this Authtoken would.</summary>
         public static void SignIn(string token)
         {
-            var accessor = Factory.Services.GetRequiredService<IHttpContextAccessor>();
+            var accessor = Services.GetRequiredService<IHttpContextAccessor>();
             accessor.HttpContext = new DefaultHttpContext();
             accessor.HttpContext.Request.Headers["Authtoken"] = token;
         }

@@ -18,7 +18,7 @@ namespace Backend.Tests
 
         private static void Header(string name, string value)
         {
-            Server.Factory.Services.GetRequiredService<IHttpContextAccessor>().HttpContext.Request.Headers[name] = value;
+            Server.Services.GetRequiredService<IHttpContextAccessor>().HttpContext.Request.Headers[name] = value;
         }
 
         [Fact]
