@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
-using AppMsg = GxAppMsgLogStandard;
-using ApiMsg = backupxclient;
-using CvEntitiesMsg = GxAppMsgLogStandard;
-using CVGuiMsg = GxCVResourceCacheAndDbStandard;
-using GxCVDeviceMgrAppMsgStandard;
-using CommonMsg = GxCVDeviceMgrAppMsgStandard;
-using GALLANIX.WebServer.Entities.Agent;
+using CommonMsg;
+using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.Handlers
 {

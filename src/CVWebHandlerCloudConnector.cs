@@ -1,12 +1,8 @@
 using System;
 using System.Text;
 using GALLANIX.WebServer.Services;
-using CVWebUtilMessaging;
 using EVGuiMsg;
 using CvEntitiesMsg;
-using CVMessaging;
-using CvEnumsMsg;
-using CVXmlManagedMsgBase.AllApis;
 
 namespace GALLANIX.WebServer.Handlers
 {

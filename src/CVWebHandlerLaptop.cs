@@ -8,11 +8,8 @@ namespace GALLANIX.WebServer.Handlers
     using CvEntitiesMsg;
     using CVGuiMsg;
     using GALLANIX.WebServer.Handlers.Common;
-    using IndexManagementMsg;
     using TMMsgMsg;
     using GALLANIX.WebServer.Services;
-    using SecurityHandler;
-    using SecurityMsgs;
     using System.Linq;
     using AppMgrCppSharp;
     using XmlManagedMsg;
@@ -21,12 +18,7 @@ namespace GALLANIX.WebServer.Handlers
     using GALLANIX.Util.CommcellEntityCache;
     using DM2WebLib.Security;
     using DM2ContentIndexingMsg;
-    using MessageBundleBuilder;
     using Newtonsoft.Json.Linq;
-    using GALLANIX.WebServer.Handlers.Helper;
-    using AppSettingsMgrCore;
-    using CvEntitiesEnum;
-    using CVBrowse;
     using System.Security.Cryptography.X509Certificates;
     using GALLANIX.Util.CommcellEntityCache.Query;
 

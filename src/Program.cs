@@ -23,6 +23,10 @@ builder.Services.AddSingleton<IBrowseDBContext, BrowseDBContext>();
 builder.Services.AddSingleton<IWorkflowDbContext, WorkflowDbContext>();
 builder.Services.AddSingleton<ISyncUploadDownloadDbContext, SyncUploadDownloadDbContext>();
 builder.Services.AddSingleton<ICVEdgePlanDbContext, EdgePlanDbContext>();
+builder.Services.AddSingleton<ICVIDAEntityDbContext, IDAEntityDbContext>();
+builder.Services.AddSingleton<ICVCloudConnectorDbContext, CloudConnectorDbContext>();
+builder.Services.AddSingleton<ILaptopClientDbContext, LaptopClientDbContext>();
+builder.Services.AddSingleton<ICVClientDbContext, LaptopClientDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.HostServices = app.Services;

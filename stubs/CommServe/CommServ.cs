@@ -97,7 +97,8 @@ namespace GALLANIX.WebServer.CommServe
         /// <summary>
         /// Answers with the record of the response type (else of the error type, else an empty,
         /// successful answer); what the record leaves empty and the request holds under the same
-        /// name is answered from the request. The exit code is the answer's error code.
+        /// name is answered from the request. The exit code is the one the data file's exitCodes
+        /// names for the request's type, else the answer's error code.
         /// </summary>
         public (int exitCode, ProcessingInfoBase response) HandleMessage(ProcessingInfoBase req, Type responseType, Type errorType, int userId, int localeId, string processedFromFunctionName = "")
         {
@@ -116,7 +117,18 @@ namespace GALLANIX.WebServer.CommServe
                     property.SetValue(response, fromRequest);
                 }
             }
-            return (GetError(response).errorCode, response);
+            return (data["exitCodes"]?[req.GetType().FullName] is JToken exitCode ? exitCode.Value<int>() : GetError(response).errorCode, response);
+        }
+
+        /// <summary>Sets the exit code the CommServe gives for requests of that type (null: the answer's error code).</summary>
+        public void SetExitCode(string requestType, int? exitCode)
+        {
+            var exitCodes = (JObject)(data["exitCodes"] ??= new JObject());
+            exitCodes.Remove(requestType);
+            if (exitCode != null)
+            {
+                exitCodes[requestType] = exitCode.Value;
+            }
         }
 
         /// <summary>

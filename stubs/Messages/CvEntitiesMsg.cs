@@ -25,6 +25,7 @@ namespace CvEntitiesMsg
     public enum EntityType
     {
         CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3,
+        agentEntity = 4,
         COMMCELL = 124,
         COMPANY_ENTITY__ = 189
     }
@@ -34,6 +35,8 @@ namespace CvEntitiesMsg
         public int instanceId { get; set; }
         public int clientId { get; set; }
         public EntityType _type_ { get; set; }
+        public uint entityType { get; set; }
+        public int entityId { get; set; }
     }
 
     public class ProviderEntity : ProcessingInfoBase
