@@ -64,6 +64,16 @@ namespace GALLANIX.WebServer.CommServe
             return data["globalParams"][name] is JToken value ? value.ToObject<T>() : defaultValue;
         }
 
+        /// <summary>Sets a global parameter (null: unset).</summary>
+        public void SetGlobalParam(string name, object value)
+        {
+            ((JObject)data["globalParams"]).Remove(name);
+            if (value != null)
+            {
+                data["globalParams"][name] = JToken.FromObject(value);
+            }
+        }
+
         public (int exitCode, ProcessingInfoBase response) HandleMessage(ProcessingInfoBase req, bool useCurrentSessionUserInfo, int userId, int localeId, string processedFromFunctionName = "")
         {
             return HandleMessage(req, null, null, userId, localeId, processedFromFunctionName);
