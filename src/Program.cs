@@ -27,6 +27,9 @@ builder.Services.AddSingleton<ICVEdgePlanDbContext, EdgePlanDbContext>();
 builder.Services.AddSingleton<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
 builder.Services.AddSingleton<IShareDBContext, ShareDBContext>();
 builder.Services.AddSingleton<IBackendProcessorService, BackendProcessorService>();
+builder.Services.AddSingleton<ICVCloudConnectorDbContext, CloudConnectorDbContext>();
+builder.Services.AddSingleton<ILaptopClientDbContext, LaptopClientDbContext>();
+builder.Services.AddSingleton<ICVClientDbContext, LaptopClientDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.HostServices = app.Services;

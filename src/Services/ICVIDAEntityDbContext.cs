@@ -7,5 +7,8 @@ namespace GALLANIX.WebServer.Services
     {
         (int, string) AppWebEditPendingFileSet(ApiMsg.EdgeWebEditFileInfo fileInfo);
         (ApiMsg.EdgeWebEditFileInfo, int, string) AppWebEditPendingFileGet(int userId);
+        AppMsg.GetAgentsListRes GetAgentsList(AppMsg.GetAgentsListReq req);
+        CVGuiMsg.SLA_Entity RptGetSLAByVSAWrapper(int userId, int appId, int clientId);
+        CVGuiMsg.SLA_Entity RptGetSLAByDBAgentWrapper(int userId, int appId);
     }
 }

@@ -10,4 +10,14 @@ namespace CVGuiMsg
         public bool iserrorCodeSet { get; private set; }
         public bool iserrorMessageSet { get; private set; }
     }
+
+    /// <summary>SLA figures of an agent: entities that met and missed their SLA.</summary>
+    public class SLA_Entity : ProcessingInfoBase
+    {
+        public int appId { get; set; }
+        public int clientId { get; set; }
+        public int metSLA { get; set; }
+        public int missedSLA { get; set; }
+        public double slaPercentage { get; set; }
+    }
 }

@@ -26,6 +26,7 @@ namespace CvEntitiesMsg
     public enum EntityType
     {
         CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3,
+        agentEntity = 4,
         COMMCELL = 124,
         COMPANY_ENTITY__ = 189
     }
@@ -37,6 +38,8 @@ namespace CvEntitiesMsg
         public EntityType _type_ { get; set; }
         public int subclientId { get; set; }
         public int userId { get; set; }
+        public uint entityType { get; set; }
+        public int entityId { get; set; }
     }
 
     public class ProviderEntity : ProcessingInfoBase
