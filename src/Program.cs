@@ -17,6 +17,7 @@ builder.Services.AddSingleton<IWebSessionInfoService, WebSessionInfoService>();
 builder.Services.AddSingleton<ICVManagedLoggerService, CVManagedLoggerService>();
 builder.Services.AddSingleton(CommServ.Instance);
 builder.Services.AddSingleton<IDistributedSystemDbContext, DistributedSystemDbContext>();
+builder.Services.AddSingleton<IPlanDbContext, PlanDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.Services = app.Services;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using ApiMsg = CvWebApiMsg;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ApiMsg = CvWebApiMsg;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

@@ -1,4 +1,3 @@
-using ApiMsg = CvWebApiMsg;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

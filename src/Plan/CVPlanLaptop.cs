@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Web;
-using ApiMsg = CvWebApiMsg;
 
 
 namespace GALLANIX.WebServer.Handlers.Plan

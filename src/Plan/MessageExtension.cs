@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AppMsg = CVGUIPlanMsg;
-using ApiMsg = CVGUIPlanMsg.Api;
-using CvEntitiesMsg = EntitiesMsg;
+using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {
@@ -60,8 +58,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
                         {
                             foreach (IPlanEntityComponent componentEntity in Factory.EntityComponents(planEntity))
                             {
-                                if ((entity = Factory.Entity(planEntity)) != null)
-                                    entity.CopyDefinition(update, create);
+                                if (componentEntity != null)
+                                    componentEntity.CopyDefinition(update, create);
                             }
                         }
                     }

@@ -1,7 +1,5 @@
 using System.Linq;
 
-using AppMsg = V1.ApplicationMessages;
-using ApiMsg = V1.ApiMessages;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

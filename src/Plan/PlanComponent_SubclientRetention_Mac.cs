@@ -1,4 +1,3 @@
-using ApiMsg = V1.ApiMessages;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

@@ -3,17 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-using CVCOMMSERVELib;
 using CvCommcellEntity;
 using CvEntitiesMsg;
 using SecurityMsg;
 using ApiMsg;
 using AppMsg;
-using Pelvevel.Services.CvSchedules;
 using GALLANIX.WebServer.Services;
 
-using static GALLANIX.WebServer.Handlers.PlanImpl.PlanUtil;
-using static CVXmlManagedMsgQCMDStandard.CvqCmdStubUtil;
+using static GALLANIX.WebServer.Handlers.Plan.PlanUtil;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ApiMsg = ApiMsgStandard;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

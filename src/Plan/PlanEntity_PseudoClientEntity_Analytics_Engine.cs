@@ -1,6 +1,5 @@
 using System;
-using ApiMsg = Plans;
-using CVEntities;
+using CvEntitiesMsg;
 #nullable enable
 namespace GALLANIX.WebServer.Handlers.Plan
 {

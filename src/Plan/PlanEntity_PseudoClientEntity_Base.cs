@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using ApiMsg = Plans;
-using CVEntities;
+using CvEntitiesMsg;
 using GALLANIX.WebServer.Services;
 #nullable enable
 namespace GALLANIX.WebServer.Handlers.Plan

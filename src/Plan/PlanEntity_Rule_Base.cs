@@ -2,16 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using XmlManagedMsg;
-using ApiMsg = XmlManagedMsg.Request.MediaManagement;
-using AppMsg = XmlManagedMsg.References.ConfigurationManagement;
-using CvEntitiesMsg = XmlManagedMsg.References.CVEntitiesMsg;
-using CVWebServiceJSON;
 using GALLANIX.WebServer.Services;
-using GALLANIX.WebServer.Configuration;
-using GALLANIX.WebServer.Common;
-using GALLANIX.WebServer.Client;
-using Reflection;
-using MessageExtension = XmlManagedMsg.MessageHelpers.MessageExtension;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {
@@ -31,7 +22,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
         {
             bool result = false;
 
-            switch ((int)this.Id)
+            switch (this.Id)
             {
                 case Factory.PlanEntityId.MOD_ENTID_ENTITYRULES:
                     // Succeeds only if the create request actually holds entity rules. A null
@@ -48,7 +39,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
         {
             bool result = false;
 
-            switch ((int)this.Id)
+            switch (this.Id)
             {
                 case Factory.PlanEntityId.MOD_ENTID_ENTITYRULES:
                     // Unlike the other overloads, this one succeeds even when the source has no
@@ -65,7 +56,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
         {
             bool result = false;
 
-            switch ((int)this.Id)
+            switch (this.Id)
             {
                 case Factory.PlanEntityId.MOD_ENTID_ENTITYRULES:
                     // A response with no rules is ignored, so an empty list never overwrites dest.
@@ -158,7 +149,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
         {
             ProcessingInfoBase result = null;
 
-            switch ((int)this.Id)
+            switch (this.Id)
             {
                 case Factory.PlanEntityId.MOD_ENTID_ENTITYRULES:
                     result = plan.entityRules;
@@ -204,10 +195,10 @@ namespace GALLANIX.WebServer.Handlers.Plan
                             var subtype = update.summary?.subtype ?? plan.summary.subtype;
 
                             // When the plan definition forbids this entity, the request's
-                            // storageRules section is cleared and the result stays Ignore.
+                            // entityRules section is cleared and the result stays Ignore.
                             if ((Factory.PlanDefinition(subtype).ForbiddenEntities != null) && Factory.PlanDefinition(subtype).ForbiddenEntities.Contains(this.Id))
                             {
-                                update.storageRules = default(ApiMsg.PlanRulesInfoResp);
+                                update.entityRules = default(ApiMsg.PlanEntityRulesInfoResp);
                                 Logger.Write(Severity.Verbose, $"[{plan.summary.plan.planId}]:[{_entity_}]: {this.Id} restricted by plan definition, request modified to skip processing.");
                             }
                             else
@@ -356,7 +347,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
             {
                 planRules.ruleOperation = ApiMsg.PlanEntityRuleOperation.SET;
             }
-            switch ((int)Id)
+            switch (Id)
             {
                 case Factory.PlanEntityId.MOD_ENTID_ENTITYRULES:
                     {
@@ -479,7 +470,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
         {
             bool result = true;
 
-            switch ((int)this.Id)
+            switch (this.Id)
             {
                 case Factory.PlanEntityId.MOD_ENTID_ENTITYRULES:
                     Logger.Write(Severity.Error, $"[{plan.summary.plan.planId}]:[{_entity_}]: {this.Id} plan rules policy update skipped as it is not supported.");

@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using GALLANIX.WebServer.Services;
-using Entity;
 using ApiMsg;
 using AppMsg;
 using CvEntitiesMsg;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 
-using CVWebLib;
-using ApiMsg = CvWebApiMsg;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

@@ -1,7 +1,5 @@
 using System.Web;
 
-using CVWebLib;
-using ApiMsg = CvWebApiMsg;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {

@@ -1,5 +1,3 @@
-using ApiMsg = CVGUIPlanMsg.Api;
-using CvEntitiesMsg = EntitiesMsg;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {
@@ -14,43 +12,43 @@ namespace GALLANIX.WebServer.Handlers.Plan
         /// plan.summary and plan.summary.plan must be non-null, or a NullReferenceException is
         /// thrown.
         /// </summary>
-        public static string GetEntityDescription(ApiMsg.PlanInfo plan, CvEntitiesMsg::EntityType entityType, int kind, int localeId)
+        public static string GetEntityDescription(ApiMsg.PlanInfo plan, CvEntitiesMsg.EntityType entityType, int kind, int localeId)
         {
             // The generic text stays when no branch matches, for example a TYPE_AGENT with a kind
             // not listed below.
             var description = $"Created automatically for '{plan.summary.plan.planName}' plan.";
 
-            if (entityType == CvEntitiesMsg::EntityType.TYPE_SUBCLIENT && kind == (int)EntitiesMsg.SubclientType.KINDLESETYPE_DB)
+            if (entityType == CvEntitiesMsg.EntityType.TYPE_SUBCLIENT && kind == (int)CvEntitiesMsg.SubclientType.KINDLESETYPE_DB)
                 description = $"Subclient policy created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_SUBCLIENT && kind == (int)EntitiesMsg.SubclientType.KINDWINFILESYSTEM)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_SUBCLIENT && kind == (int)CvEntitiesMsg.SubclientType.KINDWINFILESYSTEM)
                 description = $"Windows subclient policy created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_SUBCLIENT && kind == (int)EntitiesMsg.SubclientType.KINDLEUNIXFILESYSTEM)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_SUBCLIENT && kind == (int)CvEntitiesMsg.SubclientType.KINDLEUNIXFILESYSTEM)
                 description = $"Linux subclient policy created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_SUBCLIENT && kind == (int)EntitiesMsg.SubclientType.KINDCLOUDSTORAGESYSTEM)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_SUBCLIENT && kind == (int)CvEntitiesMsg.SubclientType.KINDCLOUDSTORAGESYSTEM)
                 description = $"Linux subclient policy created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_STORAGEPOLICY)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_STORAGEPOLICY)
                 description = $"Storage policy created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_SCHEDULE_POLICY)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_SCHEDULE_POLICY)
                 description = $"Schedule policy created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_SCHEDULE && kind == (int)EntitiesMsg.ScheduleKind.SKIND_Backup)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_SCHEDULE && kind == (int)CvEntitiesMsg.ScheduleKind.SKIND_Backup)
                 description = $"Schedule created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_SCHEDULE && kind == (int)EntitiesMsg.ScheduleKind.SKIND_Backup)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_SCHEDULE && kind == (int)CvEntitiesMsg.ScheduleKind.SKIND_Backup)
                 description = $"Auxiliary copy schedule created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_SCHEDULE && kind == (int)EntitiesMsg.ScheduleKind.SKIND_BACKUP_COPY)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_SCHEDULE && kind == (int)CvEntitiesMsg.ScheduleKind.SKIND_BACKUP_COPY)
                 description = $"Backup copy schedule created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_SCHEDULE && kind == (int)EntitiesMsg.ScheduleKind.SKIND_SNAP)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_SCHEDULE && kind == (int)CvEntitiesMsg.ScheduleKind.SKIND_SNAP)
                 description = $"Replication schedule created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_AGENT && kind == 0)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_AGENT && kind == 0)
                 description = $"Client created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_AGENT && kind == 19)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_AGENT && kind == 19)
                 description = $"Edge drive pseudo client created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_RESOURCEPOOL && kind == (int)EntitiesMsg.ResourcePoolKind.KINDDISASTERROLE)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_RESOURCEPOOL && kind == (int)CvEntitiesMsg.ResourcePoolKind.KINDDISASTERROLE)
                 description = $"Role created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_RESOURCEPOOL && kind == (int)EntitiesMsg.ResourcePoolKind.kFeaturesRole)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_RESOURCEPOOL && kind == (int)CvEntitiesMsg.ResourcePoolKind.kFeaturesRole)
                 description = $"Features role created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_RESOURCEPOOL && kind == (int)EntitiesMsg.ResourcePoolKind.KINDACCESSPOLICYOBJECT)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_RESOURCEPOOL && kind == (int)CvEntitiesMsg.ResourcePoolKind.KINDACCESSPOLICYOBJECT)
                 description = $"Access policies role created automatically for '{plan.summary.plan.planName}' plan.";
-            else if (entityType == CvEntitiesMsg::EntityType.TYPE_CONFIG_POLICY_SCHEDULE)
+            else if (entityType == CvEntitiesMsg.EntityType.TYPE_CONFIG_POLICY_SCHEDULE)
                     description = $"Configuration policy created automatically for '{plan.summary.plan.planName}' plan.";
 
             // Every single quote is doubled, including the quotes placed around the name. A plan

@@ -25,6 +25,8 @@ namespace CvEntitiesMsg
     public class GenericEntity : ProcessingInfoBase
     {
         public int instanceId { get; set; }
+        public int subclientId { get; set; }
+        public string clientName { get; set; }
     }
 
     public class ClientEntity : ProcessingInfoBase

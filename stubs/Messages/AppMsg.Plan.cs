@@ -1,0 +1,229 @@
+// Stand-in for the product's application message library AppMsg (outside code): the subclient
+// policy, storage policy and pseudo client messages the plan engine uses.
+using System.Collections.Generic;
+using CvEntitiesMsg;
+
+namespace AppMsg
+{
+    /// <summary>How a list in a request changes the list it names.</summary>
+    public enum ListOperationType
+    {
+        LIST_ADD = 1, ADD = 1,
+        RESET = 2, Replace = 2,
+        delList = 3, DELETE = 3,
+        CLEAR = 4
+    }
+
+    public enum PlanRestrictions : uint
+    {
+        ISSEALED_PROTECTBACKUPPLAN = 1
+    }
+
+    public enum ListPropertyLevels
+    {
+        full = 0
+    }
+
+    public enum FlagEnum
+    {
+        No = 0,
+        Yes = 1
+    }
+
+    public class SubClientContent : ProcessingInfoBase
+    {
+        public string path { get; set; }
+        public string excludePath { get; set; }
+        public string includePath { get; set; }
+    }
+
+    public class DiskCleanupRules : ProcessingInfoBase
+    {
+        public bool enableArchivingWithRules { get; set; }
+        public int fileAccessTimeOlderThan { get; set; }
+        public int fileModifiedTimeOlderThan { get; set; }
+        public int fileSizeGreaterThan { get; set; }
+    }
+
+    public class EdgeSubclientPolicyProp : ProcessingInfoBase
+    {
+        public long quotaInBytes { get; set; }
+    }
+
+    /// <summary>A file system subclient's properties: its retention and archive rules.</summary>
+    public class FSSubclientProp : ProcessingInfoBase
+    {
+        private bool _archiverRetention;
+        private int _archiverRetentionMode;
+        private int _extendRetentionForNDays;
+        private bool _backupRetention;
+        private int _backupRetentionMode;
+        private int _afterDeletionKeepItemsForNDays;
+        private int _olderFileVersionsMode;
+        private int _keepOlderVersionsForNDays;
+        private int _keepVersions;
+        private int _retainPerDayPeriod;
+        private int _retainPerWeekPeriod;
+        private int _retainPerMonthPeriod;
+        private DiskCleanupRules _diskCleanupRules;
+
+        public bool archiverRetention { get => _archiverRetention; set { _archiverRetention = value; isarchiverRetentionSet = true; } }
+        public bool isarchiverRetentionSet { get; set; }
+        public int archiverRetentionMode { get => _archiverRetentionMode; set { _archiverRetentionMode = value; isarchiverRetentionModeSet = true; } }
+        public bool isarchiverRetentionModeSet { get; set; }
+        public int extendRetentionForNDays { get => _extendRetentionForNDays; set { _extendRetentionForNDays = value; isextendRetentionForNDaysSet = true; } }
+        public bool isextendRetentionForNDaysSet { get; set; }
+        public bool backupRetention { get => _backupRetention; set { _backupRetention = value; isbackupRetentionSet = true; } }
+        public bool isbackupRetentionSet { get; set; }
+        public int backupRetentionMode { get => _backupRetentionMode; set { _backupRetentionMode = value; isbackupRetentionModeSet = true; } }
+        public bool isbackupRetentionModeSet { get; set; }
+        public int afterDeletionKeepItemsForNDays { get => _afterDeletionKeepItemsForNDays; set { _afterDeletionKeepItemsForNDays = value; isafterDeletionKeepItemsForNDaysSet = true; } }
+        public bool isafterDeletionKeepItemsForNDaysSet { get; set; }
+        public int olderFileVersionsMode { get => _olderFileVersionsMode; set { _olderFileVersionsMode = value; isolderFileVersionsModeSet = true; } }
+        public bool isolderFileVersionsModeSet { get; set; }
+        public int keepOlderVersionsForNDays { get => _keepOlderVersionsForNDays; set { _keepOlderVersionsForNDays = value; iskeepOlderVersionsForNDaysSet = true; } }
+        public bool iskeepOlderVersionsForNDaysSet { get; set; }
+        public int keepVersions { get => _keepVersions; set { _keepVersions = value; iskeepVersionsSet = true; } }
+        public bool iskeepVersionsSet { get; set; }
+        public int retainPerDayPeriod { get => _retainPerDayPeriod; set { _retainPerDayPeriod = value; isretainPerDayPeriodSet = true; } }
+        public bool isretainPerDayPeriodSet { get; set; }
+        public int retainPerWeekPeriod { get => _retainPerWeekPeriod; set { _retainPerWeekPeriod = value; isretainPerWeekPeriodSet = true; } }
+        public bool isretainPerWeekPeriodSet { get; set; }
+        public int retainPerMonthPeriod { get => _retainPerMonthPeriod; set { _retainPerMonthPeriod = value; isretainPerMonthPeriodSet = true; } }
+        public bool isretainPerMonthPeriodSet { get; set; }
+        public DiskCleanupRules diskCleanupRules { get => _diskCleanupRules; set { _diskCleanupRules = value; isdiskCleanupRulesSet = true; } }
+        public bool isdiskCleanupRulesSet { get; set; }
+        public EdgeSubclientPolicyProp edgeSubclientPolicyProp { get; set; }
+    }
+
+    public class SubClientInfo : ProcessingInfoBase
+    {
+        public SubClientEntity subClientEntity { get; set; }
+        public List<SubClientContent> content { get; set; }
+        public ListOperationType fsContentOperationType { get; set; }
+        public ListOperationType fsExcludeFilterOperationType { get; set; }
+        public ListOperationType fsIncludeFilterOperationType { get; set; }
+        public FSSubclientProp fsSubClientProp { get; set; }
+    }
+
+    public class BackupSetInfo : ProcessingInfoBase
+    {
+        public List<SubClientInfo> subClientList { get; set; }
+    }
+
+    /// <summary>A plan's subclient policy for the file systems of one idatype.</summary>
+    public class SubClientPolicy : ProcessingInfoBase
+    {
+        public int idatype { get; set; }
+        public SubclientPolicyEntity subclientPolicyEntity { get; set; }
+        public BackupSetInfo subClientPolicy { get; set; }
+    }
+
+    public class SubClientPoliciesInfo : ProcessingInfoBase
+    {
+        public BackupSetInfo subClientPolicy { get; set; }
+    }
+
+    public class GetSubClientPolicyInfoRequest : ProcessingInfoBase
+    {
+        public SubclientPolicyEntity subclientPolicyEntity { get; set; }
+    }
+
+    public class GetSubClientPolicyInfoResponse : ProcessingInfoBase
+    {
+        public SubClientPoliciesInfo subClientPoliciesInfo { get; set; }
+    }
+
+    public class Associations : ProcessingInfoBase
+    {
+        public List<GenericEntity> entity { get; set; }
+    }
+
+    public class UpdateSubClientPropertiesRequest : ProcessingInfoBase
+    {
+        public Associations association { get; set; }
+        public SubClientInfo subClientProperties { get; set; }
+    }
+
+    public class UpdateSubClientPropertiesResponse : ProcessingInfoBase
+    {
+        public int errorCode { get; set; }
+        public string errorMessage { get; set; }
+    }
+
+    public class RetentionRules : ProcessingInfoBase
+    {
+        public int retainBackupDataForDays { get; set; }
+    }
+
+    public class StoragePolicyCopyInfo : ProcessingInfoBase
+    {
+        public string copyName { get; set; }
+        public FlagEnum isDefault { get; set; }
+        public RetentionRules retentionRules { get; set; }
+    }
+
+    public class CreateStoragePolicyReq : ProcessingInfoBase
+    {
+        public string storagePolicyName { get; set; }
+        public string description { get; set; }
+        public List<StoragePolicyCopyInfo> copy { get; set; }
+    }
+
+    public class CreateStoragePolicyResp : ProcessingInfoBase
+    {
+        public Error error { get; set; }
+        public StoragePolicyEntity storagePolicy { get; set; }
+    }
+
+    public class DeleteStoragePolicyReq : ProcessingInfoBase
+    {
+        public StoragePolicyEntity storagePolicy { get; set; }
+    }
+
+    public class DeleteStoragePolicyResp : ProcessingInfoBase
+    {
+        public Error error { get; set; }
+    }
+
+    public enum ClientType
+    {
+        CLIENT_TYPE_EDGE_DRIVE_OS_CLIENT = 19
+    }
+
+    public class PseudoClientsInfo : ProcessingInfoBase
+    {
+        public ApiMsg.EdgeDrivePseudoClientProperties edgeDrivePseudoClientProperties { get; set; }
+    }
+
+    public class CreatePseudoClientRequest : ProcessingInfoBase
+    {
+        public GenericEntity entity { get; set; }
+        public ClientType clientType { get; set; }
+        public PseudoClientsInfo clientInfo { get; set; }
+        public string description { get; set; }
+    }
+
+    public class PseudoClientResponse : ProcessingInfoBase
+    {
+        public int errorCode { get; set; }
+        public string errorString { get; set; }
+        public ClientEntity entity { get; set; }
+    }
+
+    public class CreatePseudoClientResponse : ProcessingInfoBase
+    {
+        public PseudoClientResponse response { get; set; }
+    }
+
+    public class ConfigureEdgeAnalyticsReq : ProcessingInfoBase
+    {
+        public ClientEntity indexServer { get; set; }
+    }
+
+    public class ConfigureEdgeAnalyticsResp : ProcessingInfoBase
+    {
+        public Error error { get; set; }
+        public ClientEntity indexServer { get; set; }
+    }
+}
