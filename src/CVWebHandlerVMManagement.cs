@@ -442,7 +442,7 @@ namespace GALLANIX.WebServer.Handlers
                 Logger.Write(Severity.Information, $"Obtained subclientId: {subclientId}", nameof(GetReplicationGroupDetails));
                 planId = edgePlanDataProvider.AppGetSubclientPlan(subclientId);
                 Logger.Write(Severity.Information, $"Obtained planId: {planId}", nameof(GetReplicationGroupDetails));
-                planInfo = planH.GetPlanObject(planId, planClass, planType, planSubtype, listPropertyLevels, out error, -1, -1, 0);
+                planInfo = planH.GetPlanObject(planId, planClass, planType, planSubtype, listPropertyLevels, ref error, -1, -1, 0);
                 if (planInfo.replicationTargets == null)
                 {
                     planInfo.replicationTargets = new PlanReplicationTargets();
@@ -471,7 +471,7 @@ namespace GALLANIX.WebServer.Handlers
                 planId = replicationDataProvider.getReplicationGroupPlan(replicationGroupId);
                 if (planId == 0)
                     throw new HandlerException(HandlerError.UnderlyingService, "Invalid replicationGroupId provided. Please try again");
-                planInfo = planH.GetPlanObject(planId, planClass, planType, planSubtype, listPropertyLevels, out error, -1, -1, 0);
+                planInfo = planH.GetPlanObject(planId, planClass, planType, planSubtype, listPropertyLevels, ref error, -1, -1, 0);
                 if (error != null && error.errorCode > 0)
                 {
                     throw new HandlerException(HandlerError.UnderlyingService,

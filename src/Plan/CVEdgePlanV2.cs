@@ -97,9 +97,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                     errors.Add(new ApiMsg.PlanComponentError().Set(parameter.planEntity, entity?.EntityType ?? default, (int)HandlerError.InvalidInput, $"Parameter {parameter.value} cannot be applied to {parameter.planEntity}."));
                 }
             }
-            var update = new ApiMsg.UpdatePlanReq().ConvertFrom(create);
-            update.storage = create.plan.storage;
-            update.definesStorage = create.plan.definesStorage;
+            var update = new ApiMsg.UpdatePlanReq { storage = create.plan.storage, definesStorage = create.plan.definesStorage }.ConvertFrom(create);
 
             var created = ProcessMessage<ApiMsg.CreatePlanResp>(new ApiMsg.CreatePlanReq { plan = new ApiMsg.PlanInfo { summary = create.plan.summary, inheritance = create.plan.inheritance } },
                 false, userId, localeId, nameof(CreatePlan));

@@ -1,0 +1,295 @@
+using GALLANIX.WebServer.CommServe;
+using GALLANIX.WebServer.Handlers.Plan;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// The plan engine, driven by CVEdgePlanV2 as its callers drive it, against the plans of the
+    /// CommServe stand-in (501 with 502 derived from it, and 503).
+    /// </summary>
+    public class PlanTests
+    {
+        private static CVEdgePlanV2 Plans()
+        {
+            Server.SignIn(Server.AdminToken);
+            return new CVEdgePlanV2();
+        }
+
+        /// <summary>Runs a job and gives the requests it sent to the CommServe, of type T.</summary>
+        private static List<T> Sent<T>(Action job)
+        {
+            int before = CommServ.Instance.Received.Count;
+            job();
+            return CommServ.Instance.Received.Skip(before).Select(r => r.request).OfType<T>().ToList();
+        }
+
+        private static ApiMsg.UpdatePlanReq Update(int planId) => new ApiMsg.UpdatePlanReq
+        {
+            summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = planId } }
+        };
+
+        private static ApiMsg.UpdatePlanResp Run(ApiMsg.UpdatePlanReq update) =>
+            Plans().UpdatePlan(update, Entity.OperationFlag.PrependEntityNamesWithPlanName, AppMsg.ListPropertyLevels.full, -1, -1, false);
+
+        [Fact]
+        public void CreatePlanCreatesEachEntityAndAnswersThePlanWithThem()
+        {
+            var create = new ApiMsg.CreatePlanReq
+            {
+                plan = new ApiMsg.PlanInfo
+                {
+                    summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planName = "laptops" }, subtype = ApiMsg.PlanSubtype.EDiscovery },
+                    eDiscoveryInfo = new ApiMsg.EdiscoveryInfo { analyticsIndexServer = new CvEntitiesMsg.ClientEntity { clientId = 7 }, definesAnalyticsIndexServer = new ApiMsg.EntityProperties { definesEntity = true } },
+                    laptop = new ApiMsg.PlanLaptopInfo { users = new ApiMsg.PlanUsers { users = new List<ApiMsg.PlanUser> { new ApiMsg.PlanUser { user = new CvEntitiesMsg.UserEntity { userName = "jdoe" } } } } },
+                    options = new ApiMsg.PlanOptions { encryptionInfo = new ApiMsg.EncryptionInfo { encryptData = true, encryptionCipher = "AES" } },
+                    definesStorage = new ApiMsg.EntityProperties { definesEntity = true },
+                    storageRules = new ApiMsg.PlanRulesInfoResp
+                    {
+                        rules = new List<ApiMsg.PlanRuleInfo>
+                        {
+                            new ApiMsg.PlanRuleInfo
+                            {
+                                storage = new ApiMsg.StoragePolicyInfoResp
+                                {
+                                    storagePolicy = new CvEntitiesMsg.StoragePolicyEntity { storagePolicyName = "disk" },
+                                    copy = new List<AppMsg.StoragePolicyCopyInfo> { new AppMsg.StoragePolicyCopyInfo { isDefault = AppMsg.FlagEnum.Yes, retentionRules = new AppMsg.RetentionRules { retainBackupDataForDays = 45 } } }
+                                }
+                            }
+                        }
+                    },
+                    entityRules = new ApiMsg.PlanEntityRulesInfoResp { rules = new List<ApiMsg.PlanEntityRuleInfo> { new ApiMsg.PlanEntityRuleInfo { regions = new List<CvEntitiesMsg.RegionEntity> { new CvEntitiesMsg.RegionEntity { regionId = 3 } } } } }
+                }
+            };
+            ApiMsg.CreatePlanResp created = null;
+            int before = CommServ.Instance.Received.Count;
+            created = Plans().CreatePlan(create, -1, -1, null);
+            var sent = CommServ.Instance.Received.Skip(before).Select(r => r.request).ToList();
+
+            Assert.Empty(created.errors);
+            Assert.Equal(301, created.plan.summary.plan.planId);
+            Assert.Equal("jdoe", sent.OfType<ApiMsg.UpdatePlanUsers>().Single().users.Single().user.userName);
+            Assert.Equal(301, sent.OfType<ApiMsg.SetEncryptionInfoReq>().Single().planEntity.planId);
+            Assert.Equal("laptops-disk", sent.OfType<AppMsg.CreateStoragePolicyReq>().Single().storagePolicyName);
+            var rule = created.plan.storageRules.rules.Single();
+            Assert.True(rule.rule.ruleId > 1000);
+            Assert.Equal(700, rule.storage.storagePolicy.storagePolicyId);
+            Assert.Equal(45, rule.retentionDays);
+            Assert.True(created.plan.entityRules.rules.Single().rule.ruleId > 1000);
+            Assert.Equal(ApiMsg.EntityRuleType.INCLUDE, created.plan.entityRules.rules.Single().type);
+            Assert.True(created.plan.options.encryptionInfo.encryptData);
+            Assert.Equal(ApiMsg.PlanEntities.StorageRules, sent.OfType<ApiMsg.UpdatePlanReq>().Single().createdEntities.Single().planEntity);
+        }
+
+        [Fact]
+        public void GetPlanObjectAnswersThePlanWithItsDetails()
+        {
+            var error = new ApiMsg.GenericResp();
+            var plan = Plans().GetPlanObject(501, ApiMsg.PlanClass.BACKUP_PLAN, ApiMsg.PlanType.ANY, ApiMsg.PlanSubtype.ANY, AppMsg.ListPropertyLevels.full, ref error);
+
+            Assert.Equal(0, error.errorCode);
+            Assert.Equal("server-gold", plan.summary.plan.planName);
+            var storage = plan.storageRules.rules.Single().storage;
+            Assert.Equal("server-gold-primary", storage.storagePolicy.storagePolicyName);
+            Assert.Equal(30, storage.copy.Single().retentionRules.retainBackupDataForDays);
+        }
+
+        [Fact]
+        public void GetPlanObjectOfAMissingPlanAnswersNullAndTheError()
+        {
+            var error = new ApiMsg.GenericResp();
+            var plan = Plans().GetPlanObject(999, ApiMsg.PlanClass.BACKUP_PLAN, ApiMsg.PlanType.ANY, ApiMsg.PlanSubtype.ANY, AppMsg.ListPropertyLevels.full, ref error);
+
+            Assert.Null(plan);
+            Assert.Equal((int)GALLANIX.WebServer.Services.HandlerError.PLAN_DOES_NOT_EXIST, error.errorCode);
+        }
+
+        [Fact]
+        public void UpdatePlanStripsWhatTheBasePlanEnforcesAndIgnoresWhatIsUnchanged()
+        {
+            var update = Update(502);
+            update.eDiscoveryInfo = new ApiMsg.EdiscoveryInfo { analyticsIndexServer = new CvEntitiesMsg.ClientEntity { clientId = 9 } };
+            update.configurationPolicies = new List<ApiMsg.PlanConfigurationPolicy> { new ApiMsg.PlanConfigurationPolicy { planEntity = ApiMsg.PlanEntities.ContentConfig, policy = new CvEntitiesMsg.ConfigurationPolicyEntity { policyId = 41 } } };
+            ApiMsg.UpdatePlanResp answer = null;
+            var saved = Sent<ApiMsg.UpdatePlanReq>(() => answer = Run(update)).Single();
+
+            Assert.Empty(answer.errors);
+            Assert.Null(saved.eDiscoveryInfo.analyticsIndexServer);
+            Assert.Equal(41, saved.configurationPolicies.Single().policy.policyId);
+        }
+
+        [Theory]
+        [InlineData(2, 7101, true)]
+        [InlineData(3, 7102, true)]
+        [InlineData(4, 7103, false)]
+        public void UpdatePlanSendsEachSystemsContentRetentionAndArchiveRulesToItsSubclientPolicy(int idatype, int subclientId, bool hasArchiveRules)
+        {
+            var update = Update(501);
+            var properties = new AppMsg.FSSubclientProp { retainPerDayPeriod = 5, keepVersions = 3, diskCleanupRules = new AppMsg.DiskCleanupRules { fileAccessTimeOlderThan = 90 } };
+            update.laptop = new ApiMsg.UpdatePlanLaptopInfo
+            {
+                content = new ApiMsg.UpdatePlanContent
+                {
+                    backupContent = new List<AppMsg.SubClientPolicy>
+                    {
+                        new AppMsg.SubClientPolicy
+                        {
+                            idatype = idatype,
+                            subClientPolicy = new AppMsg.BackupSetInfo { subClientList = new List<AppMsg.SubClientInfo> { new AppMsg.SubClientInfo { content = new List<AppMsg.SubClientContent> { new AppMsg.SubClientContent { path = "/data" } }, fsSubClientProp = properties } } }
+                        }
+                    }
+                }
+            };
+            ApiMsg.UpdatePlanResp answer = null;
+            var sent = Sent<AppMsg.UpdateSubClientPropertiesRequest>(() => answer = Run(update)).Single();
+
+            Assert.Empty(answer.errors);
+            Assert.Equal(subclientId, sent.association.entity.Single().subclientId);
+            Assert.Equal("/data", sent.subClientProperties.content.Single().path);
+            Assert.Equal(AppMsg.ListOperationType.LIST_ADD, sent.subClientProperties.fsContentOperationType);
+            Assert.Equal(5, sent.subClientProperties.fsSubClientProp.retainPerDayPeriod);
+            Assert.Equal(3, sent.subClientProperties.fsSubClientProp.keepVersions);
+            Assert.False(sent.subClientProperties.fsSubClientProp.isbackupRetentionSet);
+            Assert.Equal(hasArchiveRules, sent.subClientProperties.fsSubClientProp.diskCleanupRules != null);
+        }
+
+        [Theory]
+        [InlineData(AppMsg.ListOperationType.ADD, ApiMsg.PlanEntities.Subclient3Content, 7401, "C:\\Users")]
+        [InlineData(AppMsg.ListOperationType.DELETE, ApiMsg.PlanEntities.Subclient4Content, 7402, "/srv/projects")]
+        public void AnInheritanceChangeIsReflectedToTheDerivedPlansSubclients(AppMsg.ListOperationType operation, ApiMsg.PlanEntities entity, int subclientId, string path)
+        {
+            var update = Update(501);
+            update.inheritance = new ApiMsg.UpdatePlanInheritanceRules { enforcedEntitiesOperationType = operation, enforcedEntities = new List<ApiMsg.PlanEntities> { entity } };
+            var sent = Sent<AppMsg.UpdateSubClientPropertiesRequest>(() => Run(update));
+
+            var derived = sent.Single(r => r.association.entity.Single().subclientId == subclientId);
+            Assert.Equal(path, derived.subClientProperties.content.Single().path);
+        }
+
+        [Theory]
+        [InlineData(ApiMsg.PlanSubtype.CVPlanServer2, new[] { ApiMsg.PlanEntities.Client, ApiMsg.PlanEntities.Storage })]
+        [InlineData(ApiMsg.PlanSubtype.CVPlanExchangeJournal, new[] { ApiMsg.PlanEntities.CollectFile, ApiMsg.PlanEntities.FileSystem })]
+        [InlineData(ApiMsg.PlanSubtype.CVPlanDataClassification, new[] { ApiMsg.PlanEntities.Content2ContentIndexing })]
+        [InlineData(ApiMsg.PlanSubtype.CVPlanServer, new ApiMsg.PlanEntities[0])]
+        [InlineData(ApiMsg.PlanSubtype.CVPlanExchangeUser, new ApiMsg.PlanEntities[0])]
+        public void ADefinitionRequiresItsOwnAndItsBasesEntitiesAndForbidsNone(ApiMsg.PlanSubtype subtype, ApiMsg.PlanEntities[] required)
+        {
+            var definition = Factory.PlanDefinition(subtype);
+
+            Assert.Equal(subtype, definition.Id);
+            Assert.Equal(ApiMsg.PlanSubtype.CVPlanNULL, definition.BaseId);
+            Assert.Equal(required.OrderBy(e => e), definition.RequiredEntities.OrderBy(e => e));
+            Assert.Empty(definition.ForbiddenEntities);
+            Assert.Contains(ApiMsg.PlanEntities.StorageRules, definition.PossibleEntities);
+        }
+
+        [Theory]
+        [InlineData(ApiMsg.PlanSubtype.Agent)]
+        [InlineData(ApiMsg.PlanSubtype.BASIC_LOCAL)]
+        public void ASubtypeWithoutADefinitionGetsTheNullPlan(ApiMsg.PlanSubtype subtype)
+        {
+            var definition = Factory.PlanDefinition(subtype);
+
+            Assert.Equal(ApiMsg.PlanSubtype.CVPlanNULL, definition.Id);
+            Assert.Null(definition.RequiredEntities);
+            Assert.Null(definition.ForbiddenEntities);
+        }
+
+        [Theory]
+        [InlineData(ApiMsg.PlanEntities.Client, null)]
+        [InlineData(ApiMsg.PlanEntities.Storage, null)]
+        [InlineData(ApiMsg.PlanEntities.Subclient3ArcRules, ApiMsg.PlanEntities.Subclient3)]
+        [InlineData(ApiMsg.PlanEntities.Subclient5Retention, ApiMsg.PlanEntities.Subclient5)]
+        public void FactoryAnswersAnEntityOnlyWhereOneIsWritten(ApiMsg.PlanEntities id, ApiMsg.PlanEntities? parent)
+        {
+            var entity = Factory.Entity(id);
+
+            Assert.Equal(parent, (entity as IPlanEntityComponent)?.ParentEntityId);
+            Assert.Equal(parent == null, entity == null);
+        }
+
+        [Theory]
+        [InlineData(ApiMsg.PlanEntities.Subclient3, 3)]
+        [InlineData(ApiMsg.PlanEntities.Subclient5, 2)]
+        [InlineData(ApiMsg.PlanEntities.Users, 0)]
+        public void FactoryAnswersTheComponentsOfAnEntity(ApiMsg.PlanEntities id, int count)
+        {
+            Assert.Equal(count, Factory.EntityComponents(id).Count());
+        }
+
+        [Theory]
+        [InlineData(7, true, 7, Entity.Operation.Ignore)]
+        [InlineData(7, true, 9, Entity.Operation.Update)]
+        [InlineData(7, false, 9, Entity.Operation.Create)]
+        public void VerifyDefinitionFindsWhatTheRequestAsks(int planServer, bool planDefinesIt, int requestServer, Entity.Operation expected)
+        {
+            Server.SignIn(Server.AdminToken);
+            var plan = new ApiMsg.PlanInfo
+            {
+                summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 77 }, subtype = ApiMsg.PlanSubtype.EDiscovery },
+                eDiscoveryInfo = new ApiMsg.EdiscoveryInfo { analyticsIndexServer = new CvEntitiesMsg.ClientEntity { clientId = planServer }, definesAnalyticsIndexServer = new ApiMsg.EntityProperties { definesEntity = planDefinesIt } }
+            };
+            var update = new ApiMsg.UpdatePlanReq { eDiscoveryInfo = new ApiMsg.EdiscoveryInfo { analyticsIndexServer = new CvEntitiesMsg.ClientEntity { clientId = requestServer } } };
+
+            var operation = Factory.Entity(ApiMsg.PlanEntities.ePlanEntity_EDisc_AnalyticsEngine).VerifyDefinition(update, Entity.OperationFlag.None, plan, null);
+
+            Assert.Equal(expected, operation);
+        }
+
+        [Theory]
+        [InlineData(7, 0)]
+        [InlineData(9, 1)]
+        public void UpdatePlanCollectsTheErrorsOfAnEntityThatRefusesAnUpdate(int requestServer, int errorCount)
+        {
+            var update = Update(503);
+            update.eDiscoveryInfo = new ApiMsg.EdiscoveryInfo { analyticsIndexServer = new CvEntitiesMsg.ClientEntity { clientId = requestServer } };
+
+            var answer = Run(update);
+
+            Assert.Equal(errorCount, answer.errors.Count);
+            Assert.All(answer.errors, e => Assert.Equal(ApiMsg.PlanEntities.ePlanEntity_EDisc_AnalyticsEngine, e.planEntity));
+        }
+
+        [Fact]
+        public void AStorageRuleThatCannotBeMadeHasItsNewStoragePolicyDeleted()
+        {
+            var update = Update(503);
+            update.storageRules = new ApiMsg.PlanRulesInfoResp
+            {
+                rules = new List<ApiMsg.PlanRuleInfo> { new ApiMsg.PlanRuleInfo { storage = new ApiMsg.StoragePolicyInfoResp { storagePolicy = new CvEntitiesMsg.StoragePolicyEntity { storagePolicyName = "disk2" } } } }
+            };
+            var deleted = Sent<AppMsg.DeleteStoragePolicyReq>(() => Run(update)).Single();
+
+            Assert.Equal(700, deleted.storagePolicy.storagePolicyId);
+            Assert.Null(update.storageRules.rules.Single().rule);
+        }
+
+        [Fact]
+        public void ConvertFromACreateRequestCopiesTheComponentsDefinitions()
+        {
+            Server.SignIn(Server.AdminToken);
+            var create = new ApiMsg.CreatePlanReq
+            {
+                plan = new ApiMsg.PlanInfo
+                {
+                    summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planName = "p" }, subtype = ApiMsg.PlanSubtype.CVPlanLaptop },
+                    laptop = new ApiMsg.PlanLaptopInfo
+                    {
+                        content = new ApiMsg.PlanContent
+                        {
+                            backupContent = new List<AppMsg.SubClientPolicy> { new AppMsg.SubClientPolicy { idatype = 2, subClientPolicy = new AppMsg.BackupSetInfo { subClientList = new List<AppMsg.SubClientInfo> { new AppMsg.SubClientInfo() } } } },
+                            definesSubclientRetentionWin = new ApiMsg.EntityProperties { definesEntity = false, overrideEntity = ApiMsg.PlanEntityOverride.OVERRIDE_ENFORCED }
+                        }
+                    }
+                }
+            };
+
+            var update = new ApiMsg.UpdatePlanReq().ConvertFrom(create);
+
+            Assert.True(update.laptop.content.definesSubclientContentWin.definesEntity);
+            Assert.Equal(ApiMsg.PlanEntityOverride.OVERRIDE_ENFORCED, update.laptop.content.definesSubclientRetentionWin.overrideEntity);
+            Assert.NotNull(update.laptop.content.definesSubclientArcRulesWin);
+            Assert.Null(update.laptop.content.definesSubclientContentLin);
+        }
+    }
+}
