@@ -166,6 +166,30 @@ namespace Backend.Tests
             Assert.Equal(path, derived.subClientProperties.content.Single().path);
         }
 
+        [Fact]
+        public void UpdatePlanOfAMissingPlanIsAnsweredNotFound()
+        {
+            var error = Assert.Throws<GALLANIX.WebServer.Services.HandlerException>(() => Run(Update(999)));
+
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, error.StatusCode);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheSnapAddonIsTurnedOnAndOffThroughAPlanUpdate(bool enable)
+        {
+            var saved = Sent<ApiMsg.UpdatePlanReq>(() =>
+            {
+                if (enable) Plans().EnableSnapAddon(501, new ApiMsg.UpdatePlanSnapInfo { backupCopyRPO = 240 });
+                else Plans().DisableSnapAddon(501);
+            }).Single();
+
+            Assert.Equal(501, saved.summary.plan.planId);
+            Assert.Equal(enable, saved.snapInfo.enableBackupCopy);
+            Assert.Equal(enable ? 240 : 0, saved.snapInfo.backupCopyRPO);
+        }
+
         [Theory]
         [InlineData(ApiMsg.PlanSubtype.CVPlanServer2, new[] { ApiMsg.PlanEntities.Client, ApiMsg.PlanEntities.Storage })]
         [InlineData(ApiMsg.PlanSubtype.CVPlanExchangeJournal, new[] { ApiMsg.PlanEntities.CollectFile, ApiMsg.PlanEntities.FileSystem })]
