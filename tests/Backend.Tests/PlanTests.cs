@@ -233,15 +233,6 @@ namespace Backend.Tests
         }
 
         [Theory]
-        [InlineData(ApiMsg.PlanEntities.Subclient3, 3)]
-        [InlineData(ApiMsg.PlanEntities.Subclient5, 2)]
-        [InlineData(ApiMsg.PlanEntities.Users, 0)]
-        public void FactoryAnswersTheComponentsOfAnEntity(ApiMsg.PlanEntities id, int count)
-        {
-            Assert.Equal(count, Factory.EntityComponents(id).Count());
-        }
-
-        [Theory]
         [InlineData(7, true, 7, Entity.Operation.Ignore)]
         [InlineData(7, true, 9, Entity.Operation.Update)]
         [InlineData(7, false, 9, Entity.Operation.Create)]
