@@ -63,6 +63,21 @@ namespace GALLANIX.WebServer.Handlers
             return ProcessMessage(req, responseType, null, useCurrentSessionUserInfo, callingUserId, callingLocaleId, processedFromFunctionName);
         }
 
+        /// <summary>
+        /// Sends a request as the given user and locale. The answer is the response type's, or the
+        /// error type's when the CommServe refuses; a refusal is logged unless doNotLogError.
+        /// </summary>
+        protected ProcessingInfoBase ProcessMessage(ProcessingInfoBase req, Type responseType, Type errorType, bool doNotLogError, int callingUserId, int callingLocaleId)
+        {
+            var response = ProcessMessage(req, responseType, errorType, false, callingUserId, callingLocaleId, req.GetType().Name);
+            var (errorCode, errorMessage) = CommServ.GetError(response);
+            if (errorCode != 0 && !doNotLogError)
+            {
+                Logger.Write(Severity.Error, $"{req.GetType().Name} failed: [{errorCode}:{errorMessage}]", nameof(ProcessMessage));
+            }
+            return response;
+        }
+
         protected ProcessingInfoBase ProcessMessage(ProcessingInfoBase req, Type responseType, Type errorType, bool useCurrentSessionUserInfo, int callingUserId, int callingLocaleId, string processedFromFunctionName)
         {
             if (useCurrentSessionUserInfo && WebSessionUser != null)

@@ -30,6 +30,7 @@ builder.Services.AddSingleton<IBackendProcessorService, BackendProcessorService>
 builder.Services.AddSingleton<ICVCloudConnectorDbContext, CloudConnectorDbContext>();
 builder.Services.AddSingleton<ILaptopClientDbContext, LaptopClientDbContext>();
 builder.Services.AddSingleton<ICVClientDbContext, LaptopClientDbContext>();
+builder.Services.AddSingleton<IPlanDbContext, PlanDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.HostServices = app.Services;

@@ -9,6 +9,7 @@ namespace AppMsg
     [Flags]
     public enum ListPropertyLevels
     {
+        full = 0,
         SUMMARY = 1,
         USER_PROPERTIES = 2,
         SUMMARY_SECURITY_ASSOCIATIONS = 4,

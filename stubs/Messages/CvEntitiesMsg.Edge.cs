@@ -5,6 +5,7 @@ namespace CvEntitiesMsg
     public class SubClientEntity : ProcessingInfoBase
     {
         public int subclientId { get; set; }
+        public string subclientName { get; set; }
         public int clientId { get; set; }
         public string clientName { get; set; }
         public int applicationId { get; set; }

@@ -25,9 +25,19 @@ namespace CvEntitiesMsg
 
     public enum EntityType
     {
-        CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3,
-        agentEntity = 4,
+        CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3, ENT_CLIENT = 3, OptivanType_client = 3,
+        agentEntity = 4, TYPE_AGENT = 4,
+        ENTITY_SUBCLIENT = 7, TYPE_SUBCLIENT = 7,
+        TYPE_SCHEDULE = 9,
+        ENTITY_USER = 13,
+        TYPE_STORAGEPOLICY = 17,
+        ClientGroup = 28,
+        TYPE_SCHEDULE_POLICY = 35,
+        TYPE_RESOURCEPOOL = 90,
+        TYPE_CONFIG_POLICY_SCHEDULE = 104,
         COMMCELL = 124,
+        StorageRules = 158, StoreRule = 158,
+        OptivanType_optaWorkDone = 159,
         COMPANY_ENTITY__ = 189
     }
 
@@ -40,6 +50,7 @@ namespace CvEntitiesMsg
         public int userId { get; set; }
         public uint entityType { get; set; }
         public int entityId { get; set; }
+        public string clientName { get; set; }
     }
 
     public class ProviderEntity : ProcessingInfoBase
