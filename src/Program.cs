@@ -23,6 +23,7 @@ builder.Services.AddSingleton<IBrowseDBContext, BrowseDBContext>();
 builder.Services.AddSingleton<IWorkflowDbContext, WorkflowDbContext>();
 builder.Services.AddSingleton<ISyncUploadDownloadDbContext, SyncUploadDownloadDbContext>();
 builder.Services.AddSingleton<ICVEdgePlanDbContext, EdgePlanDbContext>();
+builder.Services.AddSingleton<ICVMCCDbContext, MCCDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.HostServices = app.Services;

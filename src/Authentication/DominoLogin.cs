@@ -7,15 +7,9 @@ using DM2WebLib;
 using DM2WebDB;
 using DM2WebDB.dmInterface;
 using System.Net.Http;
-using Microsoft.Exchange.WebServices.Data;
-using CVInfoRetrievalService.InfoRetrievalWS;
-using DM2WebBusiness;
 using GALLANIX.WebServer.Services;
 using System.Xml.Linq;
 using pelvevel.utils;
-using DM2ComInterface.Security;
-using DM2WebLib.Security.CommCell;
-using DM2ComInterface.Security.TFA;
 using System.Net.Http.Headers;
 using System.Linq;
 using static com.pelvevel.biz.common.utils;
@@ -322,11 +316,9 @@ namespace GALLANIX.WebServer.Handlers.Authentication
                     else
                     {
                         Logger.Write(Severity.Error, ex, "DoDominoLogin", 297);
+                        e.errorCode = 8502;
+                        e.errLogMessage = ex.Message;
                     }
-                    // Every caught exception reaches the caller with code 8502 and the exception
-                    // text.
-                    e.errorCode = 8502;
-                    e.errLogMessage = ex.Message;
                     loginResp.errList.Add(e);
 
                 }

@@ -18,8 +18,6 @@ using GALLANIX.WebServer.Services;
 using XmlManagedMsg;
 using System.IO;
 using static GALLANIX.WebServer.Handlers.Authentication.Utils;
-using UtilCommcellEntityCache;
-using GALLANIX.WebServer.Handlers.AppPlan;
 
 namespace GALLANIX.WebServer.Handlers.MultiCommcell
 {
@@ -242,7 +240,7 @@ namespace GALLANIX.WebServer.Handlers.MultiCommcell
 
             SAMLTokenManagedCppSharp samlCreator = new SAMLTokenManagedCppSharp();
             string errMsg = string.Empty;
-            if (samlCreator.CreateSAMLToken(ref samlToken, "admin", string.Empty, 0, ref errMsg, false, 0) != 0)
+            if (samlCreator.CreateSAMLToken(out samlToken, "admin", string.Empty, 0, out errMsg, false, 0) != 0)
             {
                 this.Logger.Write(LoggerBase.LogLevel.Critical, "Error while creating SAML token : [" + errMsg + "]", "MCC_createCompanyonServiceCommcell", 226);
                 return 1;
@@ -393,6 +391,7 @@ namespace GALLANIX.WebServer.Handlers.MultiCommcell
                 {
                     ret.errorCode = 1;
                     ret.errorString = "Unable to update associations.Error while creating company on ServiceCommcell";
+                    return ret;
                 }
 
                 AppMsg.SetSecurityAssociationsThreeWayAssociationRequest request = new AppMsg.SetSecurityAssociationsThreeWayAssociationRequest();

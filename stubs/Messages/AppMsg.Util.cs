@@ -13,7 +13,8 @@ namespace AppMsg
         USER_PROPERTIES = 2,
         SUMMARY_SECURITY_ASSOCIATIONS = 4,
         SUMMARY_PARENT = 8,
-        SUMMARY_USERGROUP_ASSOCIATIONS = 16
+        SUMMARY_USERGROUP_ASSOCIATIONS = 16,
+        ListPropertyLevelRouter = 32
     }
 
     public class GetUserPropertiesRequest : ProcessingInfoBase
