@@ -31,6 +31,7 @@ builder.Services.AddSingleton<ICVCloudConnectorDbContext, CloudConnectorDbContex
 builder.Services.AddSingleton<ILaptopClientDbContext, LaptopClientDbContext>();
 builder.Services.AddSingleton<ICVClientDbContext, LaptopClientDbContext>();
 builder.Services.AddSingleton<IPlanDbContext, PlanDbContext>();
+builder.Services.AddSingleton<ICVMCCDbContext, MCCDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.HostServices = app.Services;

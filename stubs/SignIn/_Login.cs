@@ -10,7 +10,7 @@ public static class _Login
     public static DM2ContentIndexingMsg.UserInfo GetUserInfoObject(string userName, string userGUID)
     {
         var users = CommServ.Instance.Data<List<DM2ContentIndexingMsg.UserInfo>>("userInfos") ?? new List<DM2ContentIndexingMsg.UserInfo>();
-        return users.FirstOrDefault(u => (!string.IsNullOrEmpty(userName) && u.userName == userName) || (!string.IsNullOrEmpty(userGUID) && u.userGUID == userGUID))
+        return users.FirstOrDefault(u => (!string.IsNullOrEmpty(userName) && u.userName == userName) || (!string.IsNullOrEmpty(userGUID) && u.userGuid == userGUID))
             ?? throw new KeyNotFoundException("No user [" + userName + "] [" + userGUID + "]");
     }
 }
