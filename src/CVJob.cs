@@ -14,6 +14,7 @@ namespace GALLANIX.WebServer.Handlers
     using CVGuiMsg;
     using TMMsgMsg;
     using JobManagerMsg;
+    using BackupLevel = JobManagerMsg.BackupLevel;
     using ApiMsg;
     using AppMgrCppSharp;
     using XmlManagedMsg;

@@ -2,21 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using GALLANIX.WebServer.Common.Entity;
-using GALLANIX.WebServer.Common.Exception;
-using GALLANIX.WebServer.Common.Logger;
-using GALLANIX.WebServer.Common.Util;
-using GALLANIX.WebServer.Common.ImWs.Nsp;
 
-using ApiMsg = global::APIMsgWrapper;
-using AppMsg = global::AppMsgManaged;
-using TMMsgMsg = global::TMMsgManaged;
-using CVModelsMsg = global::ModelsMsgWrapper;
-using CvEntitiesMsg = global::EntitiesMsgWrapper;
-using ReportMsg = global::ReportMsgManaged;
 using Severity = GALLANIX.WebServer.Services.Severity;
 using System.Net;
-using GALLANIX.WebServer.Common.Services;
+using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.Handlers.Plan
 {
@@ -242,11 +231,11 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
                     if (currentFsProp != null)
                     {
-                        if (currentFsProp.isbackupSystemStateSet) req.subClientProperties.fsSubClientProp.backupSystemState = plan.backupContent.backupSystemState;
+                        if (currentFsProp.isbackupSystemStateSet) req.subClientProperties.fsSubClientProp.backupSystemState = currentFsProp.backupSystemState;
 
-                        if (currentFsProp.isbackupSystemStateforFullBkpOnlySet) req.subClientProperties.fsSubClientProp.backupSystemStateforFullBkpOnly = plan.backupContent.backupSystemStateOnlyWithFullBackup;
+                        if (currentFsProp.isbackupSystemStateforFullBkpOnlySet) req.subClientProperties.fsSubClientProp.backupSystemStateforFullBkpOnly = currentFsProp.backupSystemStateforFullBkpOnly;
 
-                        if (currentFsProp.isuseVSSForSystemStateSet) req.subClientProperties.fsSubClientProp.useVSSForSystemState = plan.backupContent.useVSSForSystemState;
+                        if (currentFsProp.isuseVSSForSystemStateSet) req.subClientProperties.fsSubClientProp.useVSSForSystemState = currentFsProp.useVSSForSystemState;
                     }
 
                     // Values the caller set are written last, so they win over the values copied
@@ -488,7 +477,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
         /// both path and excludePath set counts only as included. A null subclient list gives two
         /// empty lists.
         /// </summary>
-        private static (List<string>, List<string>) GetV3ContentsFromV2Contents(AppMsg.SubClientPolicy v1content)
+        private static (List<string> includedList, List<string> excludedList) GetV3ContentsFromV2Contents(AppMsg.SubClientPolicy v1content)
         {
             List<string> includedPaths = new List<string>();
 

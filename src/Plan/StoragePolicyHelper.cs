@@ -12,7 +12,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
         /// Creates the storage policy sp describes, with its copies; its new id is written into
         /// sp.storagePolicy. A refusal is added to errors.
         /// </summary>
-        public bool CreateStoragePolicy(ApiMsg.PlanInfo plan, ApiMsg.StoragePolicyInfoResp sp, Entity.OperationFlag options, List<ApiMsg.PlanComponentError> errors, ApiMsg.PlanEntities planEntity, int userId, int localeId)
+        public bool CreateStoragePolicy(ApiMsg.PlanInfo plan, AppMsg.StoragePolicyInfoResp sp, Entity.OperationFlag options, List<ApiMsg.PlanComponentError> errors, ApiMsg.PlanEntities planEntity, int userId, int localeId)
         {
             int planId = plan.summary.plan.planId;
             string name = sp?.storagePolicy?.storagePolicyName;

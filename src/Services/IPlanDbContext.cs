@@ -13,7 +13,7 @@ namespace GALLANIX.WebServer.Services
         (int sourcePlanId, ApiMsg.PlanEntities entity, int planId, int flags, string value) AppPlanGetEntityValueInfo(int planId, ApiMsg.PlanEntities entity);
         List<CvEntitiesMsg.SubClientEntity> GetPlansSubclients(int planId, ApiMsg.PlanEntities entity, int userId, int localeId);
         ApiMsg.PlanRulesInfoResp GetPlanStorageRules(int planId, int userId, int localeId, bool withCopies = false);
-        ApiMsg.StoragePolicyInfoResp GetStoragePolicyDetails(int planId, int storagePolicyId);
+        AppMsg.StoragePolicyInfoResp GetStoragePolicyDetails(int planId, int storagePolicyId);
         (int ruleId, ApiMsg.GenericResp error) CreatePlanStorageRule(int planId, ApiMsg.CreateUpdatePlanRuleReq request, int userId, int localeId);
         ProcessingInfoBase CreateUpdatePlanEntityRule(int planId, ApiMsg.CreateUpdatePlanEntityRuleReq request, int userId, int localeId);
         ApiMsg.PlanEntityRulesInfoResp GetPlanEntityRules(int planId, int userId, int localeId);
@@ -21,5 +21,7 @@ namespace GALLANIX.WebServer.Services
         uint GetOEMId();
         int GetEdgeDriveAssociatedSubclientPolicy(int planId, int clientId, int userId, int localeId);
         string GetUniqueNameForEntity(int planId, string name, CvEntitiesMsg.EntityType entityType, int userId, int localeId);
+        ApiMsg.GetPlanSummaryResp AppPlanGetSummaryListV2(ApiMsg.PlanType planType, ApiMsg.PlanSubtype planSubtype, int userId, bool ownedOnly, bool withSummary, bool withParent, bool withDeleted, int startIndex, int count, int companyId, int localeId, List<int> planIds);
+        (int storagePoolId, string storagePoolName, bool isDeduplicated)? GetStoragePool(int storagePoolId, string storagePoolName);
     }
 }

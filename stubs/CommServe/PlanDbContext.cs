@@ -29,14 +29,22 @@ namespace GALLANIX.WebServer.CommServe
         public int subclientPolicyId { get; set; }
     }
 
+    public class StoragePoolRecord
+    {
+        public int storagePoolId { get; set; }
+        public string storagePoolName { get; set; }
+        public bool isDeduplicated { get; set; }
+    }
+
     public class PlanDatabaseRecord
     {
         public uint oemId { get; set; }
         public List<ApiMsg.PlanInfo> plans { get; set; } = new List<ApiMsg.PlanInfo>();
         public List<PlanEntityValueRecord> entityValues { get; set; } = new List<PlanEntityValueRecord>();
         public List<PlanSubclientRecord> subclients { get; set; } = new List<PlanSubclientRecord>();
-        public List<ApiMsg.StoragePolicyInfoResp> storagePolicies { get; set; } = new List<ApiMsg.StoragePolicyInfoResp>();
+        public List<AppMsg.StoragePolicyInfoResp> storagePolicies { get; set; } = new List<AppMsg.StoragePolicyInfoResp>();
         public List<EdgeDriveSubclientPolicyRecord> edgeDriveSubclientPolicies { get; set; } = new List<EdgeDriveSubclientPolicyRecord>();
+        public List<StoragePoolRecord> storagePools { get; set; } = new List<StoragePoolRecord>();
     }
 
     public class PlanDbContext : IPlanDbContext
@@ -69,7 +77,8 @@ namespace GALLANIX.WebServer.CommServe
             var plan = Copy(Plan(planId));
             if (plan != null)
             {
-                plan.storageRules = GetPlanStorageRules(planId, userId, localeId);
+                var storageRules = GetPlanStorageRules(planId, userId, localeId);
+                plan.storageRules = storageRules.isrulesSet ? storageRules : null;
                 plan.entityRules = GetPlanEntityRules(planId, userId, localeId);
             }
             return plan;
@@ -113,10 +122,15 @@ namespace GALLANIX.WebServer.CommServe
             {
                 rules.ForEach(r => r.storage = GetStoragePolicyDetails(planId, r.storage?.storagePolicy?.storagePolicyId ?? 0) ?? r.storage);
             }
-            return new ApiMsg.PlanRulesInfoResp { rules = rules };
+            var resp = new ApiMsg.PlanRulesInfoResp();
+            if (rules.Count > 0)
+            {
+                resp.rules = rules;
+            }
+            return resp;
         }
 
-        public ApiMsg.StoragePolicyInfoResp GetStoragePolicyDetails(int planId, int storagePolicyId)
+        public AppMsg.StoragePolicyInfoResp GetStoragePolicyDetails(int planId, int storagePolicyId)
         {
             return Copy(data.storagePolicies.FirstOrDefault(s => s.storagePolicy?.storagePolicyId == storagePolicyId));
         }
@@ -131,12 +145,12 @@ namespace GALLANIX.WebServer.CommServe
             {
                 return (0, new ApiMsg.GenericResp { errorCode = 2, errorMessage = "The rule has no storage policy." });
             }
-            if (GetPlanStorageRules(planId, userId, localeId).rules.Any(r => r.storage?.storagePolicy?.storagePolicyId == storagePolicyId))
+            if (GetPlanStorageRules(planId, userId, localeId).rules?.Any(r => r.storage?.storagePolicy?.storagePolicyId == storagePolicyId) == true)
             {
                 return (0, new ApiMsg.GenericResp { errorCode = 3, errorMessage = $"Storage policy {storagePolicyId} is already used by a rule of the plan." });
             }
             var rule = Copy(request.ruleInfo);
-            rule.rule = rule.rule ?? new ApiMsg.PlanRuleEntity();
+            rule.rule = rule.rule ?? new CvEntitiesMsg.PlanRuleEntity();
             rule.rule.ruleId = ++lastRuleId;
             if (!storageRules.ContainsKey(planId))
             {
@@ -169,7 +183,7 @@ namespace GALLANIX.WebServer.CommServe
                 rules[index] = rule;
                 return rule;
             }
-            rule.rule = rule.rule ?? new ApiMsg.PlanRuleEntity();
+            rule.rule = rule.rule ?? new CvEntitiesMsg.PlanRuleEntity();
             rule.rule.ruleId = ++lastRuleId;
             rules.Add(rule);
             return rule;
@@ -218,6 +232,38 @@ namespace GALLANIX.WebServer.CommServe
                 }
                 return unique;
             }
+        }
+
+        /// <summary>
+        /// The summaries of the plans asked for by id; without ids, those of the type and subtype
+        /// asked for (ANY: all). count (when positive) plans from startIndex on.
+        /// </summary>
+        public ApiMsg.GetPlanSummaryResp AppPlanGetSummaryListV2(ApiMsg.PlanType planType, ApiMsg.PlanSubtype planSubtype, int userId, bool ownedOnly, bool withSummary, bool withParent, bool withDeleted, int startIndex, int count, int companyId, int localeId, List<int> planIds)
+        {
+            var plans = planIds != null && planIds.Count > 0
+                ? data.plans.Where(p => planIds.Contains(p.summary?.plan?.planId ?? 0))
+                : data.plans.Where(p => (planType == ApiMsg.PlanType.ANY || p.summary?.type == planType) && (planSubtype == ApiMsg.PlanSubtype.ANY || p.summary?.subtype == planSubtype));
+            var summaries = plans.Select(p => Copy(p.summary)).Skip(startIndex);
+            if (count > 0)
+            {
+                summaries = summaries.Take(count);
+            }
+            var resp = new ApiMsg.GetPlanSummaryResp();
+            var list = summaries.ToList();
+            if (list.Count > 0)
+            {
+                resp.plans = list;
+            }
+            return resp;
+        }
+
+        /// <summary>The storage pool of that id (else of that name, in any case), or null.</summary>
+        public (int storagePoolId, string storagePoolName, bool isDeduplicated)? GetStoragePool(int storagePoolId, string storagePoolName)
+        {
+            var pool = storagePoolId > 0
+                ? data.storagePools.FirstOrDefault(p => p.storagePoolId == storagePoolId)
+                : string.IsNullOrEmpty(storagePoolName) ? null : data.storagePools.FirstOrDefault(p => string.Equals(p.storagePoolName, storagePoolName, System.StringComparison.OrdinalIgnoreCase));
+            return pool == null ? null : (pool.storagePoolId, pool.storagePoolName, pool.isDeduplicated);
         }
     }
 }

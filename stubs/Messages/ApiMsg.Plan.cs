@@ -47,23 +47,24 @@ namespace ApiMsg
         Subclient4Content = 65553, SUBCLIENT_CONTENT_LIN = 65553,
         Subclient5Content = 65554, SUBCLIENT_CONTENT_MAC = 65554,
         Subclient3ArcRules = 65555, SUBCLIENT_ARCRULES_WIN = 65555,
-        Subclient4ArcRules = 65556, SUBCLIENT_ARCRULES_LIN = 65556
+        Subclient4ArcRules = 65556, SUBCLIENT_ARCRULES_LIN = 65556,
+        Schedule = 131072
     }
 
     public enum PlanSubtype
     {
-        ANY = 0,
+        ANY = 0, _NONE = 0,
         CVPlanNULL = 1,
         CVPlanArchiver = 2,
         CVPlanDLO = 3,
         CVPlanDataClassification = 4,
-        CVPlanDatabase = 5,
+        CVPlanDatabase = 5, SQL_SERVER = 5,
         CVPlanDynamics365 = 6,
         CVPlanExchangeJournal = 7,
         CVPlanExchangeUser = 8,
         CVPlanFSIBMiVTL = 9,
         CVPlanServer = 10,
-        CVPlanLaptop = 11,
+        CVPlanLaptop = 11, LAPTOP = 11,
         CVPlanOffice365 = 12,
         CVPlanServer2 = 13,
         CVPlanSnap = 14,
@@ -79,12 +80,17 @@ namespace ApiMsg
 
     public enum PlanClass
     {
-        BACKUP_PLAN = 1
+        BACKUP_PLAN = 1,
+        VIRTUAL = 2
     }
 
     public enum PlanType
     {
-        ANY = 0
+        ANY = 0,
+        SERVER = 1,
+        DATA_PROTECTION = 2,
+        REPLICATION = 3,
+        SYNTHETIC_FULL = 4
     }
 
     /// <summary>
@@ -106,6 +112,7 @@ namespace ApiMsg
     public class PlanSummary : ProcessingInfoBase
     {
         private PlanSubtype _subtype;
+        private PlanAddons _addons;
 
         public PlanEntity plan { get; set; }
         public PlanEntity parent { get; set; }
@@ -114,6 +121,11 @@ namespace ApiMsg
         public uint restrictions { get; set; }
         public int rpoInMinutes { get; set; }
         public int slaInterval { get; set; }
+        public PlanType type { get; set; }
+        public string description { get; set; }
+        public UserEntity planOwner { get; set; }
+        public PlanAddons addons { get => _addons; set { _addons = value; isaddonsSet = true; } }
+        public bool isaddonsSet { get; private set; }
     }
 
     public class InheritanceRules : ProcessingInfoBase
@@ -259,11 +271,13 @@ namespace ApiMsg
     public class PlanDBInfo : ProcessingInfoBase
     {
         public int rpoInMinutes { get; set; }
+        public TMMsgMsg.TaskInfo scheduleLog { get; set; }
     }
 
     public class UpdatePlanDBInfo : ProcessingInfoBase
     {
         public int rpoInMinutes { get; set; }
+        public int slaInMinutes { get; set; }
     }
 
     public class EdiscoveryInfo : ProcessingInfoBase
@@ -319,29 +333,22 @@ namespace ApiMsg
         public UserGroupEntity localUserGroup { get; set; }
     }
 
-    public class StoragePolicyInfoResp : ProcessingInfoBase
-    {
-        public StoragePolicyEntity storagePolicy { get; set; }
-        public List<AppMsg.StoragePolicyCopyInfo> copy { get; set; }
-    }
-
-    public class PlanRuleEntity : ProcessingInfoBase
-    {
-        public int ruleId { get; set; }
-        public string ruleName { get; set; }
-    }
-
     public class PlanRuleInfo : ProcessingInfoBase
     {
         public PlanRuleEntity rule { get; set; }
-        public StoragePolicyInfoResp storage { get; set; }
+        public AppMsg.StoragePolicyInfoResp storage { get; set; }
         public int retentionDays { get; set; }
+        public int rank { get; set; }
+        public RegionList regions { get; set; }
     }
 
     public class PlanRulesInfoResp : ProcessingInfoBase
     {
+        private List<PlanRuleInfo> _rules;
+
         public GenericResp error { get; set; }
-        public List<PlanRuleInfo> rules { get; set; }
+        public List<PlanRuleInfo> rules { get => _rules; set { _rules = value; isrulesSet = true; } }
+        public bool isrulesSet { get; private set; }
     }
 
     public class CreateUpdatePlanRuleReq : ProcessingInfoBase
@@ -441,10 +448,19 @@ namespace ApiMsg
 
     public class PlanInfo : ProcessingInfoBase
     {
-        public PlanSummary summary { get; set; }
+        private PlanSummary _summary;
+        private PlanSnapInfo _snapInfo;
+
+        public PlanSummary summary { get => _summary; set { _summary = value; issummarySet = true; } }
+        public bool issummarySet { get; private set; }
+        public TMMsgMsg.TaskInfo schedule { get; set; }
+        public OperationWindow operationWindow { get; set; }
+        public OperationWindow fullOperationWindow { get; set; }
+        public PlanSnapInfo snapInfo { get => _snapInfo; set { _snapInfo = value; issnapInfoSet = true; } }
+        public bool issnapInfoSet { get; private set; }
         public InheritanceRules inheritance { get; set; }
         public PlanLaptopInfo laptop { get; set; }
-        public StoragePolicyInfoResp storage { get; set; }
+        public AppMsg.StoragePolicyInfoResp storage { get; set; }
         public EntityProperties definesStorage { get; set; }
         public PlanRulesInfoResp storageRules { get; set; }
         public PlanEntityRulesInfoResp entityRules { get; set; }
@@ -462,7 +478,7 @@ namespace ApiMsg
         public UpdatePlanInheritanceRules inheritance { get; set; }
         public PlanDefinition definition { get; set; }
         public UpdatePlanLaptopInfo laptop { get; set; }
-        public StoragePolicyInfoResp storage { get; set; }
+        public AppMsg.StoragePolicyInfoResp storage { get; set; }
         public EntityProperties definesStorage { get; set; }
         public PlanRulesInfoResp storageRules { get; set; }
         public PlanEntityRulesInfoResp entityRules { get; set; }
@@ -473,6 +489,8 @@ namespace ApiMsg
         public List<PlanConfigurationPolicy> configurationPolicies { get; set; }
         public List<PlanCreatedEntity> createdEntities { get; set; }
         public UpdatePlanSnapInfo snapInfo { get; set; }
+        public OperationWindow operationWindow { get; set; }
+        public OperationWindow fullOperationWindow { get; set; }
     }
 
     public class UpdatePlanResp : ProcessingInfoBase

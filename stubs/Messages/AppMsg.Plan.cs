@@ -9,7 +9,7 @@ namespace AppMsg
     public enum ListOperationType
     {
         LIST_ADD = 1, ADD = 1,
-        RESET = 2, Replace = 2,
+        RESET = 2, Replace = 2, OVERWRITE = 2,
         delList = 3, DELETE = 3,
         CLEAR = 4
     }
@@ -21,14 +21,20 @@ namespace AppMsg
 
     public enum FlagEnum
     {
-        No = 0,
-        Yes = 1
+        No = 0, NO = 0,
+        Yes = 1, YES = 1, YES_VAL = 1,
+        UNSET = 2
     }
 
-    public class SubClientContent : ProcessingInfoBase
+    public class SubClientContents : ProcessingInfoBase
     {
-        public string path { get; set; }
-        public string excludePath { get; set; }
+        private string _path;
+        private string _excludePath;
+
+        public string path { get => _path; set { _path = value; ispathSet = true; } }
+        public bool ispathSet { get; private set; }
+        public string excludePath { get => _excludePath; set { _excludePath = value; isexcludePathSet = true; } }
+        public bool isexcludePathSet { get; private set; }
         public string includePath { get; set; }
     }
 
@@ -61,6 +67,9 @@ namespace AppMsg
         private int _retainPerWeekPeriod;
         private int _retainPerMonthPeriod;
         private DiskCleanupRules _diskCleanupRules;
+        private bool _backupSystemState;
+        private bool _useVSSForSystemState;
+        private bool _backupSystemStateforFullBkpOnly;
 
         public bool archiverRetention { get => _archiverRetention; set { _archiverRetention = value; isarchiverRetentionSet = true; } }
         public bool isarchiverRetentionSet { get; set; }
@@ -89,12 +98,18 @@ namespace AppMsg
         public DiskCleanupRules diskCleanupRules { get => _diskCleanupRules; set { _diskCleanupRules = value; isdiskCleanupRulesSet = true; } }
         public bool isdiskCleanupRulesSet { get; set; }
         public EdgeSubclientPolicyProp edgeSubclientPolicyProp { get; set; }
+        public bool backupSystemState { get => _backupSystemState; set { _backupSystemState = value; isbackupSystemStateSet = true; } }
+        public bool isbackupSystemStateSet { get; private set; }
+        public bool useVSSForSystemState { get => _useVSSForSystemState; set { _useVSSForSystemState = value; isuseVSSForSystemStateSet = true; } }
+        public bool isuseVSSForSystemStateSet { get; private set; }
+        public bool backupSystemStateforFullBkpOnly { get => _backupSystemStateforFullBkpOnly; set { _backupSystemStateforFullBkpOnly = value; isbackupSystemStateforFullBkpOnlySet = true; } }
+        public bool isbackupSystemStateforFullBkpOnlySet { get; private set; }
     }
 
     public class SubClientInfo : ProcessingInfoBase
     {
         public SubClientEntity subClientEntity { get; set; }
-        public List<SubClientContent> content { get; set; }
+        public List<SubClientContents> content { get; set; }
         public ListOperationType fsContentOperationType { get; set; }
         public ListOperationType fsExcludeFilterOperationType { get; set; }
         public ListOperationType fsIncludeFilterOperationType { get; set; }
@@ -143,14 +158,56 @@ namespace AppMsg
 
     public class RetentionRules : ProcessingInfoBase
     {
-        public int retainBackupDataForDays { get; set; }
+        private ExtendedRetentionRule _extendedRetentionRuleOne;
+        private ExtendedRetentionRule _extendedRetentionRuleTwo;
+        private ExtendedRetentionRule _extendedRetentionRuleThree;
+
+        public long retainBackupDataForDays { get; set; }
+        public int retainBackupDataForCycles { get; set; }
+        public long retainArchiverDataForDays { get; set; }
+        public int jobs { get; set; }
+        public RetentionFlags retentionFlags { get; set; }
+        public ExtendedRetentionRule extendedRetentionRuleOne { get => _extendedRetentionRuleOne; set { _extendedRetentionRuleOne = value; isextendedRetentionRuleOneSet = true; } }
+        public bool isextendedRetentionRuleOneSet { get; private set; }
+        public ExtendedRetentionRule extendedRetentionRuleTwo { get => _extendedRetentionRuleTwo; set { _extendedRetentionRuleTwo = value; isextendedRetentionRuleTwoSet = true; } }
+        public bool isextendedRetentionRuleTwoSet { get; private set; }
+        public ExtendedRetentionRule extendedRetentionRuleThree { get => _extendedRetentionRuleThree; set { _extendedRetentionRuleThree = value; isextendedRetentionRuleThreeSet = true; } }
+        public bool isextendedRetentionRuleThreeSet { get; private set; }
     }
 
     public class StoragePolicyCopyInfo : ProcessingInfoBase
     {
+        private StoragePolicyCopyEntity _sourceCopy;
+        private CVDate _startTime;
+        private FlagEnum _isSnapCopy;
+        private FlagEnum _isMirrorCopy;
+
         public string copyName { get; set; }
         public FlagEnum isDefault { get; set; }
         public RetentionRules retentionRules { get; set; }
+        public StoragePolicyCopyEntity StoragePolicyCopy { get; set; }
+        public StoragePolicyEntity useGlobalPolicy { get; set; }
+        public StoragePolicyCopyEntity sourceCopy { get => _sourceCopy; set { _sourceCopy = value; issourceCopySet = true; } }
+        public bool issourceCopySet { get; private set; }
+        public CVDate startTime { get => _startTime; set { _startTime = value; isstartTimeSet = true; } }
+        public bool isstartTimeSet { get; private set; }
+        public FlagEnum isSnapCopy { get => _isSnapCopy; set { _isSnapCopy = value; isisSnapCopySet = true; } }
+        public bool isisSnapCopySet { get; private set; }
+        public FlagEnum isMirrorCopy { get => _isMirrorCopy; set { _isMirrorCopy = value; isisMirrorCopySet = true; } }
+        public bool isisMirrorCopySet { get; private set; }
+        public CopyType copyType { get; set; }
+        public SelectiveCopyRules selectiveCopyRules { get; set; }
+        public DedupeFlags dedupeFlags { get; set; }
+        public StoragePolicyCopyExtendedFlags extendedFlags { get; set; }
+        public List<CopyAppRegionMap> regionMap { get; set; }
+        public List<MMSMArrayReplicaPair> replPairList { get; set; }
+    }
+
+    public class StoragePolicyInfoResp : ProcessingInfoBase
+    {
+        public bool enableBackupCopy { get; set; }
+        public StoragePolicyEntity storagePolicy { get; set; }
+        public List<StoragePolicyCopyInfo> copy { get; set; }
     }
 
     public class CreateStoragePolicyReq : ProcessingInfoBase

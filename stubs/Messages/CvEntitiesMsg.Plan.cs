@@ -51,14 +51,20 @@ namespace CvEntitiesMsg
 
     public class StoragePolicyEntity : ProcessingInfoBase
     {
-        public int storagePolicyId { get; set; }
-        public string storagePolicyName { get; set; }
+        private int _storagePolicyId;
+        private string _storagePolicyName;
+
+        public int storagePolicyId { get => _storagePolicyId; set { _storagePolicyId = value; isstoragePolicyIdSet = true; } }
+        public bool isstoragePolicyIdSet { get; private set; }
+        public string storagePolicyName { get => _storagePolicyName; set { _storagePolicyName = value; isstoragePolicyNameSet = true; } }
+        public bool isstoragePolicyNameSet { get; private set; }
     }
 
     public class RegionEntity : ProcessingInfoBase
     {
         public int regionId { get; set; }
         public string regionName { get; set; }
+        public string displayName { get; set; }
     }
 
     public class TagEntity : ProcessingInfoBase

@@ -9,6 +9,8 @@ namespace TMMsgMsg
         public int taskId { get; set; }
         public string taskName { get; set; }
         public int subtaskCount { get; set; }
+        public CvEntitiesMsg.TaskEntity task { get; set; }
+        public List<SubTaskInfo> subTasks { get; set; }
     }
 
     public class GetTaskDetailByJobReq : ProcessingInfoBase

@@ -50,7 +50,7 @@ namespace Backend.Tests
                         {
                             new ApiMsg.PlanRuleInfo
                             {
-                                storage = new ApiMsg.StoragePolicyInfoResp
+                                storage = new AppMsg.StoragePolicyInfoResp
                                 {
                                     storagePolicy = new CvEntitiesMsg.StoragePolicyEntity { storagePolicyName = "disk" },
                                     copy = new List<AppMsg.StoragePolicyCopyInfo> { new AppMsg.StoragePolicyCopyInfo { isDefault = AppMsg.FlagEnum.Yes, retentionRules = new AppMsg.RetentionRules { retainBackupDataForDays = 45 } } }
@@ -135,7 +135,7 @@ namespace Backend.Tests
                         new AppMsg.SubClientPolicy
                         {
                             idatype = idatype,
-                            subClientPolicy = new AppMsg.BackupSetInfo { subClientList = new List<AppMsg.SubClientInfo> { new AppMsg.SubClientInfo { content = new List<AppMsg.SubClientContent> { new AppMsg.SubClientContent { path = "/data" } }, fsSubClientProp = properties } } }
+                            subClientPolicy = new AppMsg.BackupSetInfo { subClientList = new List<AppMsg.SubClientInfo> { new AppMsg.SubClientInfo { content = new List<AppMsg.SubClientContents> { new AppMsg.SubClientContents { path = "/data" } }, fsSubClientProp = properties } } }
                         }
                     }
                 }
@@ -271,7 +271,7 @@ namespace Backend.Tests
             var update = Update(503);
             update.storageRules = new ApiMsg.PlanRulesInfoResp
             {
-                rules = new List<ApiMsg.PlanRuleInfo> { new ApiMsg.PlanRuleInfo { storage = new ApiMsg.StoragePolicyInfoResp { storagePolicy = new CvEntitiesMsg.StoragePolicyEntity { storagePolicyName = "disk2" } } } }
+                rules = new List<ApiMsg.PlanRuleInfo> { new ApiMsg.PlanRuleInfo { storage = new AppMsg.StoragePolicyInfoResp { storagePolicy = new CvEntitiesMsg.StoragePolicyEntity { storagePolicyName = "disk2" } } } }
             };
             var deleted = Sent<AppMsg.DeleteStoragePolicyReq>(() => Run(update)).Single();
 

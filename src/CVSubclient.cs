@@ -1,0 +1,17 @@
+namespace GALLANIX.WebServer.Handlers
+{
+    /// <summary>
+    /// Subclients of the CommServe.
+    /// </summary>
+    public partial class CVSubclient : CVWebHandlerBase
+    {
+        /// <summary>
+        /// Has the CommServe change a subclient's properties (its content and filters) as the user
+        /// given.
+        /// </summary>
+        public AppMsg.UpdateSubClientPropertiesResponse SetSubclientProperties(AppMsg.UpdateSubClientPropertiesRequest req, int userId, int localeId)
+        {
+            return ProcessMessage<AppMsg.UpdateSubClientPropertiesResponse>(req, false, userId, localeId, nameof(SetSubclientProperties));
+        }
+    }
+}

@@ -1,0 +1,122 @@
+// Stand-in for the product's message library TMMsgMsg (outside code): the schedule task
+// messages the server plan handler reads and modifies.
+using System.Collections.Generic;
+
+namespace TMMsgMsg
+{
+    // How often a schedule pattern runs; 4096 is the continuous (interval) kind.
+    public enum FreqType
+    {
+        FREQ_ONETIME = 1,
+        FREQ_DAILY = 4,
+        FREQ_WEEKLY = 8,
+        FREQ_MONTHLY = 16,
+        FREQ_MONTHLY_RELATIVE = 32,
+        FREQ_YEARLY = 64,
+        FREQ_YEARLY_RELATIVE = 128,
+        FREQ_AUTOMATIC = 1024,
+        FREQ_CONTINUOUS = 4096
+    }
+
+    // Backup levels; the names used for the same level share a value.
+    public enum BackupLevel
+    {
+        FULL = 1, FULL_BACKUP = 1,
+        INCREMENTAL = 2, INCREMENTAL_BACKUP = 2,
+        DIFFERENTIAL = 4,
+        SYNTHETIC_FULL = 8
+    }
+
+    public enum TaskOperationType
+    {
+        BACKUP_OPERATION_TYPE = 2,
+        SNAPSHOT_OPERATION_TYPE = 4
+    }
+
+    public enum RelativeWeek
+    {
+        FIRST = 1,
+        SECOND = 2,
+        THIRD = 3,
+        FOURTH = 4,
+        LAST = 5
+    }
+
+    public enum RelativeDay
+    {
+        SUNDAY = 1,
+        MONDAY = 2,
+        TUESDAY = 3,
+        WEDNESDAY = 4,
+        THURSDAY = 5,
+        FRIDAY = 6,
+        SATURDAY = 7
+    }
+
+    public class DaysToRun : ProcessingInfoBase
+    {
+        public bool Sunday { get; set; }
+        public bool Monday { get; set; }
+        public bool Tuesday { get; set; }
+        public bool Wednesday { get; set; }
+        public bool Thursday { get; set; }
+        public bool Friday { get; set; }
+        public bool Saturday { get; set; }
+        public RelativeWeek week { get; set; }
+        public RelativeDay day { get; set; }
+    }
+
+    public class Pattern : ProcessingInfoBase
+    {
+        public int patternId { get; set; }
+        public FreqType freq_type { get; set; }
+        public int freq_interval { get; set; }
+        public int freq_recurrence_factor { get; set; }
+        public int freq_relative_interval { get; set; }
+        public int active_start_time { get; set; }
+        public DaysToRun daysToRun { get; set; }
+    }
+
+    public class SubTask : ProcessingInfoBase
+    {
+        private int _subTaskId;
+
+        public int subTaskId { get => _subTaskId; set { _subTaskId = value; issubTaskIdSet = true; } }
+        public bool issubTaskIdSet { get; private set; }
+        public TaskOperationType operationType { get; set; }
+    }
+
+    public class BackupOpts : ProcessingInfoBase
+    {
+        public BackupLevel backupLevel { get; set; }
+    }
+
+    public class AutomaticSchedulePattern : ProcessingInfoBase
+    {
+        public int sweepStartTime { get; set; }
+        public bool useStorageSpaceFromMA { get; set; }
+    }
+
+    public class CommonOpts : ProcessingInfoBase
+    {
+        public AutomaticSchedulePattern automaticSchedulePattern { get; set; }
+    }
+
+    public class TaskOptions : ProcessingInfoBase
+    {
+        public BackupOpts backupOpts { get; set; }
+        public CommonOpts commonOpts { get; set; }
+    }
+
+    public class SubTaskInfo : ProcessingInfoBase
+    {
+        public SubTask subTask { get; set; }
+        public Pattern pattern { get; set; }
+        public TaskOptions options { get; set; }
+    }
+
+    public class ModifyTaskReq : ProcessingInfoBase
+    {
+        public TaskInfo taskInfo { get; set; }
+    }
+}
