@@ -145,7 +145,12 @@ namespace GALLANIX.WebServer.Handlers.Plan
         {
             int planId = plan.summary.plan.planId;
             update.summary = update.summary ?? new ApiMsg.PlanSummary();
+            string newName = update.summary.plan?.planName;
             update.summary.plan = plan.summary.plan;
+            if (!string.IsNullOrEmpty(newName))
+            {
+                update.summary.plan.planName = newName;
+            }
             if (!update.summary.issubtypeSet)
             {
                 update.summary.subtype = plan.summary.subtype;

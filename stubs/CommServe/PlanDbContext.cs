@@ -3,7 +3,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using GALLANIX.WebServer.Services;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace GALLANIX.WebServer.CommServe
 {
@@ -55,7 +57,28 @@ namespace GALLANIX.WebServer.CommServe
         private readonly HashSet<string> names = new HashSet<string>();
         private int lastRuleId = 1000;
 
-        private static T Copy<T>(T value) => value == null ? default : JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
+        /// <summary>
+        /// Copies only the fields a message holds: an empty field, or one whose is...Set flag is
+        /// false, stays unset in the copy.
+        /// </summary>
+        private sealed class SetFieldsOnly : DefaultContractResolver
+        {
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                var isSet = property.DeclaringType.GetProperty("is" + property.PropertyName + "Set");
+                if (isSet != null && isSet.PropertyType == typeof(bool))
+                {
+                    property.ShouldSerialize = message => (bool)isSet.GetValue(message);
+                }
+                return property;
+            }
+        }
+
+        private static readonly JsonSerializerSettings CopySettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, ContractResolver = new SetFieldsOnly() };
+
+        /// <summary>A copy of a record; a field the record leaves unset stays unset in the copy.</summary>
+        private static T Copy<T>(T value) => value == null ? default : JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value, CopySettings));
 
         private ApiMsg.PlanInfo Plan(int planId) => data.plans.FirstOrDefault(p => p.summary?.plan?.planId == planId);
 
