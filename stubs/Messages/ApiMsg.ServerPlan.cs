@@ -14,7 +14,7 @@ namespace ApiMsg
         public bool database { get; set; }
     }
 
-    // A window of days and times, in seconds from midnight.
+    /// <summary>A window of days and times, in seconds from midnight.</summary>
     public class PlanSnapInfo : ProcessingInfoBase
     {
         private int _backupCopyRPO;

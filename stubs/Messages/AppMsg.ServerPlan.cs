@@ -13,7 +13,7 @@ namespace AppMsg
         SNAP = 4
     }
 
-    // Which full backups a selective copy (or an extended retention rule) takes.
+    /// <summary>Which full backups a selective copy (or an extended retention rule) takes.</summary>
     public enum SelectiveRule
     {
         ALL_FULLS = 0,

@@ -143,7 +143,7 @@ namespace CVModelsMsg
         public bool isfullBackupWindowSet { get; private set; }
     }
 
-    // Whether a derived plan may (OPTIONAL), must (MUST) or may not (NOT_ALLOWED) set a part itself.
+    /// <summary>Whether a derived plan may (OPTIONAL), must (MUST) or may not (NOT_ALLOWED) set a part itself.</summary>
     public class PlanContent : ProcessingInfoBase
     {
         private List<string> _windowsIncludedPaths;
@@ -229,7 +229,7 @@ namespace CVModelsMsg
         Snap = 1
     }
 
-    // The kinds of snap copy; the names a request gives and those an answer gives share values.
+    /// <summary>The kinds of snap copy; the names a request gives and those an answer gives share values.</summary>
     public enum PlanCopyTypeName
     {
         SnapCopy = 0, CLOUDCOPY = 0,
@@ -239,7 +239,7 @@ namespace CVModelsMsg
         SnapVaultSnapRepliCopy = 4, OTHERS = 4
     }
 
-    // Region maps (Aws, ARRAY) and array replica pairs (Vsa, MMSM).
+    /// <summary>Region maps (Aws, ARRAY) and array replica pairs (Vsa, MMSM).</summary>
     public enum SnapshotCopyMappingVendors
     {
         Aws = 1, ARRAY = 1,

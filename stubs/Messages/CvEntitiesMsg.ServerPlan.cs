@@ -10,7 +10,7 @@ namespace CvEntitiesMsg
         public string ruleName { get; set; }
     }
 
-    // A point in time, in seconds since 1970 (-1: none).
+    /// <summary>A point in time, in seconds since 1970 (-1: none).</summary>
     public class StoragePolicyCopyEntity : ProcessingInfoBase
     {
         private int _copyId;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace TMMsgMsg
 {
-    // How often a schedule pattern runs; 4096 is the continuous (interval) kind.
+    /// <summary>How often a schedule pattern runs; 4096 is the continuous (interval) kind.</summary>
     public enum FreqType
     {
         FREQ_ONETIME = 1,
@@ -18,7 +18,7 @@ namespace TMMsgMsg
         FREQ_CONTINUOUS = 4096
     }
 
-    // Backup levels; the names used for the same level share a value.
+    /// <summary>Backup levels; the names used for the same level share a value.</summary>
     public enum BackupLevel
     {
         FULL = 1, FULL_BACKUP = 1,

@@ -128,13 +128,13 @@ namespace Backend.Tests
         }
 
         [Theory]
-        [InlineData(522, false, null)]
-        [InlineData(525, false, new[] { 1, 4 })]
-        public async Task GetServerPlanDetailsWithoutAFullScheduleAddsNoFullBackup(int planId, bool addFullBackup, int[] weeklyDays)
+        [InlineData(522, null)]
+        [InlineData(525, new[] { 1, 4 })]
+        public async Task GetServerPlanDetailsWithoutAFullScheduleAddsNoFullBackup(int planId, int[] weeklyDays)
         {
             var (plan, _) = await RunOk("GetServerPlanDetails", new { planId });
 
-            Assert.Equal(addFullBackup, (bool)plan["rpo"]["addFullBackup"]);
+            Assert.False((bool)plan["rpo"]["addFullBackup"]);
             Assert.Equal(JTokenType.Null, plan["rpo"]["fullBackupFrequency"].Type);
             if (weeklyDays != null)
             {
