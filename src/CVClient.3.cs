@@ -1,4 +1,5 @@
 using CvEntitiesMsg;
+using CV = GALLANIX;
 using MongoDB.Driver;
 using System;
 using System.Collections.Concurrent;

@@ -9,28 +9,18 @@ using System.Xml.Linq;
 using ApiMsg;
 using TMMsgMsg;
 using QAPICsWrapper;
-using UtilMailService;
-using CVUtilRestAPI;
 using System.Net.Http.Headers;
 using XmlManagedMsg;
 using System.Net.Http;
 using System.Diagnostics;
-using CVMultithreadedLIB;
-using CvCustomObjectsMsg;
-using PseudoClient_Entities;
 using Newtonsoft.Json;
 using MongoDB.Bson;
-using CvEntities;
-using InstanceFields;
-using CVInstallManagerMsg;
 using Newtonsoft.Json.Serialization;
 using MongoDB.Bson.Serialization;
 using System.Reflection;
 using System.Resources;
-using CvDbUpgradeMgr;
 using GALLANIX.MQ.Base;
 using GALLANIX.WebServer.Services;
-using DM2WebDBCore;
 
 namespace GALLANIX.WebServer.Handlers
 {

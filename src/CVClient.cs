@@ -13,6 +13,7 @@ using CVGuiMsg;
 using GALLANIX.Util.CommcellEntityCache;
 using GALLANIX.WebServer.Services;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 
 namespace GALLANIX.WebServer.Handlers
 {
@@ -662,6 +663,7 @@ namespace GALLANIX.WebServer.Handlers
 
                                     // Insert readable text
                                     requestObjXML = requestObjXML.Insert(posn, password);
+                                    requestObj = XmlManagedMsg.XMLDecoder.ReadXml(requestObjXML, new CreatePseudoClientRequest()) as CreatePseudoClientRequest;
                                     Logger.Write(Severity.Debug, "Credentials were modified due to impersonation request.");
                                 }
                                 else

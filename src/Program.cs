@@ -30,6 +30,10 @@ builder.Services.AddSingleton<IBackendProcessorService, BackendProcessorService>
 builder.Services.AddSingleton<ICVCloudConnectorDbContext, CloudConnectorDbContext>();
 builder.Services.AddSingleton<ILaptopClientDbContext, LaptopClientDbContext>();
 builder.Services.AddSingleton<ICVClientDbContext, LaptopClientDbContext>();
+builder.Services.AddSingleton<ICVAuthDbContext, AuthDbContext>();
+builder.Services.AddSingleton<IVirtualizationDbContext, VirtualizationDbContext>();
+builder.Services.AddSingleton<ICVMongoDBContext, MongoDBContext>();
+builder.Services.AddSingleton<IIntelliSnapDbContext, IntelliSnapDbContext>();
 builder.Services.AddSingleton<IPlanDbContext, PlanDbContext>();
 builder.Services.AddSingleton<ICVMCCDbContext, MCCDbContext>();
 

@@ -10,5 +10,8 @@ namespace GALLANIX.WebServer.Services
         AppMsg.GetAgentsListRes GetAgentsList(AppMsg.GetAgentsListReq req);
         CVGuiMsg.SLA_Entity RptGetSLAByVSAWrapper(int userId, int appId, int clientId);
         CVGuiMsg.SLA_Entity RptGetSLAByDBAgentWrapper(int userId, int appId);
+        AppMsg.LapTopClientLstResp GetFLAClientList(AppMsg.LapTopClientListReq req);
+        AppMsg.AppGetADClientsResp AppGetADClients(int userId, int appTypeId);
+        AppMsg.GetAzureADMemberServersResponse AppGetAzureADMemberServers(int userId);
     }
 }

@@ -6,5 +6,6 @@ namespace GALLANIX.WebServer.Services
     public interface ICommServeRESTApiDBContext
     {
         AppMsg.EntityDetails GetNameIdEntity(int entityType, int userId, string whereClause);
+        void cvEntitySearchInsertSearchEntity(int userId, int entityType, int entityId);
     }
 }

@@ -8,7 +8,7 @@ using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.CommServe
 {
-    public class CVIDAEntityDbContext : ICVIDAEntityDbContext
+    public partial class CVIDAEntityDbContext : ICVIDAEntityDbContext
     {
         private readonly ConcurrentDictionary<int, ApiMsg.EdgeWebEditFileInfo> pendingEdits = new ConcurrentDictionary<int, ApiMsg.EdgeWebEditFileInfo>();
 

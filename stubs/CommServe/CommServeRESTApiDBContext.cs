@@ -5,7 +5,7 @@ using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.CommServe
 {
-    public class CommServeRESTApiDBContext : ICommServeRESTApiDBContext
+    public partial class CommServeRESTApiDBContext : ICommServeRESTApiDBContext
     {
         public AppMsg.EntityDetails GetNameIdEntity(int entityType, int userId, string whereClause)
         {

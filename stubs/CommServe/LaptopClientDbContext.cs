@@ -7,7 +7,7 @@ using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.CommServe
 {
-    public class LaptopClientDbContext : ILaptopClientDbContext, ICVClientDbContext
+    public partial class LaptopClientDbContext : ILaptopClientDbContext, ICVClientDbContext
     {
         /// <summary>The laptop table.</summary>
         public static List<AppMsg.LapTopClientInfo> Laptops { get; } = CommServ.Instance.Data<List<AppMsg.LapTopClientInfo>>("laptops") ?? new List<AppMsg.LapTopClientInfo>();

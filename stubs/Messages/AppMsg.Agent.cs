@@ -14,6 +14,10 @@ namespace AppMsg
     {
         public ListPropertyLevels propertyLevel { get; set; }
         public bool getArchiverClients { get; set; }
+        public List<GenericEntity> ChildrenEntity { get; set; }
+        public InfrastructureMachineFilter infrastructureMachineFilter { get; set; }
+        public InstallOperationType installTypeFilter { get; set; }
+        public EpicClientFilter epicClientFilter { get; set; }
     }
 
     public class AgentProperties : ProcessingInfoBase

@@ -65,6 +65,7 @@ namespace AppMsg
     public class ClientProperties : ProcessingInfoBase
     {
         public ClientEntity client { get; set; }
+        public ClientProps clientProps { get; set; }
     }
 
     public class GetClientPropertiesResponse : ProcessingInfoBase

@@ -8,6 +8,8 @@ namespace AppMsg
     public class LapTopClientFilter : ProcessingInfoBase
     {
         public bool refreshCloudBackupInfo { get; set; }
+        public bool getMailBoxClients { get; set; }
+        public bool getAllProperties { get; set; }
     }
 
     public class LapTopClientListReq : ProcessingInfoBase
@@ -15,6 +17,7 @@ namespace AppMsg
         public UserEntity user { get; set; }
         public ClientEntity client { get; set; }
         public LapTopClientFilter filter { get; set; }
+        public string mailBoxGuid { get; set; }
     }
 
     /// <summary>A laptop: its owners (users or user groups), who activated it, its cloud backup.</summary>

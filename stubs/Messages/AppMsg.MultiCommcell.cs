@@ -11,6 +11,7 @@ namespace AppMsg
         public string errorString { get; set; }
         public int warningCode { get; set; }
         public string warningMessage { get; set; }
+        public GenericEntity entity { get; set; }
     }
 
     public class GenericResponse : ProcessingInfoBase

@@ -10,7 +10,7 @@ namespace AppMsg
     {
         LIST_ADD = 1, ADD = 1,
         RESET = 2, Replace = 2,
-        delList = 3, DELETE = 3,
+        delList = 3, DELETE = 3, LOPT_REMOVE = 3,
         CLEAR = 4
     }
 
@@ -48,6 +48,7 @@ namespace AppMsg
     /// <summary>A file system subclient's properties: its retention and archive rules.</summary>
     public class FSSubclientProp : ProcessingInfoBase
     {
+        public BackupConfiguration backupConfiguration { get; set; }
         private bool _archiverRetention;
         private int _archiverRetentionMode;
         private int _extendRetentionForNDays;
@@ -178,12 +179,27 @@ namespace AppMsg
 
     public enum ClientType
     {
-        CLIENT_TYPE_EDGE_DRIVE_OS_CLIENT = 19
+        CLIENT_TYPE_EDGE_DRIVE_OS_CLIENT = 19,
+        VIRTUAL_SERVER_CLIENT = 12,
+        SQL_REPLICATION = 14,
+        SHAREPOINT_CLIENT = 15,
+        CLOUD_APPS_CLIENT = 15 + 2,
+        eCVPseudoAWS = 40,
+        eCVPseudoAzure = 41
     }
 
     public class PseudoClientsInfo : ProcessingInfoBase
     {
+        private IdaInfo idaInfoValue;
         public ApiMsg.EdgeDrivePseudoClientProperties edgeDrivePseudoClientProperties { get; set; }
+        public ClientType clientType { get; set; }
+        public ClientAppType clientAppType { get; set; }
+        public VirtualServerClientProperties virtualServerClientProperties { get; set; }
+        public List<ClientCustomAttribute> customAttributes { get; set; }
+        public NonNDMPClientProperties nonNDMPClientProperties { get; set; }
+        public IdaInfo idaInfo { get => idaInfoValue; set { idaInfoValue = value; isidaInfoSet = true; } }
+        public bool isidaInfoSet { get; private set; }
+        public SubClientInfo subclientInfo { get; set; }
     }
 
     public class CreatePseudoClientRequest : ProcessingInfoBase
@@ -194,16 +210,9 @@ namespace AppMsg
         public string description { get; set; }
     }
 
-    public class PseudoClientResponse : ProcessingInfoBase
-    {
-        public int errorCode { get; set; }
-        public string errorString { get; set; }
-        public ClientEntity entity { get; set; }
-    }
-
     public class CreatePseudoClientResponse : ProcessingInfoBase
     {
-        public PseudoClientResponse response { get; set; }
+        public GenericEntityResponse response { get; set; }
     }
 
     public class ConfigureEdgeAnalyticsReq : ProcessingInfoBase

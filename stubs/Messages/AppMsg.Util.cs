@@ -15,7 +15,8 @@ namespace AppMsg
         SUMMARY_SECURITY_ASSOCIATIONS = 4,
         SUMMARY_PARENT = 8,
         SUMMARY_USERGROUP_ASSOCIATIONS = 16,
-        ListPropertyLevelRouter = 32
+        ListPropertyLevelRouter = 32,
+        LIST_PROPERTY_LEVEL_ASSOCIATED_CLIENTS = 64
     }
 
     public class GetUserPropertiesRequest : ProcessingInfoBase

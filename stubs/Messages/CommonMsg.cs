@@ -18,6 +18,8 @@ namespace CommonMsg
     /// <summary>An operation on CommCell entities, as the entity cache is told of it.</summary>
     public enum OperationType
     {
-        ePurge = 2
+        ADD_OPERATION = 1,
+        ePurge = 2, DELETE_OPERATION = 2,
+        OPERATION_ENTITY_MODIFIED = 3
     }
 }

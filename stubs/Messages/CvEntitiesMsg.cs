@@ -9,6 +9,7 @@ namespace CvEntitiesMsg
         public int userId { get; set; }
         public string userName { get; set; }
         public string userGUID { get; set; }
+        public EntityType _type_ { get; set; }
         public string newName { get; set; }
     }
 
@@ -25,11 +26,12 @@ namespace CvEntitiesMsg
 
     public enum EntityType
     {
-        CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3, ENT_CLIENT = 3, OptivanType_client = 3,
+        CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3, ENT_CLIENT = 3, OptivanType_client = 3, ENTITY_CLIENT = 3, Client = 3, CLIENT = 3,
+        ENTITY_INSTANCE = 5,
         agentEntity = 4, TYPE_AGENT = 4,
         ENTITY_SUBCLIENT = 7, TYPE_SUBCLIENT = 7,
         TYPE_SCHEDULE = 9,
-        ENTITY_USER = 13,
+        ENTITY_USER = 13, USER = 13,
         TYPE_STORAGEPOLICY = 17,
         ClientGroup = 28,
         TYPE_SCHEDULE_POLICY = 35,
@@ -51,6 +53,10 @@ namespace CvEntitiesMsg
         public uint entityType { get; set; }
         public int entityId { get; set; }
         public string clientName { get; set; }
+        public string displayName { get; set; }
+        public int appGroupId { get; set; }
+        public int applicationId { get; set; }
+        public int commCellId { get; set; }
     }
 
     public class ProviderEntity : ProcessingInfoBase
@@ -67,8 +73,14 @@ namespace CvEntitiesMsg
 
     public class ClientEntity : ProcessingInfoBase
     {
+        private string hostNameValue;
         public int clientId { get; set; }
         public string clientName { get; set; }
+        public string displayName { get; set; }
+        public string hostName { get => hostNameValue; set { hostNameValue = value; ishostNameSet = true; } }
+        public bool ishostNameSet { get; private set; }
+        /// <summary>The client's agents, as client lists carry them.</summary>
+        public List<AppMsg.IdaListEntry> idaList { get; set; }
     }
 
     public class ClientGroupEntity : ProcessingInfoBase

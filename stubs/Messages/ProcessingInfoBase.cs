@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 
@@ -123,7 +124,7 @@ namespace XmlManagedMsg
             switch (value)
             {
                 case bool b: return b ? "true" : "false";
-                case byte[] bytes: return Convert.ToBase64String(bytes);
+                case byte[] bytes: return Encoding.UTF8.GetString(bytes);
                 case DateTime time: return time.ToString("o", CultureInfo.InvariantCulture);
                 default: return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
@@ -210,7 +211,7 @@ namespace XmlManagedMsg
             type = Nullable.GetUnderlyingType(type) ?? type;
             if (type == typeof(string)) return text;
             if (type.IsEnum) return Enum.Parse(type, text);
-            if (type == typeof(byte[])) return Convert.FromBase64String(text);
+            if (type == typeof(byte[])) return Encoding.UTF8.GetBytes(text);
             if (type == typeof(Guid)) return Guid.Parse(text);
             if (type == typeof(DateTime)) return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);

@@ -9,6 +9,9 @@ namespace TMMsgMsg
         public int taskId { get; set; }
         public string taskName { get; set; }
         public int subtaskCount { get; set; }
+        public Task task { get; set; }
+        public List<CvEntitiesMsg.GenericEntity> associations { get; set; }
+        public List<SubTaskInfo> subTasks { get; set; }
     }
 
     public class GetTaskDetailByJobReq : ProcessingInfoBase
@@ -29,7 +32,9 @@ namespace TMMsgMsg
 
     public class CreateTaskResp : ProcessingInfoBase
     {
-        public int taskId { get; set; }
+        private int taskIdValue;
+        public int taskId { get => taskIdValue; set { taskIdValue = value; istaskIdSet = true; } }
+        public bool istaskIdSet { get; private set; }
         public List<string> jobIds { get; set; }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using GALLANIX.WebServer.CommServe;
 using GALLANIX.WebServer.Handlers;
 using GALLANIX.WebServer.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -15,13 +16,21 @@ namespace GALLANIX.Util.CommcellEntityCache
     /// </summary>
     public enum CacheType
     {
-        eLaptopClient = 1
+        eLaptopClient = 1,
+        Client = 2,
+        ADVANCED_SEARCH = 3,
+        ADVSEARCH_ARCHIVE = 4,
+        ADVSEARCH_EPIC_CLIENT = 5,
+        ADVSEARCH_MEDIAAGENT = 6,
+        ADVSEARCH_CLIENTGROUP = 7
     }
 
     /// <summary>
     /// The web server's in-memory cache of CommCell entities: each user's list of a kind is read
     /// from the CommServe once, then list requests are answered from it (filtered, sorted, paged),
-    /// until an entity operation purges the lists that hold the entities it names.
+    /// until an entity operation purges the lists that hold the entities it names (an added entity
+    /// purges every list of the given kinds, as any of them may now hold it). Client lists hold
+    /// each client as {"clientProperties": ...}, so filters name paths from there.
     /// </summary>
     public class CacheReqProcessor
     {
@@ -29,6 +38,9 @@ namespace GALLANIX.Util.CommcellEntityCache
 
         /// <summary>Where a cached entity names its client.</summary>
         private const string ClientIdPath = "client.clientId";
+
+        /// <summary>Where a cached client list entry names its client.</summary>
+        private const string ClientPropertiesIdPath = "clientProperties.client.clientId";
 
         private readonly Dictionary<(CacheType, int), List<JObject>> lists = new Dictionary<(CacheType, int), List<JObject>>();
 
@@ -48,7 +60,7 @@ namespace GALLANIX.Util.CommcellEntityCache
                     {
                         return null;
                     }
-                    entities = loaded.Cast<object>().Select(JObject.FromObject).ToList();
+                    entities = loaded.Cast<object>().Select(e => IsClientList(cacheType) ? new JObject(new JProperty("clientProperties", JObject.FromObject(e))) : JObject.FromObject(e)).ToList();
                     lists[(cacheType, userId)] = entities;
                 }
             }
@@ -70,7 +82,7 @@ namespace GALLANIX.Util.CommcellEntityCache
         /// </summary>
         public void ProcessEntityOperation(int userId, CommonMsg.OperationType operation, List<CvEntitiesMsg.GenericEntity> entities, List<CacheType> cacheTypes = null)
         {
-            if (operation != CommonMsg.OperationType.ePurge || entities == null)
+            if ((operation != CommonMsg.OperationType.ePurge && operation != CommonMsg.OperationType.ADD_OPERATION) || entities == null)
             {
                 return;
             }
@@ -80,7 +92,8 @@ namespace GALLANIX.Util.CommcellEntityCache
                 foreach (var key in lists.Keys.ToList())
                 {
                     if ((cacheTypes == null || cacheTypes.Contains(key.Item1))
-                        && lists[key].Any(e => Values(e, ClientIdPath).Any(clientIds.Contains)))
+                        && (operation == CommonMsg.OperationType.ADD_OPERATION
+                            || lists[key].Any(e => Values(e, ClientIdPath).Concat(Values(e, ClientPropertiesIdPath)).Any(clientIds.Contains))))
                     {
                         lists.Remove(key);
                     }
@@ -99,9 +112,34 @@ namespace GALLANIX.Util.CommcellEntityCache
                     var request = new AppMsg.LapTopClientListReq { user = new CvEntitiesMsg.UserEntity { userId = userId } };
                     return CVWebHandlerBase.HostServices.GetRequiredService<ICVClientDbContext>()
                         .AppGetDeviceList(XmlManagedMsg.XMLEncoder.encode(request), ref errorCode, ref errorString)?.clientsFileSystem;
+                case CacheType.ADVSEARCH_CLIENTGROUP:
+                    return (CVWebHandlerBase.HostServices.GetRequiredService<CommServ>().HandleMessage(new AppMsg.GetServerListReq(), typeof(AppMsg.GetServerListResp), userId, 0).response as AppMsg.GetServerListResp)?.groups;
+                case CacheType.Client:
+                case CacheType.ADVANCED_SEARCH:
+                case CacheType.ADVSEARCH_ARCHIVE:
+                case CacheType.ADVSEARCH_EPIC_CLIENT:
+                case CacheType.ADVSEARCH_MEDIAAGENT:
+                    var clientsRequest = new AppMsg.GetClientPropertiesRequest
+                    {
+                        filterOptions = new AppMsg.ListOptions
+                        {
+                            getArchiverClients = cacheType == CacheType.ADVSEARCH_ARCHIVE,
+                            epicClientFilter = cacheType == CacheType.ADVSEARCH_EPIC_CLIENT ? AppMsg.EpicClientFilter.epicClients : AppMsg.EpicClientFilter.allClients,
+                            ChildrenEntity = cacheType == CacheType.ADVSEARCH_MEDIAAGENT ? new List<CvEntitiesMsg.GenericEntity> { new CvEntitiesMsg.GenericEntity { appGroupId = MediaAgentAppGroupId } } : null
+                        }
+                    };
+                    return (CVWebHandlerBase.HostServices.GetRequiredService<CommServ>().HandleMessage(clientsRequest, typeof(AppMsg.GetClientPropertiesResponse), userId, 0).response as AppMsg.GetClientPropertiesResponse)?.clientProperties;
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The agent group of media agents.</summary>
+        private const int MediaAgentAppGroupId = 35;
+
+        private static bool IsClientList(CacheType cacheType)
+        {
+            return cacheType != CacheType.eLaptopClient && cacheType != CacheType.ADVSEARCH_CLIENTGROUP;
         }
 
         private static object Answer(CacheType cacheType, IEnumerable<JObject> page, int count)
@@ -110,8 +148,10 @@ namespace GALLANIX.Util.CommcellEntityCache
             {
                 case CacheType.eLaptopClient:
                     return new AppMsg.LapTopClientLstResp { clientsFileSystem = page.Select(e => e.ToObject<AppMsg.LapTopClientInfo>()).ToList(), filterQueryCount = count };
+                case CacheType.ADVSEARCH_CLIENTGROUP:
+                    return new AppMsg.GetServerListResp { groups = page.Select(e => e.ToObject<CvEntitiesMsg.ClientGroupEntity>()).ToList() };
                 default:
-                    return null;
+                    return new AppMsg.GetClientPropertiesResponse { clientProperties = page.Select(e => e["clientProperties"].ToObject<AppMsg.ClientProperties>()).ToList() };
             }
         }
 

@@ -1,0 +1,28 @@
+using System.Net;
+using GALLANIX.WebServer.Services;
+using TMMsgMsg;
+
+namespace GALLANIX.WebServer.Handlers
+{
+    /// <summary>
+    /// Tasks (jobs and schedules) sent to the CommServe's task manager.
+    /// </summary>
+    public class CVWebHandlerTask : CVWebHandlerBase
+    {
+        /// <summary>
+        /// Creates the task as the given user; the answer names the task and the jobs it started.
+        /// A refused task is thrown with the CommServe's error.
+        /// </summary>
+        public CreateTaskResp CreateTask(CreateTaskReq request, int userId, int localeId)
+        {
+            var resp = CommServRef.HandleMessage(request, typeof(CreateTaskResp), typeof(TMMsgMsg.GenericResp), userId, localeId, nameof(CreateTask));
+            _processResponse(resp, nameof(CreateTask));
+            if (!(resp.Item2 is CreateTaskResp created))
+            {
+                throw new HandlerException(HttpStatusCode.InternalServerError, "Task creation gave no task.", null, nameof(CreateTask));
+            }
+            Logger.Write(Severity.Info, $"Task [{created.taskId}] created with [{created.jobIds?.Count ?? 0}] jobs", nameof(CreateTask));
+            return created;
+        }
+    }
+}

@@ -1,0 +1,195 @@
+// Stand-in for the product's task message library TMMsgMsg (outside code): the schedule
+// operations and the software install task the client handler sends.
+using System.Collections.Generic;
+using CvEntitiesMsg;
+
+namespace TMMsgMsg
+{
+    public enum TaskOpType
+    {
+        CV_TaskOp_Enable = 3,
+        CV_TaskOp_Disable = 4
+    }
+
+    public class OperationEntity : ProcessingInfoBase
+    {
+        public List<GenericEntity> associations { get; set; }
+    }
+
+    public class TaskOperationReq : ProcessingInfoBase
+    {
+        public List<OperationEntity> operationEntities { get; set; }
+        public TaskOpType opType { get; set; }
+    }
+
+    public enum TaskType
+    {
+        IMMEDIATE = 1,
+        ADMIN_TASK = 5
+    }
+
+    public enum InitFromType
+    {
+        INIT_FROM_COMMSERV = 1
+    }
+
+    public enum SubTaskType
+    {
+        ADMIN = 4
+    }
+
+    public enum TaskOperationType
+    {
+        eCVModeSetup = 4020
+    }
+
+    public enum ClientDiscoveryType
+    {
+        DISCOVERY_NONE = 0
+    }
+
+    public enum RequestType
+    {
+        AUTO_DOWNLOAD_INSTALL = 4
+    }
+
+    public enum SIMOperationType
+    {
+        OPERATION_ADD_PACKAGE = 2
+    }
+
+    public enum PackageDelivery
+    {
+        Package_Delivery_OPtion_Bits = 0
+    }
+
+    public enum GlobalFilter
+    {
+        CV_GLOBAL_SYSTEM_STATE_ONLY = 0
+    }
+
+    public class TaskFlags : ProcessingInfoBase
+    {
+        public bool disabled { get; set; }
+    }
+
+    public class Task : ProcessingInfoBase
+    {
+        public TaskType taskType { get; set; }
+        public InitFromType initiatedFrom { get; set; }
+        public TaskFlags taskFlags { get; set; }
+    }
+
+    public class SubTask : ProcessingInfoBase
+    {
+        public SubTaskType subTaskType { get; set; }
+        public TaskOperationType operationType { get; set; }
+    }
+
+    public class CommonOption : ProcessingInfoBase
+    {
+        public bool notifyUserOnJobCompletion { get; set; }
+    }
+
+    public class UpdateOption : ProcessingInfoBase
+    {
+        public bool rebootClient { get; set; }
+    }
+
+    public class ClientInfo : ProcessingInfoBase
+    {
+        public GenericEntity clientEntity { get; set; }
+    }
+
+    public class PackageInformation : ProcessingInfoBase
+    {
+        public string osType { get; set; }
+        public int ComponentId { get; set; }
+    }
+
+    public class CommonInfoForComponents : ProcessingInfoBase
+    {
+        public GlobalFilter globalFilters { get; set; }
+    }
+
+    public class FileSystem : ProcessingInfoBase
+    {
+        public bool configureForLaptopBackups { get; set; }
+    }
+
+    public class Components : ProcessingInfoBase
+    {
+        public CommonInfoForComponents commonInfo { get; set; }
+        public FileSystem fileSystem { get; set; }
+        public List<PackageInformation> componentInfo { get; set; }
+    }
+
+    public class ClientsComposition : ProcessingInfoBase
+    {
+        public bool overrideSoftwareCache { get; set; }
+        public PackageDelivery packageDeliveryOption { get; set; }
+        public AppMsg.ClientInfo clientInfo { get; set; }
+        public Components components { get; set; }
+    }
+
+    public class FirewallInstall : ProcessingInfoBase
+    {
+        public bool enableFirewallConfig { get; set; }
+        public int firewallConnectionType { get; set; }
+        public int portNumber { get; set; }
+    }
+
+    public class InstallerFlags : ProcessingInfoBase
+    {
+        public bool install32Base { get; set; }
+        public bool allowMultipleInstances { get; set; }
+        public bool disableOSFirewall { get; set; }
+        public bool addToFirewallExclusion { get; set; }
+        public bool forceReboot { get; set; }
+        public bool killBrowserProcesses { get; set; }
+        public bool ignoreJobsRunning { get; set; }
+        public bool stopOracleServices { get; set; }
+        public bool skipClientsOfCS { get; set; }
+        public bool restoreOnlyAgents { get; set; }
+        public bool overrideClientInfo { get; set; }
+        public FirewallInstall firewallInstall { get; set; }
+    }
+
+    public class ClientSetup : ProcessingInfoBase
+    {
+        public bool RemoteClient { get; set; }
+        public RequestType requestType { get; set; }
+        public SIMOperationType Operationtype { get; set; }
+        public UserEntity User { get; set; }
+        public List<ClientsComposition> clientComposition { get; set; }
+        public InstallerFlags installFlags { get; set; }
+    }
+
+    public class ClientInstallOption : ProcessingInfoBase
+    {
+        public ClientDiscoveryType discoveryType { get; set; }
+        public bool reuseADCredentials { get; set; }
+        public string sshPortNumber { get; set; }
+        public List<ClientInfo> clientDetails { get; set; }
+        public ClientSetup installerOption { get; set; }
+        public CommonMsg.UserPassword clientAuthForJob { get; set; }
+    }
+
+    public class AdminOption : ProcessingInfoBase
+    {
+        public UpdateOption updateOption { get; set; }
+        public ClientInstallOption clientInstallOption { get; set; }
+    }
+
+    public class JobOption : ProcessingInfoBase
+    {
+        public CommonOption commonOpts { get; set; }
+        public AdminOption adminOpts { get; set; }
+    }
+
+    public class SubTaskInfo : ProcessingInfoBase
+    {
+        public SubTask subTask { get; set; }
+        public JobOption options { get; set; }
+    }
+}
