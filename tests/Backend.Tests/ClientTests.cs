@@ -102,6 +102,8 @@ namespace Backend.Tests
         [Fact]
         public async Task CreateClientValidatesStoredCredentialsThenCreatesAndIndexesTheClient()
         {
+            var list = new { request = new { filterOptions = new { } }, userId = 950, localeId = 0, args = new { start = "0" } };
+            await Server.Ok("CVClient/GetAllServerClientList", list);
             int from = CommServ.Instance.Received.Count;
             var requestObj = VsClient("vc-new", "VCENTER", new { vmwareVendor = new { vcenterHostName = "vc.local" }, virtualServerCredentialinfo = new { credentialId = 81 } });
             await WithRecord("AppMsg.CreatePseudoClientResponse", Created(690, "vc-new"), async () =>
@@ -117,6 +119,10 @@ namespace Backend.Tests
                 await Task.Delay(100);
             }
             Assert.Contains((1, 3, 690), CommServeRESTApiDBContext.SearchEntities);
+
+            from = CommServ.Instance.Received.Count;
+            await Server.Ok("CVClient/GetAllServerClientList", list);
+            Assert.Single(Received<AppMsg.GetClientPropertiesRequest>(from));
         }
 
         [Fact]
@@ -248,10 +254,15 @@ namespace Backend.Tests
         [InlineData("AlibabaCloud", "{ vmwareVendor: { vcenterHostName: 'ali' } }", 1004)]
         [InlineData("RedHatOpenShift", "{ redHatOpenShift: { credentials: { userName: 'u' } } }", 1004)]
         [InlineData("NONE", "{ }", 1009)]
+        [InlineData(null, "{ }", 1002)]
         public void VendorRequestRulesGiveTheirErrorCodes(string vendor, string instance, int errorCode)
         {
             Server.SignIn(Server.AdminToken);
-            var createReq = VsClient("vendor-bad", vendor, JObject.Parse(instance)).ToObject<AppMsg.CreatePseudoClientRequest>();
+            var createReq = VsClient("vendor-bad", vendor ?? "NONE", JObject.Parse(instance)).ToObject<AppMsg.CreatePseudoClientRequest>();
+            if (vendor == null)
+            {
+                createReq.clientInfo.virtualServerClientProperties.virtualServerInstanceInfo = null;
+            }
             var populate = typeof(CVClient).GetMethod("PopulateValidateVSCredentialsReq", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.Equal(errorCode, (int)populate.Invoke(new CVClient(), new object[] { new AppMsg.ValidateVSCredentialsReq(), createReq }));
         }
