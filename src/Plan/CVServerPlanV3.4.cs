@@ -441,7 +441,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
             {
                 subTask = new TMMsgMsg.SubTask { operationType = TMMsgMsg.TaskOperationType.BACKUP_OPERATION_TYPE },
                 pattern = pattern,
-                options = new TMMsgMsg.TaskOptions { backupOpts = new TMMsgMsg.BackupOpts { backupLevel = backupLevel } }
+                options = new TMMsgMsg.JobOption { backupOpts = new TMMsgMsg.BackupOpts { backupLevel = backupLevel } }
             };
         }
     }

@@ -27,12 +27,6 @@ namespace TMMsgMsg
         SYNTHETIC_FULL = 8
     }
 
-    public enum TaskOperationType
-    {
-        BACKUP_OPERATION_TYPE = 2,
-        SNAPSHOT_OPERATION_TYPE = 4
-    }
-
     public enum RelativeWeek
     {
         FIRST = 1,
@@ -77,15 +71,6 @@ namespace TMMsgMsg
         public DaysToRun daysToRun { get; set; }
     }
 
-    public class SubTask : ProcessingInfoBase
-    {
-        private int _subTaskId;
-
-        public int subTaskId { get => _subTaskId; set { _subTaskId = value; issubTaskIdSet = true; } }
-        public bool issubTaskIdSet { get; private set; }
-        public TaskOperationType operationType { get; set; }
-    }
-
     public class BackupOpts : ProcessingInfoBase
     {
         public BackupLevel backupLevel { get; set; }
@@ -95,24 +80,6 @@ namespace TMMsgMsg
     {
         public int sweepStartTime { get; set; }
         public bool useStorageSpaceFromMA { get; set; }
-    }
-
-    public class CommonOpts : ProcessingInfoBase
-    {
-        public AutomaticSchedulePattern automaticSchedulePattern { get; set; }
-    }
-
-    public class TaskOptions : ProcessingInfoBase
-    {
-        public BackupOpts backupOpts { get; set; }
-        public CommonOpts commonOpts { get; set; }
-    }
-
-    public class SubTaskInfo : ProcessingInfoBase
-    {
-        public SubTask subTask { get; set; }
-        public Pattern pattern { get; set; }
-        public TaskOptions options { get; set; }
     }
 
     public class ModifyTaskReq : ProcessingInfoBase

@@ -10,6 +10,7 @@ namespace TMMsgMsg
         public string taskName { get; set; }
         public int subtaskCount { get; set; }
         public CvEntitiesMsg.TaskEntity task { get; set; }
+        public List<CvEntitiesMsg.GenericEntity> associations { get; set; }
         public List<SubTaskInfo> subTasks { get; set; }
     }
 
@@ -31,7 +32,9 @@ namespace TMMsgMsg
 
     public class CreateTaskResp : ProcessingInfoBase
     {
-        public int taskId { get; set; }
+        private int taskIdValue;
+        public int taskId { get => taskIdValue; set { taskIdValue = value; istaskIdSet = true; } }
+        public bool istaskIdSet { get; private set; }
         public List<string> jobIds { get; set; }
     }
 }
