@@ -6,6 +6,14 @@ namespace GALLANIX.WebServer.Handlers
     public partial class CVSubclient : CVWebHandlerBase
     {
         /// <summary>
+        /// Has the CommServe create a subclient; the answer's entity names the new subclient.
+        /// </summary>
+        public AppMsg.CreateSubClientResponse CreateSubclient(AppMsg.CreateSubClientRequest req)
+        {
+            return ProcessMessage<AppMsg.CreateSubClientResponse>(req, true, -1, -1, nameof(CreateSubclient));
+        }
+
+        /// <summary>
         /// Has the CommServe change a subclient's properties (its content and filters) as the user
         /// given.
         /// </summary>

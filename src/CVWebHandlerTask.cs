@@ -26,6 +26,23 @@ namespace GALLANIX.WebServer.Handlers
         }
 
         /// <summary>
+        /// The task's details (its task, associations and subtasks) as the user given.
+        /// </summary>
+        public GetTaskDetailResp GetTaskDetails(SvcGetTaskDetailReq request, int userId, int localeId)
+        {
+            return ProcessMessage<GetTaskDetailResp>(request, false, userId, localeId, nameof(GetTaskDetails));
+        }
+
+        /// <summary>
+        /// Has the CommServe run an operation (delete, enable, disable) on the tasks given, as the
+        /// user given; its answer carries the error, if any.
+        /// </summary>
+        public TMMsgMsg.GenericResp PerformOperationReq(TaskOperationReq request, int userId, int localeId)
+        {
+            return ProcessMessage<TMMsgMsg.GenericResp>(request, false, userId, localeId, nameof(PerformOperationReq));
+        }
+
+        /// <summary>
         /// Has the CommServe change a task (its subtasks and their patterns) as the user given.
         /// </summary>
         public TMMsgMsg.GenericResp ModifyTask(TMMsgMsg.ModifyTaskReq req, int userId, int localeId)

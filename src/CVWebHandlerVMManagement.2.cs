@@ -3,7 +3,6 @@ using System.Net;
 using System.Collections.Generic;
 using System.Text;
 using AppMsg;
-using GALLANIX.WebServer.Utils;
 using CvEntitiesMsg;
 using DM2WebDB;
 using DM2WebLib;
@@ -15,7 +14,7 @@ using GALLANIX.WebServer.Handlers.Plan;
 using GALLANIX.WebServer.Handlers.Common;
 using VirtualServerMsg;
 using System.Threading.Tasks;
-using ReportMsg;
+using GenericResp = AppMsg.GenericResp;
 
 namespace GALLANIX.WebServer.Handlers
 {
@@ -100,7 +99,7 @@ namespace GALLANIX.WebServer.Handlers
             if (req?.replicationGroupInfo?.replicationInfo?.summary?.rpoInMinutes is int rpoInMinutes)
             {
                 templatePlanResp.plan.summary.rpoInMinutes = rpoInMinutes;
-                templatePlanResp.plan.schedule.subTasks[0].pattern.freq_interval = Convert.ToUInt32(rpoInMinutes);
+                templatePlanResp.plan.schedule.subTasks[0].pattern.freq_interval = (int)Convert.ToUInt32(rpoInMinutes);
             }
 
             if (adminCredentialSession)
@@ -600,7 +599,7 @@ namespace GALLANIX.WebServer.Handlers
 
                 // For continuous groups the stored mask keeps only VM names. It is read from the
                 // request after the mutations above, so advancedRestoreOptions must be non-null.
-                DiskLevelVMRestoreOption diskLevelVMRestoreOption = new DiskLevelVMRestoreOption();
+                DiskLevelVMRestoreOption replicationMaskOption = new DiskLevelVMRestoreOption();
                 var advancedRestore = new List<VMWAdvancedRestoreOptions>();
                 foreach (var vm in req.replicationGroupInfo.replicationInfo.replicationTargets.taskInfo[0].subTasks[0].options.restoreOptions.virtualServerRstOption.diskLevelVMRestoreOption.advancedRestoreOptions)
                 {
@@ -608,8 +607,8 @@ namespace GALLANIX.WebServer.Handlers
                     addvm.name = vm.name;
                     advancedRestore.Add(addvm);
                 }
-                diskLevelVMRestoreOption.advancedRestoreOptions = advancedRestore;
-                string replicationMask = XMLEncoder.encode(diskLevelVMRestoreOption);
+                replicationMaskOption.advancedRestoreOptions = advancedRestore;
+                string replicationMask = XMLEncoder.encode(replicationMaskOption);
 
                 //Update replication group tables. Associate the plan with null task id.
                 genericEntityResponse = dbReplication.updateReplicationGroupTables(ref newReplicationGroupId
@@ -652,7 +651,7 @@ namespace GALLANIX.WebServer.Handlers
                     string rawPassword = Encoding.UTF8.GetString(req.replicationGroupInfo.vmGuestCredentials.userPassword.password);
 
                     string encryptedPassword;
-                    Util.EncryptPasswordForDBStorage(rawPassword, out encryptedPassword);
+                    Common.Util.EncryptPasswordForDBStorage(rawPassword, out encryptedPassword);
 
                     status1 = dbReplication.setCredentialForReplicationGroup(newReplicationGroupId, 1,
                        req.replicationGroupInfo.vmGuestCredentials.userPassword.userName, encryptedPassword, 0, LoggedInUserId);

@@ -11,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using TMMsgMsg;
 using System;
 using BlockReplicationMsg;
-using CvMediaMsg;
 using IdaMsg;
 using EVGuiMsg;
 

@@ -10,23 +10,6 @@ using GALLANIX.WebServer.Services;
 
 using XmlManagedMsg;
 
-using ApiMsg = XMLAppRMgrStandard;
-using AppMsg = XMLAppMgrStandard;
-using WebReportMsg = XMLWebReportStandard;
-using CvEntitiesMsg = XMLCvEntitiesStandard;
-using CVGuiMsg = XMLCvGuiMsgStandard;
-using EVGuiMsg = XMLEvGuiMsgStandard;
-using WfMsg = XMLWorkflowMsgStandard;
-using CommonMsg = XMLCommonMsgStandard;
-using GXMsg = XMLGXMsgStandard;
-using IdaMsg = XMLGxIdaMsgStandard;
-using JCVSMsg = XMLJobCentricVSMsgStandard;
-using VSMsg = XMLVSMsgStandard;
-using EvMsg = XMLEvMgrMsgStandard;
-using TMMsgMsg = XMLXmlTaskManagerMsgStandard;
-using StorageProvisioningMsg = XMLStorageProvMsg;
-using RolesMsg = XMLRolesMgrMsgStandard;
-using LoggerProvider = CVManagedLoggerStandard.LoggerProvider;
 using Common = GALLANIX.WebServer.Handlers.Common;
 using System.Net.Http;
 
@@ -37,7 +20,7 @@ namespace GALLANIX.WebServer.Handlers
     /// discovery and browsing. Each call either returns the service response or raises
     /// HandlerException on a reported error.
     /// </summary>
-    public class CVWebHandlerVMManagement : CVWebHandlerBase
+    public partial class CVWebHandlerVMManagement : CVWebHandlerBase
     {
         #region VM DRGroups
 
@@ -171,7 +154,7 @@ namespace GALLANIX.WebServer.Handlers
                 foreach (TMMsgMsg.TaskInfo task in scheduleResBackUp.taskDetail)
                 {
                     CvEntitiesMsg.TaskEntity taskEntity = new CvEntitiesMsg.TaskEntity();
-                    taskEntity.taskId = Convert.ToInt32(task.task.taskId);
+                    taskEntity.taskId = Convert.ToUInt32(task.task.taskId);
                     taskOperationRequest.taskEntities.Add(taskEntity);
                 }
             }
@@ -183,7 +166,7 @@ namespace GALLANIX.WebServer.Handlers
                 foreach (TMMsgMsg.TaskInfo task in scheduleResUpdate.taskDetail)
                 {
                     CvEntitiesMsg.TaskEntity taskEntity = new CvEntitiesMsg.TaskEntity();
-                    taskEntity.taskId = Convert.ToInt32(task.task.taskId);
+                    taskEntity.taskId = Convert.ToUInt32(task.task.taskId);
                     taskOperationRequest.taskEntities.Add(taskEntity);
                 }
             }

@@ -4,8 +4,6 @@ using System.Linq;
 using CvEntitiesMsg;
 using GALLANIX.WebServer.Services;
 using XmlManagedMsg;
-using WpfLib;
-using mdbml;
 using System.Net;
 using VirtualServerMsg;
 using DM2WebLib;

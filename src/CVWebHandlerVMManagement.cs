@@ -9,12 +9,9 @@ using ApiMsg;
 using AppMsg;
 using BlockReplicationMsg;
 using CommonMsg;
-using GALLANIX.WebServer.Common;
 using GALLANIX.WebServer.Constants;
 using GALLANIX.WebServer.Handlers.Plan;
-using GALLANIX.WebServer.Internal.Constants;
 using GALLANIX.WebServer.Services;
-using GALLANIX.WebServer.Services.Interfaces;
 using CvEntitiesMsg;
 using CVGuiMsg;
 using EVGuiMsg;
@@ -72,9 +69,9 @@ namespace GALLANIX.WebServer.Handlers
                 base.Logger.Write(Severity.Information,
                     $"Querying pseudo client server info for pseudo client {iClientId}",
                     nameof(BrowseVSPseudoClientInventory));
-                if ((iClientId = veEntityDataProvider.AppGetVSPseudoClientServerInfo(iClientId, "", out proxyClientId,
-                        out appType, out serverToBrowse, out serverOSName,
-                        out GUID)) == 0)
+                if ((iClientId = veEntityDataProvider.AppGetVSPseudoClientServerInfo(iClientId, "", ref proxyClientId,
+                        ref appType, ref serverToBrowse, ref serverOSName,
+                        ref GUID)) == 0)
                     throw new HandlerException(HttpStatusCode.NotFound, nameof(BrowseVSPseudoClientInventory));
             }
             catch (Exception dbException)
@@ -403,7 +400,7 @@ namespace GALLANIX.WebServer.Handlers
             var replicationDataProvider = GetService<ICVReplicationDbContext>();
             var replicationType = ReplicationType.RT_CONTINUOUS_REPLICATION;
             var replicationGroupName = "";
-            var assocIds = replicationDataProvider.getReplicationGroupAssocId(replicationGroupId, out replicationType, out replicationGroupName);
+            var assocIds = replicationDataProvider.getReplicationGroupAssocId(replicationGroupId, ref replicationType, ref replicationGroupName);
             var replicationGroupResp = new GetReplicationGroupResp();
             var planClass = PlanClass.cvUnknownPlanEntity;
             var planType = PlanType.cvReplication;

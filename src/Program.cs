@@ -36,6 +36,8 @@ builder.Services.AddSingleton<ICVMongoDBContext, MongoDBContext>();
 builder.Services.AddSingleton<IIntelliSnapDbContext, IntelliSnapDbContext>();
 builder.Services.AddSingleton<IPlanDbContext, PlanDbContext>();
 builder.Services.AddSingleton<ICVMCCDbContext, MCCDbContext>();
+builder.Services.AddSingleton<ICVReplicationDbContext, ReplicationDbContext>();
+builder.Services.AddSingleton<ICVUsersDbContext, UsersDbContext>();
 
 var app = builder.Build();
 CVWebHandlerBase.HostServices = app.Services;

@@ -28,6 +28,11 @@ namespace GALLANIX.WebServer.Services
         {
         }
 
+        public HandlerException(HandlerError error, ErrorCodes errorCode, string errorMessage, object entity = null, string methodName = "")
+            : this(error, (int)errorCode, errorMessage, entity, methodName)
+        {
+        }
+
         public HandlerException(HttpStatusCode statusCode, int errorCode, string errorMessage, object entity = null, string methodName = "", int lineNumber = 0, string tMethod = "")
             : base(errorMessage, entity as Exception)
         {

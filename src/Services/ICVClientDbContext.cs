@@ -14,5 +14,6 @@ namespace GALLANIX.WebServer.Services
         void InsertClientProperties(int clientId, int isPIT, long createdTime, string attrName, int attrType, string attrValue);
         ApiMsg.GetClientsForRestoreResponse GetDestinationsToRestore(int userId, int clientId, int appId, int flag, string instanceName, int instanceId);
         long GetClientGroupQuota(int clientGroupId, int userId, int localeId);
+        bool isSubclientNameUnique(string subclientName);
     }
 }

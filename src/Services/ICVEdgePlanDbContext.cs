@@ -6,5 +6,6 @@ namespace GALLANIX.WebServer.Services
     public interface ICVEdgePlanDbContext
     {
         string GetClientJobResultDir(int commCellId, int clientId);
+        int AppGetSubclientPlan(int subclientId);
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace GALLANIX.WebServer.Services
 {
     /// <summary>
@@ -13,5 +15,16 @@ namespace GALLANIX.WebServer.Services
         AppMsg.LapTopClientLstResp GetFLAClientList(AppMsg.LapTopClientListReq req);
         AppMsg.AppGetADClientsResp AppGetADClients(int userId, int appTypeId);
         AppMsg.GetAzureADMemberServersResponse AppGetAzureADMemberServers(int userId);
+        int AppGetVSPseudoClientServerInfo(int clientId, string clientName, ref int? instanceId, ref int? serverType, ref string serverName, ref string userName, ref string password);
+        AppMsg.MemberServers GetVirtualServerProxies(int clientId);
+        List<CvEntitiesMsg.ClientEntity> GetClientGroupMembers(int clientGroupId);
+        string GetClientHostName(int clientId);
+        void PopulateVirtualServerProperties(int clientId, EVGuiMsg.GetVirtualMachineDestinationsReq req);
+        void GetVendors(ref StorageProvisioningMsg.MMSProvInfo vendorInfo);
+        void GetVolumes(ref StorageProvisioningMsg.MMSProvStoragePoolInfo storagePoolInfo);
+        void GetVMSubclientId(string vmGuid, ref CvEntitiesMsg.SubClientEntity subclientEntity);
+        CvEntitiesMsg.VMSubClientEntity GetVMSubclientContent(int subclientId, int contentType);
+        int GetClientId(int subclientId);
+        bool IsSubclientCreationAllowed(AppMsg.CreateSubClientRequest request);
     }
 }

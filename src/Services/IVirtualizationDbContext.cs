@@ -13,5 +13,7 @@ namespace GALLANIX.WebServer.Services
     public interface IVirtualizationDbContext
     {
         List<VSInstanceProperty> GetVSInstanceProperties(int instanceId);
+        BlockReplicationMsg.GetBlockReplicationBootInfoResp GetContinuousReplicationMonitorBootInfo(BlockReplicationMsg.GetBlockReplicationBootInfoReq req);
+        AppMsg.GenericResp UpdateContinuousReplicationMonitorBootInfo(BlockReplicationMsg.SetBlockReplicationBootInfoReq req);
     }
 }

@@ -198,7 +198,7 @@ namespace GALLANIX.WebServer.CommServe
         }
     }
 
-    public class AuthDbContext : ICVAuthDbContext
+    public partial class AuthDbContext : ICVAuthDbContext
     {
         /// <summary>The stored credential, for a user the credential is shared with.</summary>
         public bool GetAssocToCMCredentials(int credentialId, int userId, int sessionUserId, out string userName, out string password, out string credInfoXML)
@@ -221,7 +221,7 @@ namespace GALLANIX.WebServer.CommServe
         }
     }
 
-    public class VirtualizationDbContext : IVirtualizationDbContext
+    public partial class VirtualizationDbContext : IVirtualizationDbContext
     {
         public List<VSInstanceProperty> GetVSInstanceProperties(int instanceId)
         {

@@ -21,7 +21,7 @@ namespace GALLANIX.WebServer.CommServe
         }
     }
 
-    public class EdgePlanDbContext : ICVEdgePlanDbContext
+    public partial class EdgePlanDbContext : ICVEdgePlanDbContext
     {
         public string GetClientJobResultDir(int commCellId, int clientId)
         {

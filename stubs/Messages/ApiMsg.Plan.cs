@@ -53,6 +53,7 @@ namespace ApiMsg
 
     public enum PlanSubtype
     {
+        cvEdgePlan = 1000,
         ANY = 0, _NONE = 0,
         CVPlanNULL = 1,
         CVPlanArchiver = 2,
@@ -80,12 +81,14 @@ namespace ApiMsg
 
     public enum PlanClass
     {
+        cvUnknownPlanEntity = 0,
         BACKUP_PLAN = 1,
         VIRTUAL = 2
     }
 
     public enum PlanType
     {
+        cvReplication = 3,
         ANY = 0,
         SERVER = 1,
         DATA_PROTECTION = 2,
@@ -111,6 +114,7 @@ namespace ApiMsg
 
     public class PlanSummary : ProcessingInfoBase
     {
+        public CvEntitiesMsg.PlanStatus planStatusFlag { get; set; }
         private PlanSubtype _subtype;
         private PlanAddons _addons;
 
@@ -448,6 +452,7 @@ namespace ApiMsg
 
     public class PlanInfo : ProcessingInfoBase
     {
+        public PlanReplicationTargets replicationTargets { get; set; }
         private PlanSummary _summary;
         private PlanSnapInfo _snapInfo;
 

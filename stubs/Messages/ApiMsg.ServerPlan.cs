@@ -17,6 +17,7 @@ namespace ApiMsg
     /// <summary>A window of days and times, in seconds from midnight.</summary>
     public class PlanSnapInfo : ProcessingInfoBase
     {
+        public int noOfRecoveryPoints { get; set; }
         private int _backupCopyRPO;
 
         public int backupCopyRPO { get => _backupCopyRPO; set { _backupCopyRPO = value; isbackupCopyRPOSet = true; } }

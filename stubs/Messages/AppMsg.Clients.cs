@@ -166,6 +166,9 @@ namespace AppMsg
 
     public class VirtualServerInstance : ProcessingInfoBase
     {
+        public string hypervisorGuid { get; set; }
+        public string instancePath { get; set; }
+        public int instancePropertiesFlag { get; set; }
         private VirtualServerCredentialInfo virtualServerCredentialinfoValue;
         public CommonMsg.VSVendor vsInstanceType { get; set; }
         public bool skipCredentialValidation { get; set; }
@@ -225,6 +228,7 @@ namespace AppMsg
     public class InstanceInformation : ProcessingInfoBase
     {
         public VirtualServerInstance virtualServerInstance { get; set; }
+        public int appType { get; set; }
     }
 
     public class GetInstancePropertiesRequest : ProcessingInfoBase
@@ -235,6 +239,7 @@ namespace AppMsg
 
     public class GetInstancePropertiesResponse : ProcessingInfoBase
     {
+        public List<GenericEntityResponse> errors { get; set; }
         public List<InstanceInformation> instanceProperties { get; set; }
     }
 

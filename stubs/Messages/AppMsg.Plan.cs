@@ -8,6 +8,8 @@ namespace AppMsg
     /// <summary>How a list in a request changes the list it names.</summary>
     public enum ListOperationType
     {
+        LIST_MODIFY = 5,
+        LIST_REPLACE = 2,
         LIST_ADD = 1, ADD = 1,
         RESET = 2, Replace = 2, OVERWRITE = 2,
         delList = 3, DELETE = 3, LOPT_REMOVE = 3,
@@ -109,6 +111,12 @@ namespace AppMsg
 
     public class SubClientInfo : ProcessingInfoBase
     {
+        public CvEntitiesMsg.PlanEntity planEntity { get; set; }
+        public SubClientCommonProp commonProperties { get; set; }
+        public ListOperationType vmContentOperationType { get; set; }
+        public VMSubClientEntity vmContent { get; set; }
+        public ListOperationType vmFilterOperationType { get; set; }
+        public VMSubClientEntity vmFilter { get; set; }
         public SubClientEntity subClientEntity { get; set; }
         public List<SubClientContents> content { get; set; }
         public ListOperationType fsContentOperationType { get; set; }
@@ -147,12 +155,14 @@ namespace AppMsg
 
     public class UpdateSubClientPropertiesRequest : ProcessingInfoBase
     {
-        public Associations association { get; set; }
+        /// <summary>By default one subclient entity, to be named by the sender.</summary>
+        public Associations association { get; set; } = new Associations { entity = new List<GenericEntity> { new GenericEntity() } };
         public SubClientInfo subClientProperties { get; set; }
     }
 
     public class UpdateSubClientPropertiesResponse : ProcessingInfoBase
     {
+        public List<GenericEntityResponse> response { get; set; }
         public int errorCode { get; set; }
         public string errorMessage { get; set; }
     }

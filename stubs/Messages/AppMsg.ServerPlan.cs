@@ -58,6 +58,7 @@ namespace AppMsg
 
     public class StoragePolicyCopyExtendedFlags : ProcessingInfoBase
     {
+        public FlagEnum isConfiguredForReplication { get; set; }
         public FlagEnum useGlobalStoragePolicy { get; set; }
         public FlagEnum arrayReplicaCopy { get; set; }
         public FlagEnum defaultReplicaCopy { get; set; }

@@ -9,6 +9,7 @@ namespace AppMsg
     [Flags]
     public enum ListPropertyLevels
     {
+        LIST_PROPERTY_LEVEL_PLAN = 128,
         full = 0,
         SUMMARY = 1,
         USER_PROPERTIES = 2,

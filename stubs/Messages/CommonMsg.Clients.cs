@@ -7,11 +7,20 @@ namespace CommonMsg
         public string userName { get; set; }
         public byte[] password { get; set; }
         public string domainName { get; set; }
+        public int passwordEncryptionType { get; set; }
+    }
+
+    /// <summary>Values of a password's encryption type.</summary>
+    public static class PasswordEncryptionTypes
+    {
+        public const int PELVEVEL_ENCRYPTION = 5;
     }
 
     /// <summary>Hypervisor and cloud vendors; the names used for one vendor share its value.</summary>
     public enum VSVendor
     {
+        VMWARE = 1,
+        HYPERV = 2,
         NONE = 0,
         VCENTER = 1, VS_VMWare = 1,
         MSVS = 2, VS_HyperV = 2,

@@ -4,7 +4,12 @@ namespace CvEntitiesMsg
 {
     public class SubClientEntity : ProcessingInfoBase
     {
-        public int subclientId { get; set; }
+        private int subclientIdValue;
+        public int subclientId { get => subclientIdValue; set { subclientIdValue = value; issubclientIdSet = true; } }
+        public bool issubclientIdSet { get; private set; }
+        public int instanceId { get; set; }
+        public int backupsetId { get; set; }
+        public string appName { get; set; }
         public string subclientName { get; set; }
         public int clientId { get; set; }
         public string clientName { get; set; }

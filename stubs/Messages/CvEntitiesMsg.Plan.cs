@@ -27,7 +27,9 @@ namespace CvEntitiesMsg
 
     public class PlanEntity : ProcessingInfoBase
     {
-        public int planId { get; set; }
+        private int planIdValue;
+        public int planId { get => planIdValue; set { planIdValue = value; isplanIdSet = true; } }
+        public bool isplanIdSet { get; private set; }
         public string planName { get; set; }
     }
 

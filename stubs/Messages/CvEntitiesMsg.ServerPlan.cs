@@ -32,5 +32,10 @@ namespace CvEntitiesMsg
     public class TaskEntity : ProcessingInfoBase
     {
         public uint taskId { get; set; }
+        public string taskName { get; set; }
+        public uint ownerId { get; set; }
+        public TMMsgMsg.TaskType taskType { get; set; }
+        public TMMsgMsg.InitFromType initiatedFrom { get; set; }
+        public TMMsgMsg.TaskFlags taskFlags { get; set; }
     }
 }

@@ -26,6 +26,9 @@ namespace CvEntitiesMsg
 
     public enum EntityType
     {
+        CLIENTNAME = 3,
+        CLIENTGROUPNAME = 28,
+        HypervisorType = 3,
         CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3, ENT_CLIENT = 3, OptivanType_client = 3, ENTITY_CLIENT = 3, Client = 3, CLIENT = 3,
         ENTITY_INSTANCE = 5,
         agentEntity = 4, TYPE_AGENT = 4,
@@ -45,6 +48,14 @@ namespace CvEntitiesMsg
 
     public class GenericEntity : ProcessingInfoBase
     {
+        public int clientGroupId { get; set; }
+        public string hostName { get; set; }
+        public string instanceName { get; set; }
+        public string subclientName { get; set; }
+        public int srmReportSet { get; set; }
+        public int srmReportType { get; set; }
+        public bool clientSidePackage { get; set; }
+        public bool consumeLicense { get; set; }
         public int instanceId { get; set; }
         public int clientId { get; set; }
         public EntityType _type_ { get; set; }
@@ -74,8 +85,12 @@ namespace CvEntitiesMsg
     public class ClientEntity : ProcessingInfoBase
     {
         private string hostNameValue;
-        public int clientId { get; set; }
-        public string clientName { get; set; }
+        private int clientIdValue;
+        private string clientNameValue;
+        public int clientId { get => clientIdValue; set { clientIdValue = value; isclientIdSet = true; } }
+        public bool isclientIdSet { get; private set; }
+        public string clientName { get => clientNameValue; set { clientNameValue = value; isclientNameSet = true; } }
+        public bool isclientNameSet { get; private set; }
         public string displayName { get; set; }
         public string hostName { get => hostNameValue; set { hostNameValue = value; ishostNameSet = true; } }
         public bool ishostNameSet { get; private set; }

@@ -64,11 +64,17 @@ namespace XmlManagedMsg
     /// A message as XML: the root element is named after its type, simple values are attributes,
     /// nested messages and lists are elements named after their property.
     /// </summary>
-    public static class XMLEncoder
+    public class XMLEncoder
     {
         public static string encode(object message)
         {
             return message == null ? string.Empty : ToElement(message, message.GetType().Name).ToString(SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>The same XML as encode, through an encoder instance.</summary>
+        public string encodeObject(object message)
+        {
+            return encode(message);
         }
 
         internal static bool IsSimple(Type type)

@@ -7,6 +7,9 @@ namespace TMMsgMsg
 {
     public enum TaskOpType
     {
+        DELETE = 2,
+        ENABLE_TASK = 3,
+        DISABLE_TASK = 4,
         CV_TaskOp_Enable = 3,
         CV_TaskOp_Disable = 4
     }
@@ -18,28 +21,41 @@ namespace TMMsgMsg
 
     public class TaskOperationReq : ProcessingInfoBase
     {
+        private List<CvEntitiesMsg.TaskEntity> taskEntitiesValue;
+        public List<CvEntitiesMsg.TaskEntity> taskEntities { get => taskEntitiesValue; set { taskEntitiesValue = value; istaskEntitiesSet = true; } }
+        public bool istaskEntitiesSet { get; private set; }
         public List<OperationEntity> operationEntities { get; set; }
         public TaskOpType opType { get; set; }
     }
 
     public enum TaskType
     {
+        IMMEDIATE_TASK = 1,
+        RESTORE = 8,
         IMMEDIATE = 1,
         ADMIN_TASK = 5
     }
 
     public enum InitFromType
     {
+        GUI_CLIENT = 2,
+        COMMANDLINE_INITFROM_TYPE = 3,
+        OTHERS_INITFROM_TYPE = 4,
         INIT_FROM_COMMSERV = 1
     }
 
     public enum SubTaskType
     {
+        IMMEDIATE_TASK = 1,
+        RESTORE = 3,
         ADMIN = 4
     }
 
     public enum TaskOperationType
     {
+        BACKUP_TASK = 2,
+        DR_ORCHESTRATION_OPERATION = 4047,
+        DATA_REPLICATION_GROUP = 4048,
         BACKUP_OPERATION_TYPE = 2,
         SNAPSHOT_OPERATION_TYPE = 4,
         eCVModeSetup = 4020
@@ -77,13 +93,11 @@ namespace TMMsgMsg
 
     public class Task : CvEntitiesMsg.TaskEntity
     {
-        public TaskType taskType { get; set; }
-        public InitFromType initiatedFrom { get; set; }
-        public TaskFlags taskFlags { get; set; }
     }
 
     public class SubTask : ProcessingInfoBase
     {
+        public string subTaskName { get; set; }
         private int _subTaskId;
 
         public int subTaskId { get => _subTaskId; set { _subTaskId = value; issubTaskIdSet = true; } }
@@ -184,12 +198,16 @@ namespace TMMsgMsg
 
     public class AdminOption : ProcessingInfoBase
     {
+        public DROrchestrationOption drOrchestrationOption { get; set; }
+        public BlockLevelOperation blockOperation { get; set; }
         public UpdateOption updateOption { get; set; }
         public ClientInstallOption clientInstallOption { get; set; }
     }
 
     public class JobOption : ProcessingInfoBase
     {
+        public RestoreOptions restoreOptions { get; set; }
+        public List<VMBrowsePathNode> vmBrowsePathNodes { get; set; }
         public CommonOption commonOpts { get; set; }
         public AdminOption adminOpts { get; set; }
         public BackupOpts backupOpts { get; set; }
@@ -197,6 +215,7 @@ namespace TMMsgMsg
 
     public class SubTaskInfo : ProcessingInfoBase
     {
+        public TModifyOperationType subTaskOperation { get; set; }
         public SubTask subTask { get; set; }
         public Pattern pattern { get; set; }
         public JobOption options { get; set; }

@@ -73,6 +73,7 @@ namespace TMMsgMsg
 
     public class BackupOpts : ProcessingInfoBase
     {
+        public MediaBkpOption mediaOpt { get; set; }
         public BackupLevel backupLevel { get; set; }
     }
 

@@ -6,11 +6,13 @@ namespace TMMsgMsg
 {
     public class TaskInfo : ProcessingInfoBase
     {
+        private List<CvEntitiesMsg.GenericEntity> associationsValue;
         public int taskId { get; set; }
         public string taskName { get; set; }
         public int subtaskCount { get; set; }
         public CvEntitiesMsg.TaskEntity task { get; set; }
-        public List<CvEntitiesMsg.GenericEntity> associations { get; set; }
+        public List<CvEntitiesMsg.GenericEntity> associations { get => associationsValue; set { associationsValue = value; isassociationsSet = true; } }
+        public bool isassociationsSet { get; private set; }
         public List<SubTaskInfo> subTasks { get; set; }
     }
 

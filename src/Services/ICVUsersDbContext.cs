@@ -1,0 +1,10 @@
+namespace GALLANIX.WebServer.Services
+{
+    /// <summary>
+    /// The CommServe database's user procedures.
+    /// </summary>
+    public interface ICVUsersDbContext
+    {
+        string GetUserFullName(int userId);
+    }
+}
