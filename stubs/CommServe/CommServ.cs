@@ -48,9 +48,14 @@ namespace GALLANIX.WebServer.CommServe
             return data["records"][name] is JToken record ? record.ToObject<T>() : default;
         }
 
+        /// <summary>Sets the record of that type (null: takes it away).</summary>
         public void SetRecord(string name, object record)
         {
-            data["records"][name] = record == null ? null : JToken.FromObject(record);
+            ((JObject)data["records"]).Remove(name);
+            if (record != null)
+            {
+                data["records"][name] = JToken.FromObject(record);
+            }
         }
 
         /// <summary>The record of the response type, or an empty (successful) response.</summary>

@@ -146,7 +146,8 @@ namespace GALLANIX.WebServer.CommServe
                     {
                         replicationGroupId = data.groups.Select(g => g.replicationGroupId).DefaultIfEmpty(0).Max() + 1,
                         replicationGroupName = replicationGroupName,
-                        type = taskId == 0 ? TMMsgMsg.ReplicationType.RT_CONTINUOUS_REPLICATION : TMMsgMsg.ReplicationType.PERIODIC,
+                        // A continuous group's mask names its VMs; a periodic group's is empty.
+                        type = (replicationMask ?? string.Empty).Contains("advancedRestoreOptions") ? TMMsgMsg.ReplicationType.RT_CONTINUOUS_REPLICATION : TMMsgMsg.ReplicationType.PERIODIC,
                         taskId = taskId,
                         planId = planId,
                         replicationMask = replicationMask

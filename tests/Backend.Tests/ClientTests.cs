@@ -31,6 +31,7 @@ namespace Backend.Tests
         /// <summary>Runs the calls with the CommServe's record of that type set, then takes it away.</summary>
         private static async Task WithRecord(string type, object record, Func<Task> calls)
         {
+            var saved = CommServ.Instance.Record<JToken>(type);
             CommServ.Instance.SetRecord(type, record);
             try
             {
@@ -38,7 +39,7 @@ namespace Backend.Tests
             }
             finally
             {
-                CommServ.Instance.SetRecord(type, null);
+                CommServ.Instance.SetRecord(type, saved);
             }
         }
 
