@@ -102,13 +102,13 @@ namespace GALLANIX.WebServer.CommServe
             return data.backupsets.TryGetValue(clientId, out var backupsetId) ? backupsetId : 0;
         }
 
-        /// <summary>Drops groups left without a plan by a failed creation.</summary>
+        /// <summary>Drops groups left without a plan or task by a failed creation.</summary>
         public AppMsg.GenericResp cleanupIncompleteReplicationGroups()
         {
             lock (data)
             {
                 Cleanups++;
-                data.groups.RemoveAll(g => g.planId == 0);
+                data.groups.RemoveAll(g => g.planId == 0 && g.taskId == 0);
             }
             return new AppMsg.GenericResp { errorCode = 0 };
         }
