@@ -9,8 +9,8 @@ namespace GALLANIX.WebServer.Handlers
 {
     public partial class CVWebHandlerVMManagement : CVWebHandlerBase
     {
-        /// <summary>The CommServe setting that lets a browse discover Hyper-V servers.</summary>
-        private const string HyperVDiscoveryParam = "Enable Hyper-V discovery";
+        /// <summary>The CommServe setting that lets a browse discover HV servers.</summary>
+        private const string HyperVDiscoveryParam = "EnableHVDiscovery";
 
         /// <summary>
         /// The virtualization instance of the entity (an instance, else a client) with its
@@ -43,25 +43,25 @@ namespace GALLANIX.WebServer.Handlers
         }
 
         /// <summary>
-        /// Sets the CommServe's Hyper-V discovery flag and returns its earlier state, to be given
+        /// Sets the CommServe's HV discovery flag and returns its earlier state, to be given
         /// back to the overload that restores it.
         /// </summary>
         private object[] __setHyperVDiscoveryFlag(int value)
         {
             var previous = CommServRef.GetGlobalParam<int?>(HyperVDiscoveryParam, null);
             CommServRef.SetGlobalParam(HyperVDiscoveryParam, value);
-            Logger.Write(Severity.Debug, $"Hyper-V discovery flag set to [{value}] (was [{previous}])", nameof(__setHyperVDiscoveryFlag));
+            Logger.Write(Severity.Debug, $"HV discovery flag set to [{value}] (was [{previous}])", nameof(__setHyperVDiscoveryFlag));
             return new object[] { previous };
         }
 
         /// <summary>
-        /// Restores the Hyper-V discovery flag to the state the setting overload returned (an
+        /// Restores the HV discovery flag to the state the setting overload returned (an
         /// unset flag is unset again).
         /// </summary>
         private void __setHyperVDiscoveryFlag(object[] flagStates)
         {
             CommServRef.SetGlobalParam(HyperVDiscoveryParam, flagStates?.FirstOrDefault());
-            Logger.Write(Severity.Debug, $"Hyper-V discovery flag restored to [{flagStates?.FirstOrDefault()}]", nameof(__setHyperVDiscoveryFlag));
+            Logger.Write(Severity.Debug, $"HV discovery flag restored to [{flagStates?.FirstOrDefault()}]", nameof(__setHyperVDiscoveryFlag));
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace GALLANIX.WebServer.Handlers
             };
         }
 
-        /// <summary>vCloud objects as VM group content entries.</summary>
+        /// <summary>cloud director objects as VM group content entries.</summary>
         private List<VMSubClientEntity> TransformVDCContentToVMSubclientEntity(List<ApiMsg.VCDContent> content)
         {
             return (content ?? new List<ApiMsg.VCDContent>()).Select(c => new VMSubClientEntity()
@@ -151,7 +151,7 @@ namespace GALLANIX.WebServer.Handlers
             }).ToList();
         }
 
-        /// <summary>VM group content entries as vCloud objects.</summary>
+        /// <summary>VM group content entries as cloud director objects.</summary>
         private List<ApiMsg.VCDContent> TransformVMSubclientEntityToVDCContent(List<VMSubClientEntity> content)
         {
             return (content ?? new List<VMSubClientEntity>()).Select(c => new ApiMsg.VCDContent()
@@ -163,7 +163,7 @@ namespace GALLANIX.WebServer.Handlers
         }
 
         /// <summary>
-        /// Compares the requested vCloud content with the VM group's existing content.
+        /// Compares the requested cloud director content with the VM group's existing content.
         /// allCovered: the request names every existing entry (the whole group is concerned);
         /// then entries the group lacks are added to the existing content (added). Otherwise,
         /// when the request names some existing entries, they are to be taken out (removed).

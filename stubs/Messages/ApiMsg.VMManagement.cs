@@ -1,5 +1,5 @@
 // Stand-in for the product's API message library ApiMsg (outside code): the replication group,
-// DR group (virtual app), hypervisor proxy, vCloud and VM group messages of the VM management handler.
+// DR group (virtual app), hypervisor proxy, cloud director and VM group messages of the VM management handler.
 using System.Collections.Generic;
 using CvEntitiesMsg;
 
@@ -138,7 +138,6 @@ namespace ApiMsg
     {
         public enum VM_VENDORS_NAMES
         {
-            vendor_vmware = 1,
             vendor_hyperv = 2
         }
     }
@@ -215,7 +214,7 @@ namespace ApiMsg
         VCDContentRemove = 3
     }
 
-    /// <summary>One vCloud object (organization, VDC, vApp) to protect.</summary>
+    /// <summary>One cloud director object (organization, VDC, vApp) to protect.</summary>
     public class VCDContent : ProcessingInfoBase
     {
         private VirtualServerMsg.VSObjType contentTypeValue;

@@ -1,5 +1,5 @@
 // Stand-in for the product's agent message library IdaMsg (outside code): DR group (virtual app)
-// enums and client lists, and the Hedvig datastore list, of the VM management handler.
+// enums and client lists, and the distributed datastore list, of the VM management handler.
 using System.Collections.Generic;
 using CvEntitiesMsg;
 

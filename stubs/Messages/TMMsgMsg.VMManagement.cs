@@ -222,7 +222,7 @@ namespace TMMsgMsg
     public class VMProvisioningOption : ProcessingInfoBase
     {
         public int operationType { get; set; }
-        public IdaMsg.HedVigDatastoreInfo hedvigDatastore { get; set; }
+        public IdaMsg.HedVigDatastoreInfo datastore { get; set; }
     }
 
     public class GetTaskListReq : ProcessingInfoBase

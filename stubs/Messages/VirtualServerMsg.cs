@@ -22,7 +22,6 @@ namespace VirtualServerMsg
     /// <summary>Instance types of the virtualization agent.</summary>
     public enum VirtualizationInstanceType
     {
-        VMware_VInstance = 1,
         Hyper_VInstance = 2
     }
 

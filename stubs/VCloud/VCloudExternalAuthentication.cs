@@ -1,4 +1,4 @@
-// Stand-in for the vCloud Director service (outside cloud service, plain stand-in): the metadata
+// Stand-in for the cloud director service (outside cloud service, plain stand-in): the metadata
 // call signs in with the given credentials and sets a key on an object's metadata URL; the values
 // set are kept in this process by URL.
 using System;
@@ -22,11 +22,11 @@ namespace GALLANIX.WebServer.Handlers.Authentication
         {
             if (objectUrl == null)
             {
-                throw new InvalidOperationException("The vCloud URLs are not initialized.");
+                throw new InvalidOperationException("The cloud director URLs are not initialized.");
             }
             if (string.IsNullOrWhiteSpace(credentials?.username) || string.IsNullOrEmpty(credentials.password))
             {
-                throw new UnauthorizedAccessException("vCloud sign-in refused: no credentials.");
+                throw new UnauthorizedAccessException("Cloud director sign-in refused: no credentials.");
             }
             Metadata[(objectUrl + "/metadata", request.keyName)] = request.keyValue;
         }

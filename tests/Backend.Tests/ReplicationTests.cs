@@ -315,6 +315,18 @@ namespace Backend.Tests
 
             var (status, answer) = await Server.Call(VM + "ModifyReplicationGroup", Modify(12, new { replicationGroup = new { replicationGroupName = "" }, repGroupContentOpType = "BLOCKLEVEL_DEL", siteInfo = new[] { new { id = 77 } } }));
             Assert.Equal((HttpStatusCode.InternalServerError, 1), (status, (int)answer["errorCode"]));
+
+            var pair = Db.Group(12).pairs.Single(p => p.id == 32);
+            try
+            {
+                await Server.Ok(VM + "ModifyReplicationGroup", Modify(12, new { replicationGroup = new { replicationGroupName = "" }, repGroupContentOpType = "BLOCKLEVEL_DEL", siteInfo = new[] { new { id = 32 } } }));
+                Assert.Equal(new[] { 31 }, Db.Group(12).pairs.Select(p => p.id));
+            }
+            finally
+            {
+                Db.Group(12).pairs.Add(pair);
+                Db.Group(12).assocIds.Add(32);
+            }
         }
 
         // Fail over, fail back, enable and disable

@@ -83,12 +83,12 @@ namespace Backend.Tests
         [Theory]
         [InlineData(null)]
         [InlineData(0)]
-        public async Task BrowseHyperVSetsTheDiscoveryFlagAndRestoresIt(int? before)
+        public async Task BrowseOfAnHVPseudoClientSetsTheDiscoveryFlagAndRestoresIt(int? before)
         {
-            CommServ.Instance.SetGlobalParam("Enable Hyper-V discovery", before);
+            CommServ.Instance.SetGlobalParam("EnableHVDiscovery", before);
             await Server.Ok(VM + "BrowseVSPseudoClientInventory", Browse(802, "VS_OBJECT_TYPE_HOST:hv1"));
             Assert.Equal("127.0.0.82", Server.LastRequest<VirtualServerMsg.GetBrowseInventoryReq>().serverName);
-            Assert.Equal(before, CommServ.Instance.GetGlobalParam<int?>("Enable Hyper-V discovery", null));
+            Assert.Equal(before, CommServ.Instance.GetGlobalParam<int?>("EnableHVDiscovery", null));
         }
 
         // VM destinations
@@ -329,7 +329,7 @@ namespace Backend.Tests
         {
             await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 850 } } }, async () =>
             {
-                var answer = await Server.Ok(VM + "CreateVmGroup", VmGroup("vmg-1", "vcenter-lab", "server-gold"));
+                var answer = await Server.Ok(VM + "CreateVmGroup", VmGroup("vmg-1", "vc-lab", "server-gold"));
                 Assert.Equal(850, (int)answer["vmGroupInfo"][0]["vmGroupEntity"]["subclientId"]);
             });
             var req = Server.LastRequest<AppMsg.CreateSubClientRequest>().subClientProperties;
@@ -337,16 +337,16 @@ namespace Backend.Tests
         }
 
         [Theory]
-        [InlineData("", "vcenter-lab", "p", true, HttpStatusCode.BadRequest, "VmGroup name")]
+        [InlineData("", "vc-lab", "p", true, HttpStatusCode.BadRequest, "VmGroup name")]
         [InlineData("g", "", "p", true, HttpStatusCode.BadRequest, "Client name")]
-        [InlineData("g", "vcenter-lab", "", true, HttpStatusCode.BadRequest, "Plan name")]
-        [InlineData("g", "vcenter-lab", "p", false, HttpStatusCode.BadRequest, "Content")]
-        [InlineData("g", "vcloud-lab", "p", true, HttpStatusCode.InternalServerError, "Only one collection")]
-        [InlineData("g", "vcenter-lab", "p", true, HttpStatusCode.InternalServerError, "VmGroupId is not present")]
+        [InlineData("g", "vc-lab", "", true, HttpStatusCode.BadRequest, "Plan name")]
+        [InlineData("g", "vc-lab", "p", false, HttpStatusCode.BadRequest, "Content")]
+        [InlineData("g", "cd-lab", "p", true, HttpStatusCode.InternalServerError, "Only one collection")]
+        [InlineData("g", "vc-lab", "p", true, HttpStatusCode.InternalServerError, "VmGroupId is not present")]
         public async Task CreateVmGroupRefuses(string name, string client, string plan, bool content, HttpStatusCode expected, string message)
         {
             var body = JObject.FromObject(VmGroup(name, client, plan, content));
-            if (client == "vcloud-lab")
+            if (client == "cd-lab")
             {
                 body["vmGroupInfoReq"]["vmGroupInfo"]["clientEntity"]["clientId"] = 803;
             }
@@ -375,14 +375,14 @@ namespace Backend.Tests
             Assert.Equal(HttpStatusCode.InternalServerError, status);
         }
 
-        // vCloud Director
+        // Cloud director content and metadata
 
         private static JObject VcdRequest(string opType, int? vmGroupId, int? planId, params (string guid, string name, int? type)[] content)
         {
             var detail = new JObject { ["VCDContent"] = JArray.FromObject(content.Select(c => c.type == null ? (object)new { contentGUID = c.guid, contentDisplayName = c.name } : new { contentGUID = c.guid, contentDisplayName = c.name, contentType = c.type })) };
             if (vmGroupId != null) detail["vmGroup"] = JObject.FromObject(new { subclientId = vmGroupId });
             if (planId != null) detail["plan"] = JObject.FromObject(new { planId });
-            var request = new JObject { ["contentsAssoc"] = new JArray(detail), ["virtulizationClient"] = JObject.FromObject(new { clientId = 803, clientName = "vcloud-lab" }) };
+            var request = new JObject { ["contentsAssoc"] = new JArray(detail), ["virtulizationClient"] = JObject.FromObject(new { clientId = 803, clientName = "cd-lab" }) };
             if (opType != null) request["opType"] = opType;
             return new JObject { ["request"] = request };
         }
@@ -394,7 +394,7 @@ namespace Backend.Tests
         [InlineData("VCDContentRemove", 811, null, 5)]
         [InlineData("VCDContentRemove", 811, null, 6)]
         [InlineData("VCDContentAdd", null, 503, 7)]
-        public async Task VCloudContentIsRefusedWithItsCode(string opType, int? vmGroupId, int? planId, int code)
+        public async Task DirectorContentIsRefusedWithItsCode(string opType, int? vmGroupId, int? planId, int code)
         {
             var body = code == 5 ? VcdRequest(opType, vmGroupId, planId, ("g1", "n1", 7), ("g1", "n1", 7))
                 : code == 6 ? VcdRequest(opType, vmGroupId, planId, ("g1", "", 7), ("g2", "n2", null))
@@ -408,14 +408,14 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task VCloudContentWithoutAssociationsIsRefusedWithCode2()
+        public async Task DirectorContentWithoutAssociationsIsRefusedWithCode2()
         {
             var (status, answer) = await Server.Call(VM + "VCloudDirectorContentManage", new { request = new { opType = "VCDContentAdd", contentsAssoc = new object[0] } });
             Assert.Equal((HttpStatusCode.BadRequest, 2), (status, (int)answer["errorCode"]));
         }
 
         [Fact]
-        public async Task VCloudContentAddCreatesAVMGroup()
+        public async Task DirectorContentAddCreatesAVMGroup()
         {
             await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 860 } } }, async () =>
             {
@@ -434,7 +434,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task VCloudContentRemoveOfAllContentDisablesTheGroup()
+        public async Task DirectorContentRemoveOfAllContentDisablesTheGroup()
         {
             var answer = await Server.Ok(VM + "VCloudDirectorContentManage", VcdRequest("VCDContentRemove", 811, null, ("org-guid-1", "Org One", 7), ("vdc-guid-1", "VDC One", 8)));
             Assert.False((bool)answer["content"][0]["backupActivity"]);
@@ -453,7 +453,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task VCloudMetadataSignsInAsTheSystemUserOfTheHypervisor()
+        public async Task DirectorMetadataSignsInAsTheSystemUserOfTheHypervisor()
         {
             VirtualizationData.Instance.PseudoClient(803).password = DM2WebLib.dmConf.encodePass("vcd-pw");
             await Server.Ok(VM + "VCloudDirectorMetadata", new { request = new { hypervisorInfo = new { clientId = 803 }, keyName = "owner", keyValue = "team-a", objGUID = "vapp-guid-5", objType = "VS_OBJECT_TYPE_VAPP" } });
@@ -465,7 +465,7 @@ namespace Backend.Tests
         [InlineData(803, "", "VS_OBJECT_TYPE_VAPP", HttpStatusCode.BadRequest, 2)]
         [InlineData(801, "owner", "VS_OBJECT_TYPE_VAPP", HttpStatusCode.InternalServerError, 3)]
         [InlineData(803, "owner", "VS_OBJECT_TYPE_HOST", HttpStatusCode.BadRequest, 5)]
-        public async Task VCloudMetadataIsRefusedWithItsCode(int? clientId, string keyName, string objType, HttpStatusCode expected, int code)
+        public async Task DirectorMetadataIsRefusedWithItsCode(int? clientId, string keyName, string objType, HttpStatusCode expected, int code)
         {
             VirtualizationData.Instance.PseudoClient(803).password = DM2WebLib.dmConf.encodePass("vcd-pw");
             object hypervisorInfo = clientId == null ? new { } : new { clientId };
@@ -473,7 +473,7 @@ namespace Backend.Tests
             Assert.Equal((expected, code), (status, (int)answer["errorCode"]));
         }
 
-        // Storage provisioning and Hedvig datastores
+        // Storage provisioning and datastores
 
         [Fact]
         public async Task StorageVendorsAndVolumesAreListed()
@@ -488,11 +488,11 @@ namespace Backend.Tests
         [InlineData("CreateHedvigDatastore")]
         [InlineData("EditHedvigDatastore")]
         [InlineData("DeleteHedvigDatastore")]
-        public async Task HedvigDatastoreChangesThrowTheirError(string job)
+        public async Task DatastoreChangesThrowTheirError(string job)
         {
-            var body = new { request = new { operationType = 1, hedvigDatastore = new { datastoreName = "ds-1" } } };
+            var body = new { request = new { operationType = 1, datastore = new { datastoreName = "ds-1" } } };
             await Server.Ok(VM + job, body);
-            Assert.Equal("ds-1", Server.LastRequest<TMMsgMsg.VMProvisioningOption>().hedvigDatastore.datastoreName);
+            Assert.Equal("ds-1", Server.LastRequest<TMMsgMsg.VMProvisioningOption>().datastore.datastoreName);
             await WithRecord("TMMsgMsg.GenericResp", new { errorCode = 21, errorMessage = "Datastore in use." }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + job, body);
@@ -501,7 +501,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task HedvigDatastoresAreAskedForAsTheSessionUser()
+        public async Task DatastoresAreAskedForAsTheSessionUser()
         {
             await WithRecord("IdaMsg.GetHedvigDataStoreResp", new { datastores = new[] { new { datastoreName = "ds-1" } } }, async () =>
             {
