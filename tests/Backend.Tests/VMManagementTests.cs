@@ -81,6 +81,26 @@ namespace Backend.Tests
         }
 
         [Theory]
+        [InlineData(0, HttpStatusCode.InternalServerError, 30)]
+        [InlineData(30, HttpStatusCode.InternalServerError, 500)]
+        public async Task BrowseInventoryErrorsOfTheCommServeAreThrown(int exitCode, HttpStatusCode expected, int errorCode)
+        {
+            CommServ.Instance.SetExitCode("VirtualServerMsg.GetBrowseInventoryReq", exitCode);
+            try
+            {
+                await WithRecord("CVGuiMsg.GenericResp", new { errorCode = 30, errorMessage = "Server unreachable." }, async () =>
+                {
+                    var (status, answer) = await Server.Call(VM + "BrowseVSPseudoClientInventory", Browse(801, "VS_OBJECT_TYPE_DATACENTER:dc1"));
+                    Assert.Equal((expected, errorCode), (status, (int)answer["errorCode"]));
+                });
+            }
+            finally
+            {
+                CommServ.Instance.SetExitCode("VirtualServerMsg.GetBrowseInventoryReq", null);
+            }
+        }
+
+        [Theory]
         [InlineData(null)]
         [InlineData(0)]
         public async Task BrowseOfAnHVPseudoClientSetsTheDiscoveryFlagAndRestoresIt(int? before)
@@ -116,6 +136,17 @@ namespace Backend.Tests
             Assert.Equal(chosen, req.clientId);
             Assert.Equal(1001, req.instanceEntity.instanceId);
             Assert.Null(req.userPassword.userName);
+        }
+
+        [Theory]
+        [InlineData(804, "kv-backup")]
+        [InlineData(801, null)]
+        [InlineData(802, null)]
+        public async Task VMDestinationsWithoutAServerSendTheBackupAccountOfOtherServerTypes(int pseudoClient, string userName)
+        {
+            await Server.Ok(VM + "GetVMDestinations", Destinations(pseudoClient, "NONE", ""));
+            var req = Server.LastRequest<EVGuiMsg.GetVirtualMachineDestinationsReq>();
+            Assert.Equal((userName, null), (req.userPassword.userName, req.userPassword.password));
         }
 
         [Fact]
