@@ -183,18 +183,22 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task ContinuousGroupsAndReplicationStoresPassThroughWithTheirErrors()
+        public async Task ContinuousGroupCreationPassesThroughWithItsError()
         {
             await Server.Ok(VM + "CreateContinuousReplicationGroup", new { request = new { blockLevelReplicationTaskXML = "<TaskInfo/>" } });
             Assert.Equal("<TaskInfo/>", Server.LastRequest<EVGuiMsg.SetBlockLevelReplicationRequest>().blockLevelReplicationTaskXML);
-            await Server.Ok(VM + "PerformReplicationStoreOperation", new { req = new { opType = 1, storeName = "store-1" } });
-            Assert.Equal("store-1", Server.LastRequest<EVGuiMsg.RPStoreLibraryReq>().storeName);
-
             await WithRecord("EVGuiMsg.SetBlockLevelReplicationResp", new { errorCode = 6, errorMessage = "No store." }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + "CreateContinuousReplicationGroup", new { request = new { } });
                 Assert.Equal((HttpStatusCode.InternalServerError, 6), (status, (int)answer["errorCode"]));
             });
+        }
+
+        [Fact]
+        public async Task ReplicationStoreOperationsPassThroughWithTheirError()
+        {
+            await Server.Ok(VM + "PerformReplicationStoreOperation", new { req = new { opType = 1, storeName = "store-1" } });
+            Assert.Equal("store-1", Server.LastRequest<EVGuiMsg.RPStoreLibraryReq>().storeName);
             await WithRecord("EVGuiMsg.RPStoreLibraryResp", new { errorCode = 9, errorMessage = "Store is full." }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + "PerformReplicationStoreOperation", new { req = new { } });

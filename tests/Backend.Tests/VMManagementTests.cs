@@ -239,11 +239,20 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task RecoveryOptionsAndScaleInfoPassThroughWithTheirErrors()
+        public async Task MonitorRecoveryOptionsPassThroughWithTheirError()
         {
             await Server.Ok(VM + "UpdateContinuousReplicationMonitorRecoveryOptions", new { req = new { pairId = 31, subClientId = 841 } });
             Assert.Equal(841, Server.LastRequest<BlockReplicationMsg.BLRUpdateRecoveryOptionsReq>().subClientId);
+            await WithRecord("BlockReplicationMsg.BLRUpdateRecoveryOptionsResp", new { errorCode = 13, errorMsg = "Pair is failed over." }, async () =>
+            {
+                var (status, answer) = await Server.Call(VM + "UpdateContinuousReplicationMonitorRecoveryOptions", new { req = new { pairId = 31 } });
+                Assert.Equal((HttpStatusCode.InternalServerError, 13), (status, (int)answer["errorCode"]));
+            });
+        }
 
+        [Fact]
+        public async Task VmScaleInfoPassesThroughWithItsError()
+        {
             await WithRecord("BlockReplicationMsg.GetVMScaleResp", new { cpuCount = 4 }, async () =>
             {
                 var scale = await Server.Ok(VM + "GetContinuousReplicationMonitorVmScaleInfo", new { subclientId = 841, vmUuid = "vm-guid-1", destProxyClientId = 604 });
@@ -261,27 +270,57 @@ namespace Backend.Tests
         // DR groups
 
         [Fact]
-        public async Task DRGroupsAreReadCreatedAndUpdatedAsVersionedVirtualApps()
+        public async Task DRGroupsAreTheVersion3VirtualAppsOfTheOperation()
         {
-            await Server.Ok(VM + "GetDRGroups", new { deep = true, vAppOpType = "VAPP_OPERATION_REPLICATION" });
+            await WithRecord("ApiMsg.GetVirtualAppResp", new { vApp = new[] { new { vAppEntity = new { vAppId = 61, vAppName = "dr-61" } } } }, async () =>
+            {
+                var answer = await Server.Ok(VM + "GetDRGroups", new { deep = true, vAppOpType = "VAPP_OPERATION_REPLICATION" });
+                Assert.Equal("dr-61", (string)answer["vApp"][0]["vAppEntity"]["vAppName"]);
+            });
             var list = Server.LastRequest<ApiMsg.GetVirtualAppReq>();
             Assert.Equal((IdaMsg.VappVersionType.VappVersion3, IdaMsg.VAppOperation.VAPP_OPERATION_REPLICATION, true), (list.filters.version, list.filters.operationType, list.deep));
+        }
 
+        [Fact]
+        public async Task DRGroupDetailsAskForTheGroupDeep()
+        {
             await Server.Ok(VM + "GetDRGroupDetails", new { drGroupId = 61 });
-            Assert.Equal(61, Server.LastRequest<ApiMsg.GetVirtualAppReq>().vappId);
+            var req = Server.LastRequest<ApiMsg.GetVirtualAppReq>();
+            Assert.Equal((61, true, IdaMsg.VappVersionType.VAPP_VERSION_3), (req.vappId, req.deep, req.filters.version));
+        }
 
+        [Fact]
+        public async Task CreateDRGroupForcesTheActionAndVersion()
+        {
             await Server.Ok(VM + "CreateDRGroup", new { req = new { action = "Delete" } });
             var created = Server.LastRequest<ApiMsg.VirtualAppReq>();
             Assert.Equal((ApiMsg.VirtualAppAction.Create, IdaMsg.VappVersionType.VappVersion2), (created.action, created.vApp.version));
+        }
 
+        [Fact]
+        public async Task UpdateDRGroupAddressesTheGroupOfTheRoute()
+        {
             await Server.Ok(VM + "UpdateDRGroup", new { drGroupId = 61, req = new { vApp = new { vAppEntity = new { vAppId = 99 } } } });
             var updated = Server.LastRequest<ApiMsg.VirtualAppReq>();
             Assert.Equal((ApiMsg.VirtualAppAction.Modify, 61), (updated.action, updated.vApp.vAppEntity.vAppId));
+        }
 
-            await Server.Ok(VM + "GetDRGroupClientList", new { vAppSource = 1, entityType = 3, entityId = 601 });
-            Assert.Equal(601, Server.LastRequest<IdaMsg.ClientListForVAppReq>().entity[0].clientId);
+        [Theory]
+        [InlineData(3, 601, 0)]
+        [InlineData(28, 0, 901)]
+        public async Task DRGroupClientListNamesAClientOrAGroup(int entityType, int clientId, int clientGroupId)
+        {
+            await Server.Ok(VM + "GetDRGroupClientList", new { vAppSource = 1, entityType, entityId = clientId + clientGroupId });
+            var entity = Server.LastRequest<IdaMsg.ClientListForVAppReq>().entity[0];
+            Assert.Equal((clientId, clientGroupId), (entity.clientId, entity.clientGroupId));
+        }
+
+        [Fact]
+        public async Task DRGroupJobStatsAskForTheGroupsJob()
+        {
             await Server.Ok(VM + "GetDRGroupJobStats", new { jobId = 5, drGroupId = 61, replicationId = 2, clientId = 601 });
-            Assert.Equal(61, Server.LastRequest<ApiMsg.VirtualAppJobDetailsReq>().entity.vAppId);
+            var req = Server.LastRequest<ApiMsg.VirtualAppJobDetailsReq>();
+            Assert.Equal((5, 61, 2, 601), (req.jobId, req.entity.vAppId, req.replicationId, req.client.clientId));
         }
 
         [Theory]
@@ -507,10 +546,15 @@ namespace Backend.Tests
         // Storage provisioning and datastores
 
         [Fact]
-        public async Task StorageVendorsAndVolumesAreListed()
+        public async Task StorageVendorsAreListed()
         {
             var vendors = await Server.Ok(VM + "GetVendors", new { });
             Assert.Equal(new[] { "array-vendor-a", "array-vendor-b" }, vendors["lunList"].Select(v => (string)v["vendorName"]));
+        }
+
+        [Fact]
+        public async Task StorageVolumesAreListed()
+        {
             var volumes = await Server.Ok(VM + "GetVolumes", new { });
             Assert.Equal("vol01", (string)volumes["volumes"][0]["volumeName"]);
         }
