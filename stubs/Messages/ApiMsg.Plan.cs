@@ -53,7 +53,6 @@ namespace ApiMsg
 
     public enum PlanSubtype
     {
-        cvEdgePlan = 1000,
         ANY = 0, _NONE = 0,
         CVPlanNULL = 1,
         CVPlanArchiver = 2,
@@ -65,7 +64,7 @@ namespace ApiMsg
         CVPlanExchangeUser = 8,
         CVPlanFSIBMiVTL = 9,
         CVPlanServer = 10,
-        CVPlanLaptop = 11, LAPTOP = 11,
+        CVPlanLaptop = 11, LAPTOP = 11, cvEdgePlan = 11,
         CVPlanOffice365 = 12,
         CVPlanServer2 = 13,
         CVPlanSnap = 14,
@@ -88,11 +87,10 @@ namespace ApiMsg
 
     public enum PlanType
     {
-        cvReplication = 3,
         ANY = 0,
         SERVER = 1,
         DATA_PROTECTION = 2,
-        REPLICATION = 3,
+        REPLICATION = 3, cvReplication = 3,
         SYNTHETIC_FULL = 4
     }
 

@@ -9,9 +9,8 @@ namespace AppMsg
     public enum ListOperationType
     {
         LIST_MODIFY = 5,
-        LIST_REPLACE = 2,
         LIST_ADD = 1, ADD = 1,
-        RESET = 2, Replace = 2, OVERWRITE = 2,
+        RESET = 2, Replace = 2, OVERWRITE = 2, LIST_REPLACE = 2,
         delList = 3, DELETE = 3, LOPT_REMOVE = 3,
         CLEAR = 4
     }

@@ -19,11 +19,9 @@ namespace CommonMsg
     /// <summary>Hypervisor and cloud vendors; the names used for one vendor share its value.</summary>
     public enum VSVendor
     {
-        VMWARE = 1,
-        HYPERV = 2,
         NONE = 0,
-        VCENTER = 1, VS_VMWare = 1,
-        MSVS = 2, VS_HyperV = 2,
+        VCENTER = 1, VS_VMWare = 1, VMWARE = 1,
+        MSVS = 2, VS_HyperV = 2, HYPERV = 2,
         Amazon = 4, VS_AMAZON = 4,
         Azure = 7, VSAzure = 7,
         Redhat = 8,

@@ -26,17 +26,14 @@ namespace CvEntitiesMsg
 
     public enum EntityType
     {
-        CLIENTNAME = 3,
-        CLIENTGROUPNAME = 28,
-        HypervisorType = 3,
-        CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3, ENT_CLIENT = 3, OptivanType_client = 3, ENTITY_CLIENT = 3, Client = 3, CLIENT = 3,
+        CLIENT_ENTITY__ = 3, CLIENT_ENTITY = 3, ENT_CLIENT = 3, OptivanType_client = 3, ENTITY_CLIENT = 3, Client = 3, CLIENT = 3, CLIENTNAME = 3, HypervisorType = 3,
         ENTITY_INSTANCE = 5,
         agentEntity = 4, TYPE_AGENT = 4,
         ENTITY_SUBCLIENT = 7, TYPE_SUBCLIENT = 7,
         TYPE_SCHEDULE = 9,
         ENTITY_USER = 13, USER = 13,
         TYPE_STORAGEPOLICY = 17,
-        ClientGroup = 28,
+        ClientGroup = 28, CLIENTGROUPNAME = 28,
         TYPE_SCHEDULE_POLICY = 35,
         TYPE_RESOURCEPOOL = 90,
         TYPE_CONFIG_POLICY_SCHEDULE = 104,

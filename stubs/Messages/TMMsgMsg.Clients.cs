@@ -8,10 +8,8 @@ namespace TMMsgMsg
     public enum TaskOpType
     {
         DELETE = 2,
-        ENABLE_TASK = 3,
-        DISABLE_TASK = 4,
-        CV_TaskOp_Enable = 3,
-        CV_TaskOp_Disable = 4
+        CV_TaskOp_Enable = 3, ENABLE_TASK = 3,
+        CV_TaskOp_Disable = 4, DISABLE_TASK = 4
     }
 
     public class OperationEntity : ProcessingInfoBase
@@ -30,9 +28,8 @@ namespace TMMsgMsg
 
     public enum TaskType
     {
-        IMMEDIATE_TASK = 1,
         RESTORE = 8,
-        IMMEDIATE = 1,
+        IMMEDIATE = 1, IMMEDIATE_TASK = 1,
         ADMIN_TASK = 5
     }
 
@@ -53,10 +50,9 @@ namespace TMMsgMsg
 
     public enum TaskOperationType
     {
-        BACKUP_TASK = 2,
         DR_ORCHESTRATION_OPERATION = 4047,
         DATA_REPLICATION_GROUP = 4048,
-        BACKUP_OPERATION_TYPE = 2,
+        BACKUP_OPERATION_TYPE = 2, BACKUP_TASK = 2,
         SNAPSHOT_OPERATION_TYPE = 4,
         eCVModeSetup = 4020
     }
