@@ -112,6 +112,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task APeriodicGroupNamedLikeAnExistingSubclientGetsTheUsersNameInItsSubclient()
+        {
+            await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 881 } } }, async () =>
+            {
+                await Server.Ok(VM + "CreateReplicationGroup", Create("vcd-group-1", "PERIODIC", 802, 5), Server.TenantToken);
+            });
+            Assert.Equal("vcd-group-1_Tenant Operator", Server.LastRequest<AppMsg.CreateSubClientRequest>().subClientProperties.subClientEntity.subclientName);
+        }
+
+        [Fact]
         public async Task CreateContinuousGroupSendsTheBlockLevelReplication()
         {
             var answer = await Server.Ok(VM + "CreateReplicationGroup", Create("rg-new-continuous", "RT_CONTINUOUS_REPLICATION"));
