@@ -17,5 +17,11 @@ namespace DM2WebLib
         {
             return CVPasswordCppSharp.Decrypt(encoded);
         }
+
+        /// <summary>A password stored encrypted by the native password library, decrypted.</summary>
+        public static string GetDecryptedPassword(string encryptedPassword)
+        {
+            return decodePass(encryptedPassword);
+        }
     }
 }
