@@ -79,7 +79,12 @@ app.MapPost("/api/{handler}/{method}", async (HttpContext context, string handle
     }
     catch (TargetInvocationException e) when (e.InnerException is HandlerException error)
     {
-        return Results.Json(new { errorCode = error.ErrorCode, errorMessage = error.Message }, statusCode: (int)error.StatusCode);
+        var (errorCode, errorMessage) = error.Message == "" && error.xmlMessage != null ? CommServ.GetError(error.xmlMessage) : (error.ErrorCode, error.Message);
+        return Results.Json(new { errorCode, errorMessage }, statusCode: (int)error.StatusCode);
+    }
+    catch (TargetInvocationException e)
+    {
+        return Results.Json(new { errorCode = 500, errorMessage = e.InnerException.Message }, statusCode: 500);
     }
     if (result is Stream stream)
     {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace GALLANIX.WebServer.CommServe
@@ -21,6 +22,9 @@ namespace GALLANIX.WebServer.CommServe
         public static CommServ Instance { get; } = new CommServ(Path.Combine(AppContext.BaseDirectory, "stubs", "CommServe", "commserve.json"));
 
         private readonly JObject data;
+
+        /// <summary>The last id given to a record the CommServe made; the data's own ids lie below.</summary>
+        private int lastNewId = 9000;
 
         /// <summary>The requests received, in order, with the user each was sent as.</summary>
         public List<(ProcessingInfoBase request, int userId)> Received { get; } = new List<(ProcessingInfoBase, int)>();
@@ -152,7 +156,8 @@ namespace GALLANIX.WebServer.CommServe
 
         /// <summary>
         /// The record of a type. A record given as a list holds answers for particular requests:
-        /// the first whose "match" fields all equal the request's is answered.
+        /// the first whose "match" the request's fields meet is answered. Every "$new" of the
+        /// answer is one id that the CommServe has not given before (a record it makes).
         /// </summary>
         private JToken RecordFor(Type type, ProcessingInfoBase req)
         {
@@ -160,9 +165,27 @@ namespace GALLANIX.WebServer.CommServe
             if (record is JArray answers)
             {
                 var request = JObject.FromObject(req);
-                return answers.FirstOrDefault(a => ((JObject)a["match"]).Properties().All(m => JToken.DeepEquals(m.Value, request[m.Name])))?["answer"];
+                record = answers.FirstOrDefault(a => Matches(a["match"], request))?["answer"];
             }
-            return record;
+            var news = record?.DeepClone();
+            var made = news?.SelectTokens("$..*").OfType<JValue>().Where(v => (string)v == "$new").ToList();
+            if (made?.Count > 0)
+            {
+                int id = Interlocked.Increment(ref lastNewId);
+                made.ForEach(v => v.Value = id);
+            }
+            return news;
+        }
+
+        /// <summary>
+        /// Whether a request's field meets a match: an object's named fields meet its own (the
+        /// others are not looked at), a list's items meet its items in order, a value is equal.
+        /// </summary>
+        private static bool Matches(JToken match, JToken value)
+        {
+            return match is JObject fields ? value is JObject && fields.Properties().All(m => Matches(m.Value, value[m.Name]))
+                : match is JArray items ? value is JArray list && items.Count == list.Count && items.Zip(list).All(i => Matches(i.First, i.Second))
+                : JToken.DeepEquals(match, value);
         }
 
         /// <summary>Has the CommServe answer requests of one type with another response type.</summary>

@@ -370,11 +370,9 @@ namespace Backend.Tests
         {
             var answer = await Server.Ok("CVClient/GetClientGroupQuota", new { clientGroupId = 661, userId = 1, localeId = 0 });
             Assert.Equal(2048, (long)answer["ConsumedQuota"]);
-            var (status, _) = await Server.Call("CVClient/GetClientGroupQuota", new { clientGroupId = 662, userId = 1, localeId = 0 });
+            var (status, error) = await Server.Call("CVClient/GetClientGroupQuota", new { clientGroupId = 662, userId = 1, localeId = 0 });
             Assert.Equal(HttpStatusCode.InternalServerError, status);
-            Server.SignIn(Server.AdminToken);
-            var error = Assert.Throws<HandlerException>(() => new CVClient().GetClientGroupQuota(662, 1, 0));
-            Assert.Equal(101, ((ApiMsg.GenericResp)error.xmlMessage).errorCode);
+            Assert.Equal((101, "Quota consumption not enabled for the clientGroup."), ((int)error["errorCode"], (string)error["errorMessage"]));
         }
 
         // Messages passed through

@@ -1,6 +1,6 @@
+using System.Net;
 using System.Text;
 using GALLANIX.WebServer.CommServe;
-using GALLANIX.WebServer.Handlers;
 using Xunit;
 
 namespace Backend.Tests
@@ -21,13 +21,13 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void SetCloudRegistartionFailsForAnUnknownCommCell()
+        public async Task SetCloudRegistartionFailsForAnUnknownCommCell()
         {
-            Server.Factory.CreateClient();
-            Server.SignIn(Server.AdminToken);
             int received = CommServ.Instance.Received.Count;
-            var error = Assert.Throws<Exception>(() => new CVWebHandlerCloudConnector().SetCloudRegistartion(77, "ops@example.com", "s3cret", true, 1, 0, "ACT-42"));
-            Assert.Contains("Database query failed", error.Message);
+            var (status, error) = await Server.Call("CVWebHandlerCloudConnector/SetCloudRegistartion",
+                new { commCellId = 9, email = "ops@example.com", password = "s3cret", regiser = true, userId = 1, localeId = 0, activationCode = "ACT-42" });
+            Assert.Equal((HttpStatusCode.InternalServerError, 500), (status, (int)error["errorCode"]));
+            Assert.Contains("Database query failed", (string)error["errorMessage"]);
             Assert.Equal(received, CommServ.Instance.Received.Count);
         }
     }
