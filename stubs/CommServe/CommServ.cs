@@ -157,24 +157,31 @@ namespace GALLANIX.WebServer.CommServe
         /// <summary>
         /// The record of a type. A record given as a list holds answers for particular requests:
         /// the first whose "match" the request's fields meet is answered. Every "$new" of the
-        /// answer is one id that the CommServe has not given before (a record it makes).
+        /// answer is one id that the CommServe has not given before (a record it makes), and a
+        /// "$req.path" is the request's field at that path.
         /// </summary>
         private JToken RecordFor(Type type, ProcessingInfoBase req)
         {
             var record = data["records"][type.FullName];
+            var request = JObject.FromObject(req);
             if (record is JArray answers)
             {
-                var request = JObject.FromObject(req);
                 record = answers.FirstOrDefault(a => Matches(a["match"], request))?["answer"];
             }
-            var news = record?.DeepClone();
-            var made = news?.SelectTokens("$..*").OfType<JValue>().Where(v => (string)v == "$new").ToList();
-            if (made?.Count > 0)
+            var answer = record?.DeepClone();
+            int id = 0;
+            foreach (var value in answer?.SelectTokens("$..*").OfType<JValue>().Where(v => ((string)v)?.StartsWith("$") == true).ToList() ?? new List<JValue>())
             {
-                int id = Interlocked.Increment(ref lastNewId);
-                made.ForEach(v => v.Value = id);
+                if ((string)value == "$new")
+                {
+                    value.Value = id = id > 0 ? id : Interlocked.Increment(ref lastNewId);
+                }
+                else if (((string)value).StartsWith("$req."))
+                {
+                    value.Replace(request.SelectToken(((string)value)[5..])?.DeepClone() ?? JValue.CreateNull());
+                }
             }
-            return news;
+            return answer;
         }
 
         /// <summary>
