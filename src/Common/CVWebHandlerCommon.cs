@@ -55,7 +55,7 @@ namespace GALLANIX.WebServer.Handlers.Common
             };
             var response = ProcessMessage<GetUserPropertiesResponse>(request, true, userId);
 
-            if (response?.users?[0] != null)
+            if (response?.users?.FirstOrDefault() != null)
             {
                 userInfo = response.users[0];
             }

@@ -68,6 +68,15 @@ namespace GALLANIX.WebServer.CommServe
             return Record<T>(typeof(T).FullName) ?? new T();
         }
 
+        /// <summary>
+        /// The answer of the response type's record for a database procedure called with these
+        /// fields (a record given as a list answers by its matches), or an empty response.
+        /// </summary>
+        public T Answer<T>(object fields) where T : new()
+        {
+            return RecordFor(typeof(T), fields).answer is JToken answer ? answer.ToObject<T>() : new T();
+        }
+
         public T GetGlobalParam<T>(string name, T defaultValue, string processedFromFunctionName = "", int processedFromLineNumber = 0)
         {
             return data["globalParams"][name] is JToken value ? value.ToObject<T>() : defaultValue;
@@ -116,8 +125,9 @@ namespace GALLANIX.WebServer.CommServe
         /// <summary>
         /// Answers with the record of the response type (else of the error type, else an empty,
         /// successful answer); what the record leaves empty and the request holds under the same
-        /// name is answered from the request. The exit code is the one the data file's exitCodes
-        /// names for the request's type, else the answer's error code.
+        /// name is answered from the request. The exit code is the one the answer's entry names,
+        /// else the one the data file's exitCodes names for the request's type, else the answer's
+        /// error code.
         /// </summary>
         public (int exitCode, ProcessingInfoBase response) HandleMessage(ProcessingInfoBase req, Type responseType, Type errorType, int userId, int localeId, string processedFromFunctionName = "")
         {
@@ -126,12 +136,12 @@ namespace GALLANIX.WebServer.CommServe
                 Received.Add((req, userId));
             }
             responseType ??= ResponseTypeOf(req.GetType());
-            var record = RecordFor(responseType, req);
-            if (record == null && errorType != null && RecordFor(errorType, req) is JToken errorRecord)
+            var found = RecordFor(responseType, req);
+            if (found.answer == null && errorType != null && RecordFor(errorType, req) is var error && error.answer != null)
             {
-                (record, responseType) = (errorRecord, errorType);
+                found = error;
             }
-            var response = (ProcessingInfoBase)(record?.ToObject(responseType) ?? Activator.CreateInstance(responseType));
+            var response = (ProcessingInfoBase)(found.answer?.ToObject(found.type) ?? Activator.CreateInstance(found.type));
             foreach (var property in response.GetType().GetProperties().Where(p => p.CanWrite && !p.PropertyType.IsValueType && p.GetValue(response) == null))
             {
                 var fromRequest = req.GetType().GetProperty(property.Name)?.GetValue(req);
@@ -140,7 +150,7 @@ namespace GALLANIX.WebServer.CommServe
                     property.SetValue(response, fromRequest);
                 }
             }
-            return (data["exitCodes"]?[req.GetType().FullName] is JToken exitCode ? exitCode.Value<int>() : GetError(response).errorCode, response);
+            return (found.exitCode ?? (data["exitCodes"]?[req.GetType().FullName] is JToken exitCode ? exitCode.Value<int>() : GetError(response).errorCode), response);
         }
 
         /// <summary>Sets the exit code the CommServe gives for requests of that type (null: the answer's error code).</summary>
@@ -155,18 +165,26 @@ namespace GALLANIX.WebServer.CommServe
         }
 
         /// <summary>
-        /// The record of a type. A record given as a list holds answers for particular requests:
-        /// the first whose "match" the request's fields meet is answered. Every "$new" of the
-        /// answer is one id that the CommServe has not given before (a record it makes), and a
-        /// "$req.path" is the request's field at that path.
+        /// The record of a type, with the type it answers as and the exit code it names. A record
+        /// given as a list holds answers for particular requests: the first entry whose
+        /// "requestType" (if it names one) is the request's and whose "match" (if any) the
+        /// request's fields meet is answered, as its "answerType" (a refusal of another type) and
+        /// with its "exitCode" where it names them. Every "$new" of the answer is one id that the
+        /// CommServe has not given before (a record it makes), and a "$req.path" is the request's
+        /// field at that path.
         /// </summary>
-        private JToken RecordFor(Type type, ProcessingInfoBase req)
+        private (JToken answer, Type type, int? exitCode) RecordFor(Type type, object req)
         {
             var record = data["records"][type.FullName];
             var request = JObject.FromObject(req);
+            int? exitCode = null;
             if (record is JArray answers)
             {
-                record = answers.FirstOrDefault(a => Matches(a["match"], request))?["answer"];
+                var entry = answers.FirstOrDefault(a => (a["requestType"] == null || (string)a["requestType"] == req.GetType().FullName)
+                    && (a["match"] == null || Matches(a["match"], request)));
+                record = entry?["answer"];
+                type = entry?["answerType"] is JToken answerType ? typeof(ProcessingInfoBase).Assembly.GetType((string)answerType, true) : type;
+                exitCode = (int?)entry?["exitCode"];
             }
             var answer = record?.DeepClone();
             int id = 0;
@@ -181,16 +199,18 @@ namespace GALLANIX.WebServer.CommServe
                     value.Replace(request.SelectToken(((string)value)[5..])?.DeepClone() ?? JValue.CreateNull());
                 }
             }
-            return answer;
+            return (answer, type, exitCode);
         }
 
         /// <summary>
-        /// Whether a request's field meets a match: an object's named fields meet its own (the
-        /// others are not looked at), a list's items meet its items in order, a value is equal.
+        /// Whether a request's field meets a match: {"$in": [...]} is met by a value that meets
+        /// one of the list's, an object's named fields meet its own (the others are not looked
+        /// at), a list's items meet its items in order, a value is equal.
         /// </summary>
         private static bool Matches(JToken match, JToken value)
         {
-            return match is JObject fields ? value is JObject && fields.Properties().All(m => Matches(m.Value, value[m.Name]))
+            return match is JObject options && options.Count == 1 && options["$in"] is JArray any ? any.Any(o => Matches(o, value))
+                : match is JObject fields ? value is JObject && fields.Properties().All(m => Matches(m.Value, value[m.Name]))
                 : match is JArray items ? value is JArray list && items.Count == list.Count && items.Zip(list).All(i => Matches(i.First, i.Second))
                 : JToken.DeepEquals(match, value);
         }

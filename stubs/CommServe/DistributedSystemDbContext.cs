@@ -1,5 +1,5 @@
 // Stand-in for the CommServe database's distributed-system procedures (host): answers from the
-// records of commserve.json.
+// records of commserve.json (the access nodes per appTypeId).
 using System.Linq;
 using GALLANIX.WebServer.Services;
 
@@ -27,7 +27,7 @@ namespace GALLANIX.WebServer.CommServe
 
         public AppMsg.GetDistributedSystemAccessNodesResp AppGetDistributedSystemAccessNodes(int userId, int appTypeId)
         {
-            return CommServ.Instance.Answer<AppMsg.GetDistributedSystemAccessNodesResp>();
+            return CommServ.Instance.Answer<AppMsg.GetDistributedSystemAccessNodesResp>(new { userId, appTypeId });
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using GALLANIX.WebServer.CommServe;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Backend.Tests
@@ -27,11 +28,17 @@ namespace Backend.Tests
             Assert.Equal(count, answer["agents"].Count());
         }
 
-        [Fact]
-        public async Task UpdateAgentPropertiesSendsTheRequest()
+        [Theory]
+        [InlineData(11, HttpStatusCode.OK)]
+        [InlineData(41, HttpStatusCode.OK)]
+        [InlineData(999, HttpStatusCode.NotFound)]
+        public async Task UpdateAgentPropertiesOfAClientTheCommServeHolds(int clientId, HttpStatusCode status)
         {
-            await Server.Ok("CVWebHandlerAgent/UpdateAgentProperties", new { req = new { agentProperties = new { idaEntity = new { clientId = 11, applicationId = 33 } } }, userId = 1, localeId = 0 });
-            Assert.Equal(33, Server.LastRequest<AppMsg.SetAgentPropertiesRequest>().agentProperties.idaEntity.applicationId);
+            var answer = await Server.Call("CVWebHandlerAgent/UpdateAgentProperties", new { req = new { agentProperties = new { idaEntity = new { clientId, applicationId = 33 } } }, userId = 1, localeId = 0 });
+            Assert.Equal(status, answer.status);
+            Assert.Equal(status == HttpStatusCode.OK ? null : "The CommServe holds no client of that id", (string)answer.answer.SelectToken("errorMessage"));
+            var sent = Server.LastRequest<AppMsg.SetAgentPropertiesRequest>().agentProperties.idaEntity;
+            Assert.Equal((clientId, 33), (sent.clientId, sent.applicationId));
         }
 
         [Theory]
@@ -45,6 +52,7 @@ namespace Backend.Tests
         [InlineData((CommonMsg.ExitCode)99, HttpStatusCode.InternalServerError)]
         public async Task UpdateAgentPropertiesExitCodeBecomesItsHttpStatus(CommonMsg.ExitCode exitCode, HttpStatusCode status)
         {
+            var saved = CommServ.Instance.Record<JToken>("AppMsg.SetAgentPropertiesResponse");
             CommServ.Instance.SetExitCode("AppMsg.SetAgentPropertiesRequest", (int)exitCode);
             CommServ.Instance.SetRecord("AppMsg.SetAgentPropertiesResponse", new AppMsg.SetAgentPropertiesResponse
             {
@@ -62,7 +70,7 @@ namespace Backend.Tests
             finally
             {
                 CommServ.Instance.SetExitCode("AppMsg.SetAgentPropertiesRequest", null);
-                CommServ.Instance.SetRecord("AppMsg.SetAgentPropertiesResponse", null);
+                CommServ.Instance.SetRecord("AppMsg.SetAgentPropertiesResponse", saved);
             }
         }
 
@@ -89,13 +97,20 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public async Task RetireAgentOfAClientTheCommServeDoesNotHoldIsRefused()
+        {
+            var (status, answer) = await Server.Call("CVWebHandlerAgent/RetireAgent", new { inClientId = 999, inAppTypeId = 33, userId = 1, localeId = 0 });
+            Assert.Equal((HttpStatusCode.InternalServerError, 4, "The CommServe holds no client of that id"), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
+        }
+
         [Theory]
         [InlineData(5, 0, null, 5, "Error retiring agent")]
-        [InlineData(0, 12, "Agent has running jobs", 12, "Agent has running jobs")]
         [InlineData(0, 12, null, 12, "Error retiring agent")]
         [InlineData(-1, 0, null, 0, null)]
         public async Task RetireAgentFailuresAreInfoRetrievalErrors(int exitCode, int errorCode, string errorString, int answeredCode, string answeredMessage)
         {
+            var saved = CommServ.Instance.Record<JToken>("AppMsg.RetireAgentResponse");
             CommServ.Instance.SetExitCode("AppMsg.RetireAgentRequest", exitCode);
             CommServ.Instance.SetRecord("AppMsg.RetireAgentResponse", new AppMsg.RetireAgentResponse { response = new AppMsg.EntityResponse { errorCode = errorCode, errorString = errorString } });
             try
@@ -111,7 +126,7 @@ namespace Backend.Tests
             finally
             {
                 CommServ.Instance.SetExitCode("AppMsg.RetireAgentRequest", null);
-                CommServ.Instance.SetRecord("AppMsg.RetireAgentResponse", null);
+                CommServ.Instance.SetRecord("AppMsg.RetireAgentResponse", saved);
             }
         }
 

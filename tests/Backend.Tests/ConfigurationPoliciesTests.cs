@@ -1,5 +1,4 @@
 using System.Net;
-using GALLANIX.WebServer.CommServe;
 using IdaMsg;
 using Xunit;
 
@@ -28,14 +27,15 @@ namespace Backend.Tests
         }
 
         [Theory]
-        [InlineData(21, "email", ConfigurationPolicyType.EMAIL, ListPropertyLevels.VERYDETAIL | ListPropertyLevels.POLICY_ASSOCIATIONS)]
-        [InlineData(0, "email", ConfigurationPolicyType.EMAIL, ListPropertyLevels.DETAIL)]
-        [InlineData(0, "filesystem", ConfigurationPolicyType.FILESYSTEM, ListPropertyLevels.DETAIL)]
-        [InlineData(0, "other", (ConfigurationPolicyType)0, ListPropertyLevels.DETAIL)]
-        public async Task GetConfigurationPoliciesAsksByIdOrByType(int configurationId, string policyType, ConfigurationPolicyType type, ListPropertyLevels level)
+        [InlineData(21, "email", ConfigurationPolicyType.EMAIL, ListPropertyLevels.VERYDETAIL | ListPropertyLevels.POLICY_ASSOCIATIONS, new[] { 21 })]
+        [InlineData(22, "filesystem", ConfigurationPolicyType.EMAIL, ListPropertyLevels.VERYDETAIL | ListPropertyLevels.POLICY_ASSOCIATIONS, new[] { 22 })]
+        [InlineData(0, "email", ConfigurationPolicyType.EMAIL, ListPropertyLevels.DETAIL, new[] { 21 })]
+        [InlineData(0, "filesystem", ConfigurationPolicyType.FILESYSTEM, ListPropertyLevels.DETAIL, new[] { 22, 23 })]
+        [InlineData(0, "other", (ConfigurationPolicyType)0, ListPropertyLevels.DETAIL, new[] { 21, 22, 23 })]
+        public async Task GetConfigurationPoliciesAsksByIdOrByType(int configurationId, string policyType, ConfigurationPolicyType type, ListPropertyLevels level, int[] policyIds)
         {
             var answer = await Server.Ok("CVConfigurationPolicies/GetConfigurationPolicies", new { authorId = 1, localeId = 0, configurationId, policyType });
-            Assert.Equal("mailbox-archive", (string)answer["policies"][0]["policyEntity"]["policyName"]);
+            Assert.Equal(policyIds, answer["policies"].Select(p => (int)p["policyEntity"]["policyId"]));
             var request = Server.LastRequest<GetConfigurationPolicyReq>();
             Assert.Equal((type, level), (request.policy.policyType, request.propertyLevel));
         }
@@ -47,23 +47,14 @@ namespace Backend.Tests
             Assert.Equal(21, Server.LastRequest<DeleteConfigurationPolicyReq>().policyEntity.policyId);
         }
 
-        [Fact]
-        public async Task NonZeroTaskIdIsAHandlerException()
+        [Theory]
+        [InlineData("DeleteConfigurationPolicy", "The CommServe holds no configuration policy of that id")]
+        [InlineData("SetConfigurationPolicy", "The CommServe holds no configuration policy of that id")]
+        [InlineData("GetConfigurationPolicies", "Get configuration policy request processing failed")]
+        public async Task AnUnknownPolicyIsRefused(string method, string message)
         {
-            CommServ.Instance.SetRecord("IdaMsg.GenericResp", new GenericResp { errorCode = 44, errorMessage = "Policy in use" });
-            CommServ.Instance.SetRecord("IdaMsg.ConfigurationPolicyResp", new ConfigurationPolicyResp { resp = new GenericResp { errorCode = 45, errorMessage = "Name taken" } });
-            try
-            {
-                var (status, answer) = await Server.Call("CVConfigurationPolicies/DeleteConfigurationPolicy", new { authorId = 1, localeId = 0, configurationId = 21 });
-                Assert.Equal((HttpStatusCode.InternalServerError, 44, "Policy in use"), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
-                (status, answer) = await Server.Call("CVConfigurationPolicies/SetConfigurationPolicy", new { authorId = 1, localeId = 0, request = new { }, configurationId = 21 });
-                Assert.Equal((HttpStatusCode.InternalServerError, 45, "Name taken"), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
-            }
-            finally
-            {
-                CommServ.Instance.SetRecord("IdaMsg.GenericResp", null);
-                CommServ.Instance.SetRecord("IdaMsg.ConfigurationPolicyResp", null);
-            }
+            var (status, answer) = await Server.Call("CVConfigurationPolicies/" + method, new { authorId = 1, localeId = 0, request = new { }, configurationId = 9999 });
+            Assert.Equal((HttpStatusCode.InternalServerError, 2, message), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
         }
     }
 }

@@ -26,11 +26,14 @@ namespace Backend.Tests
             Assert.Equal(new[] { 7, 8 }, answer["clientGroupInfoList"].Select(g => (int)g["clientGroup"]["clientGroupId"]));
         }
 
-        [Fact]
-        public async Task GetDistributedSystemAccessNodesAnswersTheNodes()
+        [Theory]
+        [InlineData(64, new[] { 11, 12 })]
+        [InlineData(79, new[] { 21 })]
+        [InlineData(5, new int[0])]
+        public async Task GetDistributedSystemAccessNodesAnswersTheNodesOfTheAppType(int appTypeId, int[] clientIds)
         {
-            var answer = await Server.Ok("DistSystemWebHandler/GetDistributedSystemAccessNodes", new { userId = 1, appTypeId = 64 });
-            Assert.Equal(3, answer["accessNodes"].Count());
+            var answer = await Server.Ok("DistSystemWebHandler/GetDistributedSystemAccessNodes", new { userId = 1, appTypeId });
+            Assert.Equal(clientIds, answer["accessNodes"].Select(n => (int)n["clientId"]));
         }
     }
 }

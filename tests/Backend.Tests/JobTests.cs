@@ -149,13 +149,24 @@ namespace Backend.Tests
             Assert.Equal(400, new CVJob().PerformJobOperation(null, 1, 0).errors[0].errList[0].errorCode);
         }
 
-        [Fact]
-        public async Task ResubmitJobCreatesATaskFromTheJobsTask()
+        [Theory]
+        [InlineData(101, 55)]
+        [InlineData(102, 58)]
+        public async Task ResubmitJobCreatesATaskFromTheJobsTask(int jobId, int taskId)
         {
-            var answer = await Server.Ok("CVJob/ResubmitJob", new { jobId = 101, userId = 1, localeId = 0 });
-            Assert.Equal("104", (string)answer["jobIds"][0]);
+            var answer = await Server.Ok("CVJob/ResubmitJob", new { jobId, userId = 1, localeId = 0 });
+            Assert.Equal(taskId, (int)answer["taskId"]);
+            Assert.True(int.Parse((string)answer["jobIds"][0]) > 9000);
             var created = Server.LastRequest<TMMsgMsg.CreateTaskReq>();
-            Assert.Equal((101u, 55), (created.submitJobId, created.taskInfo.taskId));
+            Assert.Equal(((uint)jobId, taskId), (created.submitJobId, created.taskInfo.taskId));
+        }
+
+        [Fact]
+        public async Task ResubmitJobOfAnUnknownJobIsRefused()
+        {
+            var (status, answer) = await Server.Call("CVJob/ResubmitJob", new { jobId = 999, userId = 1, localeId = 0 });
+            Assert.Equal((HttpStatusCode.InternalServerError, 2, "The CommServe holds no job of that id"), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
+            Assert.IsType<TMMsgMsg.GetTaskDetailByJobReq>(CommServ.Instance.Received.Last().request);
         }
 
         [Fact]

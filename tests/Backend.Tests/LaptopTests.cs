@@ -85,7 +85,9 @@ namespace Backend.Tests
         [InlineData("nobody", "0f0f0f0f-0000-4000-8000-000000000000", 1, "0f0f0f0f-0000-4000-8000-000000000000")]
         public async Task GetUserGroupGuidsAsksTheDirectoryOnlyForDelegatedNonCommCellDomains(string userName, string userGUID, int delegation, string guids)
         {
-            CommServ.Instance.SetGlobalParam("EnableADGroupLevelDelegation", delegation);
+            // The data file turns the delegation on; a case that needs it off sets it off.
+            var saved = CommServ.Instance.GetGlobalParam<int?>("EnableADGroupLevelDelegation", null);
+            CommServ.Instance.SetGlobalParam("EnableADGroupLevelDelegation", delegation == 0 ? 0 : saved);
             try
             {
                 var answer = await Server.Ok("CVWebHandlerLaptop/GetUserGroupGuids", new { user = new { userName, userGUID } });
@@ -93,7 +95,7 @@ namespace Backend.Tests
             }
             finally
             {
-                CommServ.Instance.SetGlobalParam("EnableADGroupLevelDelegation", null);
+                CommServ.Instance.SetGlobalParam("EnableADGroupLevelDelegation", saved);
             }
         }
     }

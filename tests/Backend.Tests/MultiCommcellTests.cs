@@ -106,12 +106,16 @@ namespace Backend.Tests
             Assert.Equal(redirectUrl, (string)answer["redirectUrl"]);
         }
 
-        [Fact]
-        public async Task ServiceCommcellAssociationsAreAskedOfTheCommServe()
+        [Theory]
+        [InlineData(3, new[] { 7 })]
+        [InlineData(4, new[] { 8 })]
+        [InlineData(0, new[] { 7, 8 })]
+        [InlineData(9, new int[0])]
+        public async Task ServiceCommcellAssociationsAreAskedOfTheCommServe(int commcellId, int[] providerIds)
         {
-            var answer = await Server.Ok("CVWebHandlerMultiCommcell/GetServiceCommcellAssociations", new { commcellId = 3 });
-            Assert.Equal(7, (int)answer["associations"][0]["company"]["providerId"]);
-            Assert.Equal(3, Server.LastRequest<AppMsg.GetSecurityAssociationThreeWayRequest>().entityId);
+            var answer = await Server.Ok("CVWebHandlerMultiCommcell/GetServiceCommcellAssociations", new { commcellId });
+            Assert.Equal(providerIds, answer["associations"].Select(a => (int)a["company"]["providerId"]));
+            Assert.Equal(commcellId, Server.LastRequest<AppMsg.GetSecurityAssociationThreeWayRequest>().entityId);
         }
 
         [Theory]

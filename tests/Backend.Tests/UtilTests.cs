@@ -21,15 +21,17 @@ namespace Backend.Tests
             Server.Services.GetRequiredService<IHttpContextAccessor>().HttpContext.Request.Headers[name] = value;
         }
 
-        [Fact]
-        public void GetUserEntityLooksUpTheUsersProperties()
+        [Theory]
+        [InlineData(1, "admin", "admin@commcell.example")]
+        [InlineData(5, "tenant\\operator", "operator@tenant.example")]
+        [InlineData(99, null, null)]
+        public async Task GetUserEntityLooksUpTheUsersProperties(int userId, string userName, string email)
         {
-            var user = new Util().GetUserEntity(5);
-            Assert.Equal("tenant\\operator", user.userName);
+            Assert.Equal(userName, (string)(await Server.Ok("Util/GetUserEntity", new { userId })).SelectToken("userName"));
             var request = Server.LastRequest<AppMsg.GetUserPropertiesRequest>();
-            Assert.Equal(5, request.user.userId);
+            Assert.Equal(userId, request.user.userId);
             Assert.True(request.level.HasFlag(AppMsg.ListPropertyLevels.SUMMARY_USERGROUP_ASSOCIATIONS));
-            Assert.Equal("operator@tenant.example", new Util().GetUserInfo(5).email);
+            Assert.Equal(email, (string)(await Server.Ok("Util/GetUserInfo", new { userId })).SelectToken("email"));
         }
 
         [Fact]
