@@ -43,8 +43,6 @@ namespace Backend.Tests
             }
         }
 
-        private static object Created(int clientId, string clientName) => new { response = new { errorCode = 0, entity = new { clientId, clientName } } };
-
         // Retire
 
         [Fact]
@@ -107,19 +105,17 @@ namespace Backend.Tests
             await Server.Ok("CVClient/GetAllServerClientList", list);
             int from = CommServ.Instance.Received.Count;
             var requestObj = VsClient("vc-new", "VCENTER", new { vmwareVendor = new { vcenterHostName = "vc.local" }, virtualServerCredentialinfo = new { credentialId = 81 } });
-            await WithRecord("AppMsg.CreatePseudoClientResponse", Created(690, "vc-new"), async () =>
-            {
-                var answer = await Server.Ok("CVClient/CreateClient", new { requestObj });
-                Assert.Equal(690, (int)answer["response"]["entity"]["clientId"]);
-            });
+            var answer = await Server.Ok("CVClient/CreateClient", new { requestObj });
+            int clientId = (int)answer["response"]["entity"]["clientId"];
+            Assert.Equal((true, "vc-new"), (clientId > 9000, (string)answer["response"]["entity"]["clientName"]));
             var validation = Received<AppMsg.ValidateVSCredentialsReq>(from).Single();
             Assert.Equal(("vc.local", "vc-admin", "vc-pass", 603), (validation.serverName, validation.userPassword.userName, Encoding.ASCII.GetString(validation.userPassword.password), validation.proxyClientEntity.clientId));
             Assert.Equal("vc-admin", Received<AppMsg.CreatePseudoClientRequest>(from).Single().clientInfo.virtualServerClientProperties.virtualServerInstanceInfo.vmwareVendor.virtualCenter.userName);
-            for (int i = 0; i < 50 && !CommServeRESTApiDBContext.SearchEntities.Contains((1, 3, 690)); i++)
+            for (int i = 0; i < 50 && !CommServeRESTApiDBContext.SearchEntities.Contains((1, 3, clientId)); i++)
             {
                 await Task.Delay(100);
             }
-            Assert.Contains((1, 3, 690), CommServeRESTApiDBContext.SearchEntities);
+            Assert.Contains((1, 3, clientId), CommServeRESTApiDBContext.SearchEntities);
 
             from = CommServ.Instance.Received.Count;
             await Server.Ok("CVClient/GetAllServerClientList", list);
@@ -129,26 +125,17 @@ namespace Backend.Tests
         [Fact]
         public async Task ValidationMovesToTheNextProxyOnlyOnCode105()
         {
-            JObject Match(int clientId, string clientName, int errorCode) => JObject.FromObject(new
-            {
-                match = new { proxyClientEntity = JObject.FromObject(new CvEntitiesMsg.ClientEntity { clientId = clientId, clientName = clientName }) },
-                answer = new { errorCode, errorMessage = "proxy " + clientId }
-            });
-            var requestObj = VsClient("hv-new", "MSVS", new { hyperV = new { serverName = "hv.local", credentials = new { userName = "hv-admin", password = "aHYtcGFzcw==" } } });
+            JObject HyperV(string serverName) => VsClient("hv-new", "MSVS", new { hyperV = new { serverName, credentials = new { userName = "hv-admin", password = "aHYtcGFzcw==" } } });
 
             int from = CommServ.Instance.Received.Count;
-            await WithRecord("AppMsg.GenericResp", new JArray(Match(603, "vsa-proxy-a", 105), Match(604, "vsa-proxy-b", 0)), async () =>
-                await WithRecord("AppMsg.CreatePseudoClientResponse", Created(691, "hv-new"), async () => await Server.Ok("CVClient/CreateClient", new { requestObj })));
+            await Server.Ok("CVClient/CreateClient", new { requestObj = HyperV("127.0.0.82") });
             var tried = Received<AppMsg.ValidateVSCredentialsReq>(from);
             Assert.Equal((2, 604), (tried.Count, tried.Last().proxyClientEntity.clientId));
             Assert.Single(Received<AppMsg.CreatePseudoClientRequest>(from));
 
             from = CommServ.Instance.Received.Count;
-            await WithRecord("AppMsg.GenericResp", new JArray(Match(603, "vsa-proxy-a", 7), Match(604, "vsa-proxy-b", 0)), async () =>
-            {
-                var (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj });
-                Assert.Equal((HttpStatusCode.InternalServerError, 7), (status, (int)answer["errorCode"]));
-            });
+            var (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj = HyperV("127.0.0.81") });
+            Assert.Equal((HttpStatusCode.InternalServerError, 5), (status, (int)answer["errorCode"]));
             Assert.Equal(new[] { 603 }, Received<AppMsg.ValidateVSCredentialsReq>(from).Select(r => r.proxyClientEntity.clientId));
             Assert.Empty(Received<AppMsg.CreatePseudoClientRequest>(from));
         }
@@ -168,7 +155,7 @@ namespace Backend.Tests
                 associatedClients = new { memberServers = new[] { new { client = new { clientId = 606, clientName = "plain" } } } }
             });
             int from = CommServ.Instance.Received.Count;
-            await WithRecord("AppMsg.CreatePseudoClientResponse", Created(692, "admin-new"), async () => await Server.Ok("CVClient/CreateClient", new { requestObj }));
+            await Server.Ok("CVClient/CreateClient", new { requestObj });
             Assert.Equal(adminInstanceId, Received<AppMsg.GetInstancePropertiesRequest>(from).Single().association.entity[0].instanceId);
             var validation = Received<AppMsg.ValidateVSCredentialsReq>(from).Single();
             Assert.Equal((serverName, 603), (validation.serverName, validation.proxyClientEntity.clientId));
@@ -181,7 +168,7 @@ namespace Backend.Tests
             var requestObj = VsClient("rds-new", "Amazon", new { vmwareVendor = new { vcenterHostName = "rds.local" }, amazonInstanceInfo = new { accessKey = "AKIA2", secretkey = "c2VjcmV0" } }, "SQL_REPLICATION");
             requestObj["clientInfo"]["virtualServerClientProperties"]["appTypes"] = JArray.FromObject(new[] { new { applicationId = 81 } });
             int from = CommServ.Instance.Received.Count;
-            await WithRecord("AppMsg.CreatePseudoClientResponse", Created(693, "rds-new"), async () => await Server.Ok("CVClient/CreateClient", new { requestObj }));
+            await Server.Ok("CVClient/CreateClient", new { requestObj });
             var validation = Received<AppMsg.ValidateSQLCloudCredentialsReq>(from).Single();
             Assert.Equal(("rds.local", "AKIA2", "secret", 603), (validation.serverName, validation.userPassword.userName, Encoding.ASCII.GetString(validation.userPassword.password), validation.proxyClientEntity.clientId));
             Assert.Empty(Received<AppMsg.ValidateVSCredentialsReq>(from));
@@ -193,7 +180,7 @@ namespace Backend.Tests
             var requestObj = VsClient("hv-imp", "VS_HyperV", new { hyperV = new { serverName = "hv.local" } });
             requestObj["clientInfo"]["customAttributes"] = JArray.FromObject(new[] { new { clientCustomAttributeType = 3001, attributeValue = "TRUE" } });
             int from = CommServ.Instance.Received.Count;
-            await WithRecord("AppMsg.CreatePseudoClientResponse", Created(694, "hv-imp"), async () => await Server.Ok("CVClient/CreateClient", new { requestObj }));
+            await Server.Ok("CVClient/CreateClient", new { requestObj });
             var credentials = Received<AppMsg.CreatePseudoClientRequest>(from).Single().clientInfo.virtualServerClientProperties.virtualServerInstanceInfo.hyperV.credentials;
             Assert.Equal(("svc-impersonate", "imp-pass"), (credentials.userName, Encoding.UTF8.GetString(credentials.password)));
 
@@ -203,16 +190,16 @@ namespace Backend.Tests
             Assert.Equal(1, (int)answer["errorCode"]);
         }
 
-        [Theory]
-        [InlineData("already exists", HttpStatusCode.Conflict, 3)]
-        [InlineData("name is not valid", HttpStatusCode.BadRequest, -1)]
-        public async Task CreationFailuresAreConflictsOrBadRequests(string errorString, HttpStatusCode expected, int errorCode)
+        [Fact]
+        public async Task CreationFailuresAreConflictsOrBadRequests()
         {
-            var requestObj = VsClient("hv-dup", "MSVS", new { hyperV = new { serverName = "hv.local", credentials = new { userName = "hv-admin" } } });
-            await WithRecord("AppMsg.CreatePseudoClientResponse", new { response = new { errorCode = 3, errorString = "Client hv-dup " + errorString } }, async () =>
+            var requestObj = VsClient("hv-lab", "MSVS", new { hyperV = new { serverName = "hv.local", credentials = new { userName = "hv-admin" } } });
+            var (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj });
+            Assert.Equal((HttpStatusCode.Conflict, 3, "Client [hv-lab] already exists."), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
+            await WithRecord("AppMsg.CreatePseudoClientResponse", new { response = new { errorCode = 3, errorString = "Client name is not valid" } }, async () =>
             {
-                var (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj });
-                Assert.Equal((expected, errorCode), (status, (int)answer["errorCode"]));
+                (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj });
+                Assert.Equal((HttpStatusCode.BadRequest, -1), (status, (int)answer["errorCode"]));
             });
         }
 
@@ -236,8 +223,7 @@ namespace Backend.Tests
             });
             int from = CommServ.Instance.Received.Count;
             var requestObj = VsClient("vendor-new", vendor, JObject.Parse(instance));
-            await WithRecord("AppMsg.GenericResp", answers, async () =>
-                await WithRecord("AppMsg.CreatePseudoClientResponse", Created(695, "vendor-new"), async () => await Server.Ok("CVClient/CreateClient", new { requestObj })));
+            await WithRecord("AppMsg.GenericResp", answers, async () => await Server.Ok("CVClient/CreateClient", new { requestObj }));
             Assert.Single(Received<AppMsg.ValidateVSCredentialsReq>(from));
         }
 
@@ -380,17 +366,11 @@ namespace Backend.Tests
         [Fact]
         public async Task MessagesArePassedThrough()
         {
-            await WithRecord("EVGuiMsg.UMDSProviderOpsResp", new { providers = new[] { new { providerName = "umds-1" } } }, async () =>
-            {
-                var umds = await Server.Ok("CVClient/HandleUMDSProvider", new { req = new { opType = 1, provider = new { providerName = "umds-1" } }, userId = 1, localeId = 0 });
-                Assert.Equal("umds-1", (string)umds["providers"][0]["providerName"]);
-            });
+            var umds = await Server.Ok("CVClient/HandleUMDSProvider", new { req = new { opType = 1, provider = new { providerName = "umds-1" } }, userId = 1, localeId = 0 });
+            Assert.Equal("umds-1", (string)umds["providers"][0]["providerName"]);
             Assert.Equal("umds-1", Server.LastRequest<EVGuiMsg.UMDSProviderOpsReq>().provider.providerName);
-            await WithRecord("AppMsg.ArchViewCloudSnapsResp", new { snapshots = new[] { new { snapName = "rds-snap-1" } } }, async () =>
-            {
-                var snaps = await Server.Ok("CVClient/BrowseRDSBackups", new { req = new { client = new { clientId = 603 } }, userId = 1, localeId = 0 });
-                Assert.Equal("rds-snap-1", (string)snaps["snapshots"][0]["snapName"]);
-            });
+            var snaps = await Server.Ok("CVClient/BrowseRDSBackups", new { req = new { client = new { clientId = 603 } }, userId = 1, localeId = 0 });
+            Assert.Equal("rds-snap-1", (string)snaps["snapshots"][0]["snapName"]);
         }
 
         [Fact]
@@ -529,11 +509,8 @@ namespace Backend.Tests
                 idaInfo = new { turboNasProperties = new { osType = 2 } },
                 subclientInfo = new { fsSubClientProp = new { backupConfiguration = new { backupDataAccessNodes = new[] { new { clientId = 603, clientName = "vsa-proxy-a" } } } } }
             };
-            await WithRecord("AppMsg.CreatePseudoClientResponse", Created(696, "nas-new"), async () =>
-            {
-                var answer = await Server.Ok("CVClient/AddSoftwareToClient", new { request = new { clients = new[] { new { clientId = 0, clientName = "nas-new" } }, clientInfo, packages = new[] { new { packageId = 702 } } }, userId = 1, localeId = 0 });
-                Assert.Equal(201, (int)answer["Item1"]);
-            });
+            var answer = await Server.Ok("CVClient/AddSoftwareToClient", new { request = new { clients = new[] { new { clientId = 0, clientName = "nas-new" } }, clientInfo, packages = new[] { new { packageId = 702 } } }, userId = 1, localeId = 0 });
+            Assert.Equal(201, (int)answer["Item1"]);
             var nas = Received<AppMsg.CreatePseudoClientRequest>(from).Single().clientInfo.idaInfo.turboNasProperties;
             Assert.Equal((603, 5080, "http://127.0.0.1/webconsole/"), (nas.primaryClient.clientId, nas.nas_http_port, nas.http_cifs_addr));
         }
@@ -549,6 +526,8 @@ namespace Backend.Tests
             var clientInfo = new { clientType = "eCVPseudoAzure", idaInfo = new { turboNasProperties = new { osType = 1 } }, subclientInfo = new { fsSubClientProp = new { backupConfiguration = new { backupDataAccessNodes = new object[0] } } } };
             var failed = await Server.Ok("CVClient/AddSoftwareToClient", new { request = new { clients = new[] { new { clientId = 0, clientName = "nas-bad" } }, clientInfo, packages = new[] { new { packageId = 2001 } } }, userId = 1, localeId = 0 });
             Assert.Equal((500, -1), ((int)failed["Item1"], (int)failed["Item2"]["response"]["errorCode"]));
+            var (taken, refused) = await Server.Call("CVClient/AddSoftwareToClient", new { request = new { clients = new[] { new { clientId = 0, clientName = "plain" } }, clientInfo = new { }, packages = new[] { new { packageId = 2001 } } }, userId = 1, localeId = 0 });
+            Assert.Equal((HttpStatusCode.InternalServerError, 3), (taken, (int)refused["errorCode"]));
             var (noClients, _) = await Server.Call("CVClient/AddSoftwareToClient", new { request = new { packages = new[] { new { packageId = 702 } } }, userId = 1, localeId = 0 });
             Assert.Equal(HttpStatusCode.BadRequest, noClients);
         }
@@ -558,13 +537,9 @@ namespace Backend.Tests
         [Fact]
         public async Task MachineBrowseAttachesTheClientsOfTheCassandraNodes()
         {
-            var browse = new { browseItems = new[] { new { name = "cluster", cassandraItem = new { nodes = new[] { new { ipAddress = "127.0.0.62" }, new { ipAddress = "127.0.0.99" } } } } } };
-            await WithRecord("AppMsg.MachineBrowseResp", browse, async () =>
-            {
-                var answer = await Server.Ok("CVClient/GetMachineBrowseDetailsForClient", new { clientId = 602, request = new { clientEntity = new { clientId = 1 } } });
-                var nodes = answer["browseItems"][0]["cassandraItem"]["nodes"];
-                Assert.Equal(("fs-linux", JTokenType.Null), ((string)nodes[0]["clientNode"]["clientName"], nodes[1]["clientNode"].Type));
-            });
+            var answer = await Server.Ok("CVClient/GetMachineBrowseDetailsForClient", new { clientId = 602, request = new { clientEntity = new { clientId = 1 } } });
+            var nodes = answer["browseItems"][0]["cassandraItem"]["nodes"];
+            Assert.Equal(("fs-win", "fs-linux", JTokenType.Null), ((string)nodes[0]["clientNode"]["clientName"], (string)nodes[1]["clientNode"]["clientName"], nodes[2]["clientNode"].Type));
             Assert.Equal(602, Server.LastRequest<AppMsg.MachineBrowseReq>().clientEntity.clientId);
             CommServ.Instance.SetExitCode("AppMsg.MachineBrowseReq", 4);
             try
