@@ -661,8 +661,8 @@ namespace GALLANIX.WebServer.Handlers
                                     // Remove encrypted password 
                                     requestObjXML = requestObjXML.Remove(posn, idx - posn);
 
-                                    // Insert readable text
-                                    requestObjXML = requestObjXML.Insert(posn, password);
+                                    // Insert readable text, escaped as the attribute's value
+                                    requestObjXML = requestObjXML.Insert(posn, System.Security.SecurityElement.Escape(password));
                                     requestObj = XmlManagedMsg.XMLDecoder.ReadXml(requestObjXML, new CreatePseudoClientRequest()) as CreatePseudoClientRequest;
                                     Logger.Write(Severity.Debug, "Credentials were modified due to impersonation request.");
                                 }

@@ -182,7 +182,7 @@ namespace Backend.Tests
             int from = CommServ.Instance.Received.Count;
             await Server.Ok("CVClient/CreateClient", new { requestObj });
             var credentials = Received<AppMsg.CreatePseudoClientRequest>(from).Single().clientInfo.virtualServerClientProperties.virtualServerInstanceInfo.hyperV.credentials;
-            Assert.Equal(("svc-impersonate", "imp-pass"), (credentials.userName, Encoding.UTF8.GetString(credentials.password)));
+            Assert.Equal(("svc-impersonate", "imp&<\"pass"), (credentials.userName, Encoding.UTF8.GetString(credentials.password)));
 
             requestObj = VsClient("k8s-imp", "K8S", new { k8s = new { endpointurl = "k8s.local" } });
             requestObj["clientInfo"]["customAttributes"] = JArray.FromObject(new[] { new { clientCustomAttributeType = 3001, attributeValue = "true" } });
