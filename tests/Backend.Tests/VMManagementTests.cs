@@ -525,7 +525,6 @@ namespace Backend.Tests
         [Fact]
         public async Task DirectorMetadataSignsInAsTheSystemUserOfTheHypervisor()
         {
-            VirtualizationData.Instance.PseudoClient(803).password = DM2WebLib.dmConf.encodePass("vcd-pw");
             await Server.Ok(VM + "VCloudDirectorMetadata", new { request = new { hypervisorInfo = new { clientId = 803 }, keyName = "owner", keyValue = "team-a", objGUID = "vapp-guid-5", objType = "VS_OBJECT_TYPE_VAPP" } });
             Assert.Equal("team-a", VCloudExternalAuthentication.Metadata[("https://127.0.0.83/api/vApp/vapp-guid-5/metadata", "owner")]);
         }
@@ -537,7 +536,6 @@ namespace Backend.Tests
         [InlineData(803, "owner", "VS_OBJECT_TYPE_HOST", HttpStatusCode.BadRequest, 5)]
         public async Task DirectorMetadataIsRefusedWithItsCode(int? clientId, string keyName, string objType, HttpStatusCode expected, int code)
         {
-            VirtualizationData.Instance.PseudoClient(803).password = DM2WebLib.dmConf.encodePass("vcd-pw");
             object hypervisorInfo = clientId == null ? new { } : new { clientId };
             var (status, answer) = await Server.Call(VM + "VCloudDirectorMetadata", new { request = new { hypervisorInfo, keyName, keyValue = "v", objGUID = "g", objType } });
             Assert.Equal((expected, code), (status, (int)answer["errorCode"]));
