@@ -228,14 +228,10 @@ namespace Backend.Tests
         [Fact]
         public async Task GroupDetailsOfADRSaverGroupComeFromItsTaskAndSubclientPlan()
         {
-            var task = new { taskInfo = new { task = new { taskId = 72 }, associations = new[] { new { subclientId = 811 } } } };
-            await WithRecord("TMMsgMsg.GetTaskDetailResp", task, async () =>
-            {
-                var answer = await Server.Ok(VM + "GetReplicationGroupDetails", new { replicationGroupId = 13, LoggedInUserId = 1, CurrentLocaleId = 0 });
-                Assert.Equal(503, (int)answer["replicationInfo"]["summary"]["plan"]["planId"]);
-                Assert.Equal(72, (int)answer["replicationInfo"]["replicationTargets"]["taskInfo"][0]["task"]["taskId"]);
-                Assert.Equal(("rg-drsaver", TMMsgMsg.ReplicationType.RT_VIRTUAL_DR_SAVER_REPLICATION), ((string)answer["replicationGroupDetails"]["replicationGroup"]["replicationGroupName"], answer["replicationGroupDetails"]["type"].ToObject<TMMsgMsg.ReplicationType>()));
-            });
+            var answer = await Server.Ok(VM + "GetReplicationGroupDetails", new { replicationGroupId = 13, LoggedInUserId = 1, CurrentLocaleId = 0 });
+            Assert.Equal(503, (int)answer["replicationInfo"]["summary"]["plan"]["planId"]);
+            Assert.Equal(72, (int)answer["replicationInfo"]["replicationTargets"]["taskInfo"][0]["task"]["taskId"]);
+            Assert.Equal(("rg-drsaver", TMMsgMsg.ReplicationType.RT_VIRTUAL_DR_SAVER_REPLICATION), ((string)answer["replicationGroupDetails"]["replicationGroup"]["replicationGroupName"], answer["replicationGroupDetails"]["type"].ToObject<TMMsgMsg.ReplicationType>()));
             Assert.Equal(72, Server.LastRequest<TMMsgMsg.SvcGetTaskDetailReq>().taskReq.taskId);
         }
 
