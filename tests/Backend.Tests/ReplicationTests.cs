@@ -92,12 +92,8 @@ namespace Backend.Tests
         {
             int from = CommServ.Instance.Received.Count;
             int audits = EvGuiAuditCppSharp.Written.Count;
-            int id = 0;
-            await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 880 } } }, async () =>
-            {
-                var answer = await Server.Ok(VM + "CreateReplicationGroup", Create("rg-new-periodic", "PERIODIC", credentials: true));
-                id = (int)answer["replicationGroup"]["replicationGroupId"];
-            });
+            var answer = await Server.Ok(VM + "CreateReplicationGroup", Create("rg-new-periodic", "PERIODIC", credentials: true));
+            int id = (int)answer["replicationGroup"]["replicationGroupId"];
 
             var plan = Received<ApiMsg.CreatePlanReq>(from).First().plan.summary;
             Assert.Equal(("rg-new-periodic_ReplicationPlan", 60, 1, CvEntitiesMsg.PlanStatus.REPLICATION_GROUP), (plan.plan.planName, plan.rpoInMinutes, plan.planOwner.userId, plan.planStatusFlag));
@@ -114,10 +110,7 @@ namespace Backend.Tests
         [Fact]
         public async Task APeriodicGroupNamedLikeAnExistingSubclientGetsTheUsersNameInItsSubclient()
         {
-            await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 881 } } }, async () =>
-            {
-                await Server.Ok(VM + "CreateReplicationGroup", Create("vcd-group-1", "PERIODIC", 802, 5), Server.TenantToken);
-            });
+            await Server.Ok(VM + "CreateReplicationGroup", Create("vcd-group-1", "PERIODIC", 802, 5), Server.TenantToken);
             Assert.Equal("vcd-group-1_Tenant Operator", Server.LastRequest<AppMsg.CreateSubClientRequest>().subClientProperties.subClientEntity.subclientName);
         }
 

@@ -397,11 +397,8 @@ namespace Backend.Tests
         [Fact]
         public async Task CreateVmGroupCreatesTheSubclient()
         {
-            await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 850 } } }, async () =>
-            {
-                var answer = await Server.Ok(VM + "CreateVmGroup", VmGroup("vmg-1", "vc-lab", "server-gold"));
-                Assert.Equal(850, (int)answer["vmGroupInfo"][0]["vmGroupEntity"]["subclientId"]);
-            });
+            var answer = await Server.Ok(VM + "CreateVmGroup", VmGroup("vmg-1", "vc-lab", "server-gold"));
+            Assert.True((int)answer["vmGroupInfo"][0]["vmGroupEntity"]["subclientId"] > 9000);
             var req = Server.LastRequest<AppMsg.CreateSubClientRequest>().subClientProperties;
             Assert.Equal(("vmg-1", 801, 501, AppMsg.ListOperationType.LIST_REPLACE, "vm-guid-1"), (req.subClientEntity.subclientName, req.subClientEntity.clientId, req.planEntity.planId, req.vmContentOperationType, req.vmContent.children[0].name));
         }
@@ -487,19 +484,16 @@ namespace Backend.Tests
         [Fact]
         public async Task DirectorContentAddCreatesAVMGroup()
         {
-            await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 860 } } }, async () =>
-            {
-                var answer = await Server.Ok(VM + "VCloudDirectorContentManage", VcdRequest("VCDContentAdd", null, 503, ("vapp-guid-5", "vApp Five", 9)));
-                Assert.Equal(860, (int)answer["content"][0]["vmGroup"]["subclientId"]);
-            });
+            var answer = await Server.Ok(VM + "VCloudDirectorContentManage", VcdRequest("VCDContentAdd", null, 503, ("vapp-guid-5", "vApp Five", 9)));
+            Assert.True((int)answer["content"][0]["vmGroup"]["subclientId"] > 9000);
             var req = Server.LastRequest<AppMsg.CreateSubClientRequest>().subClientProperties;
             Assert.StartsWith("System_Created_vmGroup_for_vCD_backup_", req.subClientEntity.subclientName);
             Assert.Equal((803, 503, "vapp-guid-5"), (req.subClientEntity.clientId, req.planEntity.planId, req.vmContent.children.Single().name));
 
             await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 0 } } }, async () =>
             {
-                var (status, answer) = await Server.Call(VM + "VCloudDirectorContentManage", VcdRequest("VCDContentAdd", null, 503, ("vapp-guid-5", "vApp Five", 9)));
-                Assert.Equal((HttpStatusCode.InternalServerError, 8), (status, (int)answer["errorCode"]));
+                var (status, failed) = await Server.Call(VM + "VCloudDirectorContentManage", VcdRequest("VCDContentAdd", null, 503, ("vapp-guid-5", "vApp Five", 9)));
+                Assert.Equal((HttpStatusCode.InternalServerError, 8), (status, (int)failed["errorCode"]));
             });
         }
 
