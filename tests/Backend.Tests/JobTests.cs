@@ -89,6 +89,7 @@ namespace Backend.Tests
         public async Task GenericRespAnswerIsAGenericError()
         {
             CommServ.Instance.SetResponseType("JobManagerMsg.GetJobCompletedDetailsReq", "CVGuiMsg.GenericResp");
+            var saved = CommServ.Instance.Record<object>("CVGuiMsg.GenericResp");
             CommServ.Instance.SetRecord("CVGuiMsg.GenericResp", new CVGuiMsg.GenericResp { errorCode = 9, errorMessage = "Calendar unavailable" });
             try
             {
@@ -98,7 +99,7 @@ namespace Backend.Tests
             finally
             {
                 CommServ.Instance.SetResponseType("JobManagerMsg.GetJobCompletedDetailsReq", "JobManagerMsg.GetJobCompletedDetailsResp");
-                CommServ.Instance.SetRecord("CVGuiMsg.GenericResp", null);
+                CommServ.Instance.SetRecord("CVGuiMsg.GenericResp", saved);
             }
         }
 

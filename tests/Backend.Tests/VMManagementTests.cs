@@ -272,11 +272,8 @@ namespace Backend.Tests
         [Fact]
         public async Task DRGroupsAreTheVersion3VirtualAppsOfTheOperation()
         {
-            await WithRecord("ApiMsg.GetVirtualAppResp", new { vApp = new[] { new { vAppEntity = new { vAppId = 61, vAppName = "dr-61" } } } }, async () =>
-            {
-                var answer = await Server.Ok(VM + "GetDRGroups", new { deep = true, vAppOpType = "VAPP_OPERATION_REPLICATION" });
-                Assert.Equal("dr-61", (string)answer["vApp"][0]["vAppEntity"]["vAppName"]);
-            });
+            var answer = await Server.Ok(VM + "GetDRGroups", new { deep = true, vAppOpType = "VAPP_OPERATION_REPLICATION" });
+            Assert.Equal(new[] { "dr-sales", "dr-finance" }, answer["vApp"].Select(g => (string)g["vAppEntity"]["vAppName"]));
             var list = Server.LastRequest<ApiMsg.GetVirtualAppReq>();
             Assert.Equal((IdaMsg.VappVersionType.VappVersion3, IdaMsg.VAppOperation.VAPP_OPERATION_REPLICATION, true), (list.filters.version, list.filters.operationType, list.deep));
         }
@@ -292,7 +289,8 @@ namespace Backend.Tests
         [Fact]
         public async Task CreateDRGroupForcesTheActionAndVersion()
         {
-            await Server.Ok(VM + "CreateDRGroup", new { req = new { action = "Delete" } });
+            var answer = await Server.Ok(VM + "CreateDRGroup", new { req = new { action = "Delete" } });
+            Assert.True((int)answer["vAppEntity"]["vAppId"] > 9000);
             var created = Server.LastRequest<ApiMsg.VirtualAppReq>();
             Assert.Equal((ApiMsg.VirtualAppAction.Create, IdaMsg.VappVersionType.VappVersion2), (created.action, created.vApp.version));
         }
@@ -306,11 +304,12 @@ namespace Backend.Tests
         }
 
         [Theory]
-        [InlineData(3, 601, 0)]
-        [InlineData(28, 0, 901)]
-        public async Task DRGroupClientListNamesAClientOrAGroup(int entityType, int clientId, int clientGroupId)
+        [InlineData(3, 601, 0, 1)]
+        [InlineData(28, 0, 901, 2)]
+        public async Task DRGroupClientListNamesAClientOrAGroup(int entityType, int clientId, int clientGroupId, int clients)
         {
-            await Server.Ok(VM + "GetDRGroupClientList", new { vAppSource = 1, entityType, entityId = clientId + clientGroupId });
+            var answer = await Server.Ok(VM + "GetDRGroupClientList", new { vAppSource = 1, entityType, entityId = clientId + clientGroupId });
+            Assert.Equal(clients, answer["clients"].Count());
             var entity = Server.LastRequest<IdaMsg.ClientListForVAppReq>().entity[0];
             Assert.Equal((clientId, clientGroupId), (entity.clientId, entity.clientGroupId));
         }
@@ -318,52 +317,39 @@ namespace Backend.Tests
         [Fact]
         public async Task DRGroupJobStatsAskForTheGroupsJob()
         {
-            await Server.Ok(VM + "GetDRGroupJobStats", new { jobId = 5, drGroupId = 61, replicationId = 2, clientId = 601 });
+            var answer = await Server.Ok(VM + "GetDRGroupJobStats", new { jobId = 5, drGroupId = 61, replicationId = 2, clientId = 601 });
+            Assert.Equal((4, 1), ((int)answer["totalJobs"], (int)answer["failedJobs"]));
             var req = Server.LastRequest<ApiMsg.VirtualAppJobDetailsReq>();
             Assert.Equal((5, 61, 2, 601), (req.jobId, req.entity.vAppId, req.replicationId, req.client.clientId));
         }
 
         [Theory]
-        [InlineData("ApiMsg.GetVirtualAppResp", "GetDRGroups")]
-        [InlineData("ApiMsg.GetVirtualAppResp", "GetDRGroupDetails")]
-        [InlineData("IdaMsg.ClientListForVAppResp", "GetDRGroupClientList")]
-        [InlineData("ApiMsg.VirtualAppJobDetailsResp", "GetDRGroupJobStats")]
-        [InlineData("ApiMsg.VirtualAppResp", "CreateDRGroup")]
-        [InlineData("ApiMsg.VirtualAppResp", "UpdateDRGroup")]
-        [InlineData("ApiMsg.VirtualAppResp", "DeleteDRGroup")]
-        public async Task DRGroupErrorsAreThrownWithTheirCode(string responseType, string job)
+        [InlineData("GetDRGroups", 2)]
+        [InlineData("GetDRGroupDetails", 2)]
+        [InlineData("GetDRGroupClientList", 2)]
+        [InlineData("GetDRGroupJobStats", 2)]
+        [InlineData("CreateDRGroup", 3)]
+        [InlineData("UpdateDRGroup", 2)]
+        [InlineData("DeleteDRGroup", 2)]
+        public async Task DRGroupErrorsAreThrownWithTheirCode(string job, int code)
         {
-            var body = new { deep = false, vAppOpType = 0, drGroupId = 61, vAppSource = 1, entityType = 3, entityId = 601, jobId = 5, replicationId = 2, clientId = 601, req = new { }, LoggedInUserId = 1, CurrentLocaleId = 0 };
-            await WithRecord(responseType, new { resp = new { errorCode = 44, errorMessage = "DR group is busy." } }, async () =>
-            {
-                var (status, answer) = await Server.Call(VM + job, body);
-                Assert.Equal((HttpStatusCode.InternalServerError, 44, "DR group is busy."), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
-            });
+            var body = new { deep = false, vAppOpType = 0, drGroupId = 99, vAppSource = 1, entityType = 28, entityId = 601, jobId = 5, replicationId = 2, clientId = 601, req = new { vApp = new { vAppEntity = new { vAppName = "dr-sales" } } }, LoggedInUserId = 1, CurrentLocaleId = 0 };
+            var (status, answer) = await Server.Call(VM + job, body);
+            Assert.Equal((HttpStatusCode.InternalServerError, code), (status, (int)answer["errorCode"]));
         }
 
         [Fact]
         public async Task DeleteDRGroupDeletesTheSchedulesOfBothTaskTypes()
         {
-            var schedules = new[]
-            {
-                new { match = new { taskType = 1, vAppId = 61 }, answer = (object)new { taskDetail = new[] { new { task = new { taskId = 81 } } } } },
-                new { match = new { taskType = 7, vAppId = 61 }, answer = (object)new { taskDetail = new[] { new { task = new { taskId = 82 } } } } }
-            };
-            await WithRecord("TMMsgMsg.GetTaskListResp", schedules, async () =>
-            {
-                await Server.Ok(VM + "DeleteDRGroup", new { drGroupId = 61, LoggedInUserId = 1, CurrentLocaleId = 0 });
-            });
+            await Server.Ok(VM + "DeleteDRGroup", new { drGroupId = 61, LoggedInUserId = 1, CurrentLocaleId = 0 });
             var delete = Server.LastRequest<TMMsgMsg.TaskOperationReq>();
             Assert.Equal(TMMsgMsg.TaskOpType.DELETE, delete.opType);
             Assert.Equal(new uint[] { 81, 82 }, delete.taskEntities.Select(t => t.taskId));
 
-            await WithRecord("TMMsgMsg.GetTaskListResp", schedules, async () =>
+            await WithRecord("TMMsgMsg.GenericResp", new { errorCode = 3 }, async () =>
             {
-                await WithRecord("TMMsgMsg.GenericResp", new { errorCode = 3 }, async () =>
-                {
-                    var (status, answer) = await Server.Call(VM + "DeleteDRGroup", new { drGroupId = 61, LoggedInUserId = 1, CurrentLocaleId = 0 });
-                    Assert.Equal((HttpStatusCode.InternalServerError, -1), (status, (int)answer["errorCode"]));
-                });
+                var (status, answer) = await Server.Call(VM + "DeleteDRGroup", new { drGroupId = 61, LoggedInUserId = 1, CurrentLocaleId = 0 });
+                Assert.Equal((HttpStatusCode.InternalServerError, -1), (status, (int)answer["errorCode"]));
             });
         }
 
@@ -371,11 +357,8 @@ namespace Backend.Tests
         public async Task AutoFailoverThrowsTheCommServesError()
         {
             await Server.Ok(VM + "PerformAutoFailover", new { req = new { entity = new { vAppId = 61 } } });
-            await WithRecord("CVGuiMsg.GenericResp", new { errorCode = 17, errorMessage = "No failover site." }, async () =>
-            {
-                var (status, answer) = await Server.Call(VM + "PerformAutoFailover", new { req = new { entity = new { vAppId = 61 } } });
-                Assert.Equal((HttpStatusCode.InternalServerError, 17), (status, (int)answer["errorCode"]));
-            });
+            var (status, answer) = await Server.Call(VM + "PerformAutoFailover", new { req = new { entity = new { vAppId = 63 } } });
+            Assert.Equal((HttpStatusCode.InternalServerError, 17), (status, (int)answer["errorCode"]));
         }
 
         // VM groups
