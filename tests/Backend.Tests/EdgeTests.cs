@@ -174,33 +174,30 @@ namespace Backend.Tests
             Assert.Equal("", shareInfo.sharePath);
         }
 
-        [Fact]
-        public void AppMgrGetShareInfoForShareIdAsksForTheShareAndMapsTheFirst()
+        [Theory]
+        [InlineData(101, "Projects", "\\Projects", "share-pass-1", true)]
+        [InlineData(105, "Specs", "\\Projects\\Specs", null, false)]
+        public void AppMgrGetShareInfoForShareIdAsksForTheShareAndMapsItsRecord(int shareId, string name, string path, string password, bool isPswdSet)
         {
             SignIn(Server.TenantToken);
-            Assert.True(new ShareHelper().AppMgr_GetShareInfoForShareId(101, out ShareInfo shareInfo, out AppMsg.GetSharedFoldersResp resp));
+            Assert.True(new ShareHelper().AppMgr_GetShareInfoForShareId(shareId, out ShareInfo shareInfo, out AppMsg.GetSharedFoldersResp resp));
             var (req, userId) = CommServ.Instance.Received.Last();
-            Assert.Equal(101, ((AppMsg.GetSharedFoldersReq)req).shareInfo.shareFolder.syncWebFolderId);
+            Assert.Equal(shareId, ((AppMsg.GetSharedFoldersReq)req).shareInfo.shareFolder.syncWebFolderId);
             Assert.Equal(5, userId);
-            Assert.Equal(("Projects", "\\Projects", 33, true, "share-pass-1", true), (shareInfo.shareName, shareInfo.sharePath, shareInfo.apptypeId, shareInfo.directory, shareInfo.password, shareInfo.isPswdSet));
+            Assert.Equal((name, path, 33, true, password, isPswdSet), (shareInfo.shareName, shareInfo.sharePath, shareInfo.apptypeId, shareInfo.directory, shareInfo.password, shareInfo.isPswdSet));
             Assert.Equal("ShareBrowseInfo", shareInfo.xmlConfig.Name.LocalName);
         }
 
         [Fact]
-        public void AppMgrGetShareInfoForShareIdFailsOnTheResponseError()
+        public async Task AppMgrGetShareInfoForShareIdFailsOnTheResponseErrorOfAnUnknownShare()
         {
+            Assert.True((bool)await Server.Ok("ShareHelper/AppMgr_GetShareInfoForShareId", new { shareId = 105, shareInfo = (object)null, shareFolderResponse = (object)null }, Server.TenantToken));
+            Assert.False((bool)await Server.Ok("ShareHelper/AppMgr_GetShareInfoForShareId", new { shareId = 999, shareInfo = (object)null, shareFolderResponse = (object)null }, Server.TenantToken));
+
             SignIn(Server.TenantToken);
-            var record = CommServ.Instance.Record<AppMsg.GetSharedFoldersResp>("AppMsg.GetSharedFoldersResp");
-            CommServ.Instance.SetRecord("AppMsg.GetSharedFoldersResp", new AppMsg.GetSharedFoldersResp { resp = new AppMsg.GenericResp { errorCode = 5, errorMessage = "no access" } });
-            try
-            {
-                Assert.False(new ShareHelper().AppMgr_GetShareInfoForShareId(101, out ShareInfo shareInfo, out _));
-                Assert.Null(shareInfo);
-            }
-            finally
-            {
-                CommServ.Instance.SetRecord("AppMsg.GetSharedFoldersResp", record);
-            }
+            Assert.False(new ShareHelper().AppMgr_GetShareInfoForShareId(999, out ShareInfo shareInfo, out AppMsg.GetSharedFoldersResp resp));
+            Assert.Null(shareInfo);
+            Assert.Equal("Share does not exist.", resp.resp.errorMessage);
         }
 
         [Theory]
