@@ -107,10 +107,10 @@ namespace Backend.Tests
             var resp = new ShareHelper().ValidateEdgeDriveShare(new ValidateEdgeDriveShareRequest
             {
                 shareId = 101,
-                itemGuidList = new List<string> { "D-NOTES", "D-SECRET", "D-DIARY", "NO-SUCH" }
+                itemGuidList = new List<string> { "D-NOTES", "F-PROJECTS", "D-SECRET", "D-DIARY", "NO-SUCH" }
             });
             Assert.Equal(RetStatus.Partial, resp.status);
-            Assert.Equal(new[] { "D-NOTES" }, resp.edgeSearchResponse.resultItemList.Select(i => i.documentId));
+            Assert.Equal(new[] { "D-NOTES", "F-PROJECTS" }, resp.edgeSearchResponse.resultItemList.Select(i => i.documentId));
             var errors = resp.shareErrorList.error.ToDictionary(e => e.itemId, e => (e.error.errorCode, e.error.errorMessage));
             Assert.Equal((404, "Item not found."), errors["NO-SUCH"]);
             Assert.Equal((403, "User does not have permission to view / search in the shared folder."), errors["D-SECRET"]);
@@ -122,6 +122,15 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task ValidateEdgeDriveShareAcceptsTheSharedFolderItselfButNoPathOutsideIt()
+        {
+            var answer = await Server.Ok("ShareHelper/ValidateEdgeDriveShare", new { request = new { shareId = 105, itemPathList = new[] { "\\Specs", "\\notes.txt" } } }, Server.TenantToken);
+            Assert.Equal((int)RetStatus.Partial, (int)answer["status"]);
+            Assert.Equal("F-SPECS", (string)answer["edgeSearchResponse"]["resultItemList"].Single()["documentId"]);
+            Assert.Equal("Invalid path inside share.", (string)answer["shareErrorList"]["error"].Single()["error"]["errorMessage"]);
+        }
+
+        [Fact]
         public void ValidateEdgeDriveShareByPathJoinsTheShareFolderAndChecksTheBackslash()
         {
             SignIn(Server.TenantToken, "share-pass-1");
@@ -129,7 +138,7 @@ namespace Backend.Tests
             var resp = helper.ValidateEdgeDriveShare(101, out ShareInfo shareInfo, out DM2ContentIndexingMsg.GResultItem item, itemPath: "\\Projects\\Specs\\plan.docx");
             Assert.Equal(200, resp.errorCode);
             Assert.Equal("D-PLAN", item.documentId);
-            Assert.Equal("\\Projects", shareInfo.sharePath);
+            Assert.Equal("F-PROJECTS", shareInfo.sharePath);
 
             resp = helper.ValidateEdgeDriveShare(101, out _, out item, itemPath: "Projects\\notes.txt");
             Assert.Equal(400, resp.errorCode);
@@ -166,7 +175,7 @@ namespace Backend.Tests
             SignIn(Server.TenantToken);
             ShareInfo shareInfo = null;
             Assert.True(new ShareHelper().GetShareInfoForShareId(101, ref shareInfo));
-            Assert.Equal(("\\Projects", 12, 1, true, "share-pass-1", true), (shareInfo.sharePath, shareInfo.subclientId, shareInfo.userId, shareInfo.directory, shareInfo.password, shareInfo.isPswdSet));
+            Assert.Equal(("F-PROJECTS", 12, 1, true, "share-pass-1", true), (shareInfo.sharePath, shareInfo.subclientId, shareInfo.userId, shareInfo.directory, shareInfo.password, shareInfo.isPswdSet));
             Assert.Equal("share", shareInfo.xmlConfig.Name.LocalName);
 
             Assert.False(new ShareHelper().GetShareInfoForShareId(999, ref shareInfo));
