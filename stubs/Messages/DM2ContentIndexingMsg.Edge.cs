@@ -42,6 +42,7 @@ namespace DM2ContentIndexingMsg
         public string turboGuid { get; set; }
         public string filePath { get; set; }
         public string folderPath { get; set; }
+        public int ownerId { get; set; }
         public ShareDetails shareDetails { get; set; }
     }
 }

@@ -131,6 +131,14 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task ValidateEdgeDriveShareGivesTheOwnerHisItemsWhateverTheirPermissionSets()
+        {
+            var answer = await Server.Ok("ShareHelper/ValidateEdgeDriveShare", new { request = new { shareId = 101, itemGuidList = new[] { "D-PLAN", "D-SECRET" } } });
+            Assert.Equal((int)RetStatus.Complete, (int)answer["status"]);
+            Assert.Equal(new[] { "D-PLAN", "D-SECRET" }, answer["edgeSearchResponse"]["resultItemList"].Select(i => (string)i["documentId"]));
+        }
+
+        [Fact]
         public void ValidateEdgeDriveShareByPathJoinsTheShareFolderAndChecksTheBackslash()
         {
             SignIn(Server.TenantToken, "share-pass-1");

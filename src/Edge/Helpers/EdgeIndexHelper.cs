@@ -83,6 +83,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
                     turboGuid = item.turboGuid,
                     filePath = item.filePath,
                     folderPath = item.folderPath,
+                    ownerId = item.ownerId,
                     shareDetails = withPermissions ? item.shareDetails : null
                 });
             }

@@ -82,11 +82,16 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
 
         /// <summary>
         /// The signed-in user's rights on the item from its share permissions, as SharePermission
-        /// flags (0: none). Deny overrides allow: a denied view takes every right, a denied edit
-        /// leaves view. An edit right lets one view too.
+        /// flags (0: none). The item's owner has edit and view rights. Otherwise deny overrides
+        /// allow: a denied view takes every right, a denied edit leaves view. An edit right lets
+        /// one view too.
         /// </summary>
         public int GetACLPermissionForLoggedInUserOnItem(DM2ContentIndexingMsg.GResultItem item)
         {
+            if (item?.ownerId == WebSessionUser.userId)
+            {
+                return (int)(AppMsg.SharePermission.EditPermission | AppMsg.SharePermission.ViewPermission);
+            }
             var permissions = item?.shareDetails?.permissions;
             string userId = WebSessionUser.userId.ToString();
             bool Lists(DM2ContentIndexingMsg.SharePrincipals principals) => principals?.users?.Contains(userId) == true;
