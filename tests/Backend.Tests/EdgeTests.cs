@@ -107,10 +107,10 @@ namespace Backend.Tests
             var resp = new ShareHelper().ValidateEdgeDriveShare(new ValidateEdgeDriveShareRequest
             {
                 shareId = 101,
-                itemGuidList = new List<string> { "D-NOTES", "D-SECRET", "D-DIARY", "NO-SUCH" }
+                itemGuidList = new List<string> { "D-NOTES", "F-PROJECTS", "D-SECRET", "D-DIARY", "NO-SUCH" }
             });
             Assert.Equal(RetStatus.Partial, resp.status);
-            Assert.Equal(new[] { "D-NOTES" }, resp.edgeSearchResponse.resultItemList.Select(i => i.documentId));
+            Assert.Equal(new[] { "D-NOTES", "F-PROJECTS" }, resp.edgeSearchResponse.resultItemList.Select(i => i.documentId));
             var errors = resp.shareErrorList.error.ToDictionary(e => e.itemId, e => (e.error.errorCode, e.error.errorMessage));
             Assert.Equal((404, "Item not found."), errors["NO-SUCH"]);
             Assert.Equal((403, "User does not have permission to view / search in the shared folder."), errors["D-SECRET"]);
@@ -122,6 +122,23 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task ValidateEdgeDriveShareAcceptsTheSharedFolderItselfButNoPathOutsideIt()
+        {
+            var answer = await Server.Ok("ShareHelper/ValidateEdgeDriveShare", new { request = new { shareId = 105, itemPathList = new[] { "\\Specs", "\\notes.txt" } } }, Server.TenantToken);
+            Assert.Equal((int)RetStatus.Partial, (int)answer["status"]);
+            Assert.Equal("F-SPECS", (string)answer["edgeSearchResponse"]["resultItemList"].Single()["documentId"]);
+            Assert.Equal("Invalid path inside share.", (string)answer["shareErrorList"]["error"].Single()["error"]["errorMessage"]);
+        }
+
+        [Fact]
+        public async Task ValidateEdgeDriveShareGivesTheOwnerHisItemsWhateverTheirPermissionSets()
+        {
+            var answer = await Server.Ok("ShareHelper/ValidateEdgeDriveShare", new { request = new { shareId = 101, itemGuidList = new[] { "D-PLAN", "D-SECRET" } } });
+            Assert.Equal((int)RetStatus.Complete, (int)answer["status"]);
+            Assert.Equal(new[] { "D-PLAN", "D-SECRET" }, answer["edgeSearchResponse"]["resultItemList"].Select(i => (string)i["documentId"]));
+        }
+
+        [Fact]
         public void ValidateEdgeDriveShareByPathJoinsTheShareFolderAndChecksTheBackslash()
         {
             SignIn(Server.TenantToken, "share-pass-1");
@@ -129,7 +146,7 @@ namespace Backend.Tests
             var resp = helper.ValidateEdgeDriveShare(101, out ShareInfo shareInfo, out DM2ContentIndexingMsg.GResultItem item, itemPath: "\\Projects\\Specs\\plan.docx");
             Assert.Equal(200, resp.errorCode);
             Assert.Equal("D-PLAN", item.documentId);
-            Assert.Equal("\\Projects", shareInfo.sharePath);
+            Assert.Equal("F-PROJECTS", shareInfo.sharePath);
 
             resp = helper.ValidateEdgeDriveShare(101, out _, out item, itemPath: "Projects\\notes.txt");
             Assert.Equal(400, resp.errorCode);
@@ -166,7 +183,7 @@ namespace Backend.Tests
             SignIn(Server.TenantToken);
             ShareInfo shareInfo = null;
             Assert.True(new ShareHelper().GetShareInfoForShareId(101, ref shareInfo));
-            Assert.Equal(("\\Projects", 12, 1, true, "share-pass-1", true), (shareInfo.sharePath, shareInfo.subclientId, shareInfo.userId, shareInfo.directory, shareInfo.password, shareInfo.isPswdSet));
+            Assert.Equal(("F-PROJECTS", 12, 1, true, "share-pass-1", true), (shareInfo.sharePath, shareInfo.subclientId, shareInfo.userId, shareInfo.directory, shareInfo.password, shareInfo.isPswdSet));
             Assert.Equal("share", shareInfo.xmlConfig.Name.LocalName);
 
             Assert.False(new ShareHelper().GetShareInfoForShareId(999, ref shareInfo));
@@ -174,33 +191,30 @@ namespace Backend.Tests
             Assert.Equal("", shareInfo.sharePath);
         }
 
-        [Fact]
-        public void AppMgrGetShareInfoForShareIdAsksForTheShareAndMapsTheFirst()
+        [Theory]
+        [InlineData(101, "Projects", "\\Projects", "share-pass-1", true)]
+        [InlineData(105, "Specs", "\\Projects\\Specs", null, false)]
+        public void AppMgrGetShareInfoForShareIdAsksForTheShareAndMapsItsRecord(int shareId, string name, string path, string password, bool isPswdSet)
         {
             SignIn(Server.TenantToken);
-            Assert.True(new ShareHelper().AppMgr_GetShareInfoForShareId(101, out ShareInfo shareInfo, out AppMsg.GetSharedFoldersResp resp));
+            Assert.True(new ShareHelper().AppMgr_GetShareInfoForShareId(shareId, out ShareInfo shareInfo, out AppMsg.GetSharedFoldersResp resp));
             var (req, userId) = CommServ.Instance.Received.Last();
-            Assert.Equal(101, ((AppMsg.GetSharedFoldersReq)req).shareInfo.shareFolder.syncWebFolderId);
+            Assert.Equal(shareId, ((AppMsg.GetSharedFoldersReq)req).shareInfo.shareFolder.syncWebFolderId);
             Assert.Equal(5, userId);
-            Assert.Equal(("Projects", "\\Projects", 33, true, "share-pass-1", true), (shareInfo.shareName, shareInfo.sharePath, shareInfo.apptypeId, shareInfo.directory, shareInfo.password, shareInfo.isPswdSet));
+            Assert.Equal((name, path, 33, true, password, isPswdSet), (shareInfo.shareName, shareInfo.sharePath, shareInfo.apptypeId, shareInfo.directory, shareInfo.password, shareInfo.isPswdSet));
             Assert.Equal("ShareBrowseInfo", shareInfo.xmlConfig.Name.LocalName);
         }
 
         [Fact]
-        public void AppMgrGetShareInfoForShareIdFailsOnTheResponseError()
+        public async Task AppMgrGetShareInfoForShareIdFailsOnTheResponseErrorOfAnUnknownShare()
         {
+            Assert.True((bool)await Server.Ok("ShareHelper/AppMgr_GetShareInfoForShareId", new { shareId = 105, shareInfo = (object)null, shareFolderResponse = (object)null }, Server.TenantToken));
+            Assert.False((bool)await Server.Ok("ShareHelper/AppMgr_GetShareInfoForShareId", new { shareId = 999, shareInfo = (object)null, shareFolderResponse = (object)null }, Server.TenantToken));
+
             SignIn(Server.TenantToken);
-            var record = CommServ.Instance.Record<AppMsg.GetSharedFoldersResp>("AppMsg.GetSharedFoldersResp");
-            CommServ.Instance.SetRecord("AppMsg.GetSharedFoldersResp", new AppMsg.GetSharedFoldersResp { resp = new AppMsg.GenericResp { errorCode = 5, errorMessage = "no access" } });
-            try
-            {
-                Assert.False(new ShareHelper().AppMgr_GetShareInfoForShareId(101, out ShareInfo shareInfo, out _));
-                Assert.Null(shareInfo);
-            }
-            finally
-            {
-                CommServ.Instance.SetRecord("AppMsg.GetSharedFoldersResp", record);
-            }
+            Assert.False(new ShareHelper().AppMgr_GetShareInfoForShareId(999, out ShareInfo shareInfo, out AppMsg.GetSharedFoldersResp resp));
+            Assert.Null(shareInfo);
+            Assert.Equal("Share does not exist.", resp.resp.errorMessage);
         }
 
         [Theory]
