@@ -199,13 +199,12 @@ namespace Backend.Tests
         [Fact]
         public async Task HypervisorProxiesAreTheInstancesMembers()
         {
-            var instance = new { instanceProperties = new[] { new { appType = 106, virtualServerInstance = new { associatedClients = new { memberServers = new[] { new { client = new { clientId = 603 } }, new { client = new { clientId = 604 } } } } } } } };
-            await WithRecord("AppMsg.GetInstancePropertiesResponse", instance, async () =>
-            {
-                var answer = await Server.Ok(VM + "GetHypervisorProxies", new { hypervisorId = 801 });
-                Assert.Equal(new[] { 603, 604 }, answer["entity"].Select(e => (int)e["clientId"]));
-            });
+            var answer = await Server.Ok(VM + "GetHypervisorProxies", new { hypervisorId = 801 });
+            Assert.Equal(new[] { 604, 603 }, answer["entity"].Select(e => (int)e["clientId"]));
             Assert.Equal(801, Server.LastRequest<AppMsg.GetInstancePropertiesRequest>().association.entity[0].clientId);
+
+            var (status, refused) = await Server.Call(VM + "GetHypervisorProxies", new { hypervisorId = 899 });
+            Assert.Equal((HttpStatusCode.InternalServerError, 2), (status, (int)refused["errorCode"]));
         }
 
         [Fact]
