@@ -237,7 +237,7 @@ namespace GALLANIX.WebServer.Handlers
                     throw new HandlerException(HttpStatusCode.NotFound, "Pseudo client info not found");
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is HandlerException))
             {
                 throw new HandlerException(HttpStatusCode.InternalServerError, ex.Message, ex, "GetVMDestinations");
             }

@@ -74,7 +74,7 @@ namespace GALLANIX.WebServer.Handlers
                         ref GUID)) == 0)
                     throw new HandlerException(HttpStatusCode.NotFound, nameof(BrowseVSPseudoClientInventory));
             }
-            catch (Exception dbException)
+            catch (Exception dbException) when (!(dbException is HandlerException))
             {
                 throw new HandlerException(HandlerError.DbExecutionFailure, ErrorCodes.CVP_ERR_UNDEFINED_ERROR_CODE,
                     dbException.Message, null, nameof(BrowseVSPseudoClientInventory));

@@ -88,6 +88,7 @@ namespace Backend.Tests
         [Fact]
         public async Task GenericRespAnswerIsAGenericError()
         {
+            var saved = CommServ.Instance.Record<JToken>("CVGuiMsg.GenericResp");
             CommServ.Instance.SetResponseType("JobManagerMsg.GetJobCompletedDetailsReq", "CVGuiMsg.GenericResp");
             CommServ.Instance.SetRecord("CVGuiMsg.GenericResp", new CVGuiMsg.GenericResp { errorCode = 9, errorMessage = "Calendar unavailable" });
             try
@@ -98,7 +99,7 @@ namespace Backend.Tests
             finally
             {
                 CommServ.Instance.SetResponseType("JobManagerMsg.GetJobCompletedDetailsReq", "JobManagerMsg.GetJobCompletedDetailsResp");
-                CommServ.Instance.SetRecord("CVGuiMsg.GenericResp", null);
+                CommServ.Instance.SetRecord("CVGuiMsg.GenericResp", saved);
             }
         }
 

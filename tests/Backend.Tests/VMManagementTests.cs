@@ -29,35 +29,32 @@ namespace Backend.Tests
         private static object Browse(int iClientId, string inventoryPath, int iSortOrder = 0, string server = "", int userId = 1) =>
             new { iClientId, server, username = "", password = "", inventoryPath, delimiter_1 = "", delimiter_2 = "", iSortOrder, userId, localeId = 0 };
 
-        private static readonly object Inventory = new
-        {
-            inventoryInfo = new[]
-            {
-                new { type = 1, name = "dc-b", inventoryInfo = new[] { new { type = 2, name = "h2" }, new { type = 2, name = "h1" } } },
-                new { type = 1, name = "dc-a", inventoryInfo = new[] { new { type = 2, name = "h9" } } }
-            }
-        };
-
         // Browse a hypervisor's inventory
 
         [Theory]
-        [InlineData(1, "dc-a", "dc-b", "h1")]
-        [InlineData(-1, "dc-b", "dc-a", "h2")]
+        [InlineData(1, "app-1", "prod", "web-1")]
+        [InlineData(-1, "prod", "app-1", "web-2")]
         public async Task BrowseInventorySendsThePathAndSortsTheAnswer(int order, string first, string second, string firstChild)
         {
-            await WithRecord("VirtualServerMsg.BrowseInventory", Inventory, async () =>
-            {
-                var answer = await Server.Ok(VM + "BrowseVSPseudoClientInventory", Browse(801, "VS_OBJECT_TYPE_DATACENTER:dc1\\VS_OBJECT_TYPE_HOST:host1:guid-h1", order));
-                Assert.Equal(new[] { first, second }, answer["inventoryInfo"].Select(i => (string)i["name"]));
-                Assert.Equal(firstChild, (string)answer["inventoryInfo"].First(i => (string)i["name"] == "dc-b")["inventoryInfo"][0]["name"]);
+            var answer = await Server.Ok(VM + "BrowseVSPseudoClientInventory", Browse(801, "VS_OBJECT_TYPE_DATACENTER:dc1\\VS_OBJECT_TYPE_HOST:host1:guid-h1", order));
+            Assert.Equal(new[] { first, second }, answer["inventoryInfo"].Select(i => (string)i["name"]));
+            Assert.Equal(firstChild, (string)answer["inventoryInfo"].First(i => (string)i["name"] == "prod")["inventoryInfo"][0]["name"]);
 
-                var req = Server.LastRequest<VirtualServerMsg.GetBrowseInventoryReq>();
-                Assert.Equal("\\dc1\\host1", req.browsePath);
-                Assert.Equal((801, 106), (req.appId.clientId, req.appId.apptypeId));
-                Assert.Equal("\\dc1", req.InventoryInfo.name);
-                Assert.Equal(("host1", "guid-h1", VirtualServerMsg.VSObjType.VS_OBJECT_TYPE_HOST), (req.InventoryInfo.inventoryInfo[0].name, req.InventoryInfo.inventoryInfo[0].strGUID, req.InventoryInfo.inventoryInfo[0].type));
-                Assert.Null(req.serverName);
-            });
+            var req = Server.LastRequest<VirtualServerMsg.GetBrowseInventoryReq>();
+            Assert.Equal("\\dc1\\host1", req.browsePath);
+            Assert.Equal((801, 106), (req.appId.clientId, req.appId.apptypeId));
+            Assert.Equal("\\dc1", req.InventoryInfo.name);
+            Assert.Equal(("host1", "guid-h1", VirtualServerMsg.VSObjType.VS_OBJECT_TYPE_HOST), (req.InventoryInfo.inventoryInfo[0].name, req.InventoryInfo.inventoryInfo[0].strGUID, req.InventoryInfo.inventoryInfo[0].type));
+            Assert.Null(req.serverName);
+        }
+
+        [Theory]
+        [InlineData("BrowseVSPseudoClientInventory")]
+        [InlineData("GetVMDestinations")]
+        public async Task BrowsesOfAnUnknownPseudoClientAreNotFound(string job)
+        {
+            var (status, _) = await Server.Call(VM + job, job == "GetVMDestinations" ? Destinations(899, "VMWARE", "") : Browse(899, ""));
+            Assert.Equal(HttpStatusCode.NotFound, status);
         }
 
         [Theory]
@@ -90,7 +87,7 @@ namespace Backend.Tests
             {
                 await WithRecord("CVGuiMsg.GenericResp", new { errorCode = 30, errorMessage = "Server unreachable." }, async () =>
                 {
-                    var (status, answer) = await Server.Call(VM + "BrowseVSPseudoClientInventory", Browse(801, "VS_OBJECT_TYPE_DATACENTER:dc1"));
+                    var (status, answer) = await Server.Call(VM + "BrowseVSPseudoClientInventory", Browse(801, "VS_OBJECT_TYPE_DATACENTER:dc9"));
                     Assert.Equal((expected, errorCode), (status, (int)answer["errorCode"]));
                 });
             }
@@ -127,11 +124,8 @@ namespace Backend.Tests
         [InlineData("VMWARE", "127.0.0.63", 606, 606)]
         public async Task VMDestinationsChooseTheProxy(string vendor, string browseHost, int proxy, int chosen)
         {
-            await WithRecord("EVGuiMsg.VirtualMachineDestination", new { hosts = new[] { "esx-1" } }, async () =>
-            {
-                var answer = await Server.Ok(VM + "GetVMDestinations", Destinations(801, vendor, browseHost, proxyClientId: proxy));
-                Assert.Equal("esx-1", (string)answer["hosts"][0]);
-            });
+            var answer = await Server.Ok(VM + "GetVMDestinations", Destinations(801, vendor, browseHost, proxyClientId: proxy));
+            Assert.Equal(new[] { "esx-1", "esx-2" }, answer["hosts"].Select(h => (string)h));
             var req = Server.LastRequest<EVGuiMsg.GetVirtualMachineDestinationsReq>();
             Assert.Equal(chosen, req.clientId);
             Assert.Equal(1001, req.instanceEntity.instanceId);
@@ -176,17 +170,8 @@ namespace Backend.Tests
         {
             int from = CommServ.Instance.Received.Count;
             // The first proxy (the lowest client id, its host name from the database) answers that it cannot browse.
-            var first = JObject.FromObject(new CvEntitiesMsg.ClientEntity { clientId = 602, clientName = "fs-linux", hostName = "127.0.0.62" });
-            var second = JObject.FromObject(new CvEntitiesMsg.ClientEntity { clientId = 605, clientName = "ad-agent", hostName = "127.0.0.65" });
-            var items = new { browseItems = new object[] { new { name = "Windows", fileType = 2 }, new { name = "boot.ini", fileType = 1 }, new { name = "unknown" } } };
-            await WithRecord("CVGuiMsg.GenericResp", new[] { new { match = new { proxyClientEntity = first }, answer = new { errorCode = 0, errorMessage = "No browse on this proxy." } } }, async () =>
-            {
-                await WithRecord("AppMsg.VirtualMachineBrowseResp", new[] { new { match = new { proxyClientEntity = second }, answer = items } }, async () =>
-                {
-                    var answer = await Server.Ok(VM + "BrowseVMGuestContent", GuestBrowse(true));
-                    Assert.Equal(new[] { "Windows" }, answer["browseItems"].Select(i => (string)i["name"]));
-                });
-            });
+            var answer = await Server.Ok(VM + "BrowseVMGuestContent", GuestBrowse(true));
+            Assert.Equal(new[] { "Windows", "Users" }, answer["browseItems"].Select(i => (string)i["name"]));
 
             var tried = Received<AppMsg.VirtualMachineBrowseReq>(from);
             Assert.Equal(2, tried.Count);
