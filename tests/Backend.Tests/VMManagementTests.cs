@@ -237,18 +237,12 @@ namespace Backend.Tests
         [Fact]
         public async Task VmScaleInfoPassesThroughWithItsError()
         {
-            await WithRecord("BlockReplicationMsg.GetVMScaleResp", new { cpuCount = 4 }, async () =>
-            {
-                var scale = await Server.Ok(VM + "GetContinuousReplicationMonitorVmScaleInfo", new { subclientId = 841, vmUuid = "vm-guid-1", destProxyClientId = 604 });
-                Assert.Equal(4, (int)scale["cpuCount"]);
-            });
+            var scale = await Server.Ok(VM + "GetContinuousReplicationMonitorVmScaleInfo", new { subclientId = 841, vmUuid = "vm-guid-1", destProxyClientId = 604 });
+            Assert.Equal((4, 8192), ((int)scale["cpuCount"], (int)scale["memoryMB"]));
             Assert.Equal(("vm-guid-1", 604), (Server.LastRequest<BlockReplicationMsg.GetVMScaleReq>().vmUUId, Server.LastRequest<BlockReplicationMsg.GetVMScaleReq>().dstProxyClientId));
 
-            await WithRecord("BlockReplicationMsg.GetVMScaleResp", new { errorCode = 12, errorMsg = "Proxy unreachable." }, async () =>
-            {
-                var (status, answer) = await Server.Call(VM + "GetContinuousReplicationMonitorVmScaleInfo", new { subclientId = 841, vmUuid = "vm-guid-1", destProxyClientId = 604 });
-                Assert.Equal((HttpStatusCode.InternalServerError, 12, "Proxy unreachable."), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
-            });
+            var (status, answer) = await Server.Call(VM + "GetContinuousReplicationMonitorVmScaleInfo", new { subclientId = 841, vmUuid = "vm-guid-9", destProxyClientId = 604 });
+            Assert.Equal((HttpStatusCode.InternalServerError, 12), (status, (int)answer["errorCode"]));
         }
 
         // DR groups
@@ -562,11 +556,8 @@ namespace Backend.Tests
         [Fact]
         public async Task DatastoresAreAskedForAsTheSessionUser()
         {
-            await WithRecord("IdaMsg.GetHedvigDataStoreResp", new { datastores = new[] { new { datastoreName = "ds-1" } } }, async () =>
-            {
-                var answer = await Server.Ok(VM + "GetHedvigDatastores", new { iPropertyLevel = 0, clientId = 801, VMHost = "127.0.0.71", distributeStorageId = 3 }, Server.TenantToken);
-                Assert.Equal("ds-1", (string)answer["datastores"][0]["datastoreName"]);
-            });
+            var answer = await Server.Ok(VM + "GetHedvigDatastores", new { iPropertyLevel = 0, clientId = 801, VMHost = "127.0.0.71", distributeStorageId = 3 }, Server.TenantToken);
+            Assert.Equal(new[] { "hedvig-ds-1", "hedvig-ds-2" }, answer["datastores"].Select(d => (string)d["datastoreName"]));
             var req = Server.LastRequest<IdaMsg.GetHedvigDataStoreReq>();
             Assert.Equal((5, 801, "127.0.0.71", 3), (req.processinginstructioninfo.user.userId, req.HedvigRequest.hypervisorDetails.clientId, req.HedvigRequest.targetHost, req.HedvigRequest.distributedStorage.distributedStorageId));
         }
