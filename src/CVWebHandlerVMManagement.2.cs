@@ -351,7 +351,7 @@ namespace GALLANIX.WebServer.Handlers
 
             // Only the first entry of the errors list is checked, and only a positive error code
             // counts as failure.
-            if (createPlanResp.errors != null && createPlanResp.errors[0].status.errorCode > 0)
+            if (createPlanResp.errors?.Count > 0 && createPlanResp.errors[0].status.errorCode > 0)
             {
                 Logger.Write(Severity.Informational, "Error occurred during replication plan creation. Cleaning up incomplete plan");
                 GenericResp status = dbReplication.cleanupIncompleteReplicationGroups();

@@ -98,6 +98,11 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 }
             }
             var update = new ApiMsg.UpdatePlanReq { storage = create.plan.storage, definesStorage = create.plan.definesStorage }.ConvertFrom(create);
+            // A create that names no index server leaves the analytics engine out, as an update that names none does.
+            if (update.eDiscoveryInfo?.analyticsIndexServer == null)
+            {
+                update.eDiscoveryInfo = null;
+            }
 
             var created = ProcessMessage<ApiMsg.CreatePlanResp>(new ApiMsg.CreatePlanReq { plan = new ApiMsg.PlanInfo { summary = create.plan.summary, inheritance = create.plan.inheritance } },
                 false, userId, localeId, nameof(CreatePlan));
@@ -110,6 +115,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
             }
             var plan = create.plan;
             plan.summary.plan.planId = planId;
+            // The entities find the subclient policies the CommServe made for the plan in its answer.
+            (plan.laptop ??= new ApiMsg.PlanLaptopInfo()).content = created.plan.laptop?.content;
             Logger.Write(Severity.Info, $"[{planId}]: plan {plan.summary.plan.planName} created.", nameof(CreatePlan));
 
             ApplyEntities(update, plan, Entity.OperationFlag.PrependEntityNamesWithPlanName, errors, userId, localeId);

@@ -1,6 +1,7 @@
 // Stand-in for the CommServe (host program): it is not rebuilt. Requests are answered from the
 // records of stubs/CommServe/commserve.json, and sign-in from its sessions.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,6 +29,9 @@ namespace GALLANIX.WebServer.CommServe
 
         /// <summary>The requests received, in order, with the user each was sent as.</summary>
         public List<(ProcessingInfoBase request, int userId)> Received { get; } = new List<(ProcessingInfoBase, int)>();
+
+        /// <summary>The requests answered from a record, with the record's answer: what the CommServe made is held in it.</summary>
+        public ConcurrentQueue<(ProcessingInfoBase request, JToken answer)> Answered { get; } = new ConcurrentQueue<(ProcessingInfoBase, JToken)>();
 
         public CommServ(string dataFile)
         {
@@ -130,6 +134,10 @@ namespace GALLANIX.WebServer.CommServe
             if (record == null && errorType != null && RecordFor(errorType, req) is JToken errorRecord)
             {
                 (record, responseType) = (errorRecord, errorType);
+            }
+            if (record != null)
+            {
+                Answered.Enqueue((req, record));
             }
             var response = (ProcessingInfoBase)(record?.ToObject(responseType) ?? Activator.CreateInstance(responseType));
             foreach (var property in response.GetType().GetProperties().Where(p => p.CanWrite && !p.PropertyType.IsValueType && p.GetValue(response) == null))

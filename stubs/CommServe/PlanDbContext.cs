@@ -1,5 +1,6 @@
 // Stand-in for the CommServe database's plan procedures (host): answers from the "planDatabase"
-// section of commserve.json, and keeps the rules it is asked to make for as long as it runs.
+// section of commserve.json, and keeps the rules it is asked to make, and the plans the CommServe
+// made, for as long as it runs.
 using System.Collections.Generic;
 using System.Linq;
 using GALLANIX.WebServer.Services;
@@ -80,12 +81,16 @@ namespace GALLANIX.WebServer.CommServe
         /// <summary>A copy of a record; a field the record leaves unset stays unset in the copy.</summary>
         private static T Copy<T>(T value) => value == null ? default : JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value, CopySettings));
 
-        private ApiMsg.PlanInfo Plan(int planId) => data.plans.FirstOrDefault(p => p.summary?.plan?.planId == planId);
+        /// <summary>The data's plans, and those the CommServe made (its plan creation answers) while it runs.</summary>
+        private IEnumerable<ApiMsg.PlanInfo> Plans => data.plans.Concat(CommServ.Instance.Answered.Where(a => a.request is ApiMsg.CreatePlanReq)
+            .Select(a => a.answer.ToObject<ApiMsg.CreatePlanResp>().plan).Where(p => p?.summary?.plan?.planId > 0));
+
+        private ApiMsg.PlanInfo Plan(int planId) => Plans.FirstOrDefault(p => p.summary?.plan?.planId == planId);
 
         /// <summary>The plans derived from a plan, and theirs, at any depth.</summary>
         private IEnumerable<ApiMsg.PlanInfo> Derived(int planId)
         {
-            foreach (var plan in data.plans.Where(p => p.summary?.parent?.planId == planId && planId != 0))
+            foreach (var plan in Plans.Where(p => p.summary?.parent?.planId == planId && planId != 0))
             {
                 yield return plan;
                 foreach (var derived in Derived(plan.summary.plan.planId))
@@ -264,8 +269,8 @@ namespace GALLANIX.WebServer.CommServe
         public ApiMsg.GetPlanSummaryResp AppPlanGetSummaryListV2(ApiMsg.PlanType planType, ApiMsg.PlanSubtype planSubtype, int userId, bool ownedOnly, bool withSummary, bool withParent, bool withDeleted, int startIndex, int count, int companyId, int localeId, List<int> planIds)
         {
             var plans = planIds != null && planIds.Count > 0
-                ? data.plans.Where(p => planIds.Contains(p.summary?.plan?.planId ?? 0))
-                : data.plans.Where(p => (planType == ApiMsg.PlanType.ANY || p.summary?.type == planType) && (planSubtype == ApiMsg.PlanSubtype.ANY || p.summary?.subtype == planSubtype));
+                ? Plans.Where(p => planIds.Contains(p.summary?.plan?.planId ?? 0))
+                : Plans.Where(p => (planType == ApiMsg.PlanType.ANY || p.summary?.type == planType) && (planSubtype == ApiMsg.PlanSubtype.ANY || p.summary?.subtype == planSubtype));
             var summaries = plans.Select(p => Copy(p.summary)).Skip(startIndex);
             if (count > 0)
             {

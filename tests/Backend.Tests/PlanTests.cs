@@ -1,5 +1,6 @@
 using GALLANIX.WebServer.CommServe;
 using GALLANIX.WebServer.Handlers.Plan;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Backend.Tests
@@ -32,15 +33,27 @@ namespace Backend.Tests
         private static ApiMsg.UpdatePlanResp Run(ApiMsg.UpdatePlanReq update) =>
             Plans().UpdatePlan(update, Entity.OperationFlag.PrependEntityNamesWithPlanName, AppMsg.ListPropertyLevels.full, -1, -1, false);
 
-        [Fact]
-        public void CreatePlanCreatesEachEntityAndAnswersThePlanWithThem()
+        /// <summary>Creates a plan through the started server, and gives the answer and the requests it sent.</summary>
+        private static async Task<(JToken answer, List<ProcessingInfoBase> sent)> Create(object create)
+        {
+            int before = CommServ.Instance.Received.Count;
+            var answer = await Server.Ok("CVEdgePlanV2/CreatePlan", new { create, userId = -1, localeId = -1, parameters = (object)null });
+            return (answer, CommServ.Instance.Received.Skip(before).Select(r => r.request).ToList());
+        }
+
+        private static Task<JToken> ReadBack(int planId) =>
+            Server.Ok("CVEdgePlanV2/GetPlanObject", new { planId, planClass = 0, planType = 0, planSubtype = 0, propertyLevel = 0, error = new { } });
+
+        [Theory]
+        [InlineData(7)]
+        [InlineData(0)]
+        public async Task CreatePlanCreatesEachEntityAndThePlanReadsBackUnderItsNewId(int indexServer)
         {
             var create = new ApiMsg.CreatePlanReq
             {
                 plan = new ApiMsg.PlanInfo
                 {
-                    summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planName = "laptops" }, subtype = ApiMsg.PlanSubtype.EDiscovery },
-                    eDiscoveryInfo = new ApiMsg.EdiscoveryInfo { analyticsIndexServer = new CvEntitiesMsg.ClientEntity { clientId = 7 }, definesAnalyticsIndexServer = new ApiMsg.EntityProperties { definesEntity = true } },
+                    summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planName = "files" }, subtype = ApiMsg.PlanSubtype.CVPlanServer },
                     laptop = new ApiMsg.PlanLaptopInfo { users = new ApiMsg.PlanUsers { users = new List<ApiMsg.PlanUser> { new ApiMsg.PlanUser { user = new CvEntitiesMsg.UserEntity { userName = "jdoe" } } } } },
                     options = new ApiMsg.PlanOptions { encryptionInfo = new ApiMsg.EncryptionInfo { encryptData = true, encryptionCipher = "AES" } },
                     definesStorage = new ApiMsg.EntityProperties { definesEntity = true },
@@ -61,24 +74,45 @@ namespace Backend.Tests
                     entityRules = new ApiMsg.PlanEntityRulesInfoResp { rules = new List<ApiMsg.PlanEntityRuleInfo> { new ApiMsg.PlanEntityRuleInfo { regions = new List<CvEntitiesMsg.RegionEntity> { new CvEntitiesMsg.RegionEntity { regionId = 3 } } } } }
                 }
             };
-            ApiMsg.CreatePlanResp created = null;
-            int before = CommServ.Instance.Received.Count;
-            created = Plans().CreatePlan(create, -1, -1, null);
-            var sent = CommServ.Instance.Received.Skip(before).Select(r => r.request).ToList();
+            if (indexServer > 0)
+            {
+                create.plan.eDiscoveryInfo = new ApiMsg.EdiscoveryInfo { analyticsIndexServer = new CvEntitiesMsg.ClientEntity { clientId = indexServer }, definesAnalyticsIndexServer = new ApiMsg.EntityProperties { definesEntity = true } };
+            }
+            var (created, sent) = await Create(create);
 
-            Assert.Empty(created.errors);
-            Assert.Equal(301, created.plan.summary.plan.planId);
+            Assert.Empty(created["errors"]);
+            int planId = (int)created["plan"]["summary"]["plan"]["planId"];
+            Assert.True(planId > 9000);
             Assert.Equal("jdoe", sent.OfType<ApiMsg.UpdatePlanUsers>().Single().users.Single().user.userName);
-            Assert.Equal(301, sent.OfType<ApiMsg.SetEncryptionInfoReq>().Single().planEntity.planId);
-            Assert.Equal("laptops-disk", sent.OfType<AppMsg.CreateStoragePolicyReq>().Single().storagePolicyName);
-            var rule = created.plan.storageRules.rules.Single();
-            Assert.True(rule.rule.ruleId > 1000);
-            Assert.Equal(700, rule.storage.storagePolicy.storagePolicyId);
-            Assert.Equal(45, rule.retentionDays);
-            Assert.True(created.plan.entityRules.rules.Single().rule.ruleId > 1000);
-            Assert.Equal(ApiMsg.EntityRuleType.INCLUDE, created.plan.entityRules.rules.Single().type);
-            Assert.True(created.plan.options.encryptionInfo.encryptData);
+            Assert.Equal(planId, sent.OfType<ApiMsg.SetEncryptionInfoReq>().Single().planEntity.planId);
+            Assert.Equal("files-disk", sent.OfType<AppMsg.CreateStoragePolicyReq>().Single().storagePolicyName);
             Assert.Equal(ApiMsg.PlanEntities.StorageRules, sent.OfType<ApiMsg.UpdatePlanReq>().Single().createdEntities.Single().planEntity);
+            Assert.True((bool)created["plan"]["options"]["encryptionInfo"]["encryptData"]);
+
+            var plan = await ReadBack(planId);
+            Assert.Equal("files", (string)plan["summary"]["plan"]["planName"]);
+            var rule = plan["storageRules"]["rules"].Single();
+            Assert.True((int)rule["rule"]["ruleId"] > 1000);
+            Assert.Equal((int)created["plan"]["storageRules"]["rules"][0]["storage"]["storagePolicy"]["storagePolicyId"], (int)rule["storage"]["storagePolicy"]["storagePolicyId"]);
+            Assert.Equal(45, (int)rule["storage"]["copy"].Single()["retentionRules"]["retainBackupDataForDays"]);
+            Assert.Equal(45, (int)rule["retentionDays"]);
+            var entityRule = plan["entityRules"]["rules"].Single();
+            Assert.True((int)entityRule["rule"]["ruleId"] > 1000);
+            Assert.Equal((int)ApiMsg.EntityRuleType.INCLUDE, (int)entityRule["type"]);
+        }
+
+        [Fact]
+        public async Task CreatePlanSendsItsContentToTheSubclientPolicyTheCommServeMade()
+        {
+            var content = new { backupContent = new[] { new { idatype = 2, subClientPolicy = new { subClientList = new[] { new { content = new[] { new { path = "C:\\Users" } } } } } } } };
+            var (created, sent) = await Create(new { plan = new { summary = new { plan = new { planName = "laptops" }, subtype = ApiMsg.PlanSubtype.CVPlanLaptop }, laptop = new { content } } });
+
+            Assert.Empty(created["errors"]);
+            var plan = await ReadBack((int)created["plan"]["summary"]["plan"]["planId"]);
+            var windows = plan["laptop"]["content"]["backupContent"].Single(e => (int)e["idatype"] == 2)["subClientPolicy"]["subClientList"].Single();
+            var update = sent.OfType<AppMsg.UpdateSubClientPropertiesRequest>().Single();
+            Assert.Equal((int)windows["subClientEntity"]["subclientId"], update.association.entity.Single().subclientId);
+            Assert.Equal("C:\\Users", update.subClientProperties.content.Single().path);
         }
 
         [Fact]
@@ -273,7 +307,18 @@ namespace Backend.Tests
             {
                 rules = new List<ApiMsg.PlanRuleInfo> { new ApiMsg.PlanRuleInfo { storage = new AppMsg.StoragePolicyInfoResp { storagePolicy = new CvEntitiesMsg.StoragePolicyEntity { storagePolicyName = "disk2" } } } }
             };
-            var deleted = Sent<AppMsg.DeleteStoragePolicyReq>(() => Run(update)).Single();
+            // The CommServe answers with the policy a rule of 503 already uses: the database refuses the new rule.
+            var saved = CommServ.Instance.Record<JToken>("AppMsg.CreateStoragePolicyResp");
+            CommServ.Instance.SetRecord("AppMsg.CreateStoragePolicyResp", new { storagePolicy = new { storagePolicyId = 700 } });
+            AppMsg.DeleteStoragePolicyReq deleted;
+            try
+            {
+                deleted = Sent<AppMsg.DeleteStoragePolicyReq>(() => Run(update)).Single();
+            }
+            finally
+            {
+                CommServ.Instance.SetRecord("AppMsg.CreateStoragePolicyResp", saved);
+            }
 
             Assert.Equal(700, deleted.storagePolicy.storagePolicyId);
             Assert.Null(update.storageRules.rules.Single().rule);

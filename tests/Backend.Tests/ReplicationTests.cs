@@ -101,11 +101,11 @@ namespace Backend.Tests
 
             var plan = Received<ApiMsg.CreatePlanReq>(from).First().plan.summary;
             Assert.Equal(("rg-new-periodic_ReplicationPlan", 60, 1, CvEntitiesMsg.PlanStatus.REPLICATION_GROUP), (plan.plan.planName, plan.rpoInMinutes, plan.planOwner.userId, plan.planStatusFlag));
-            var subclient = Received<AppMsg.CreateSubClientRequest>(from).Single().subClientProperties;
-            Assert.Equal(("rg-new-periodic", 301, true, 821), (subclient.subClientEntity.subclientName, subclient.planEntity.planId, subclient.commonProperties.isSubclientHidden, subclient.subClientEntity.backupsetId));
-
             var group = Db.Group(id);
-            Assert.Equal(("rg-new-periodic", TMMsgMsg.ReplicationType.PERIODIC, 301), (group.replicationGroupName, group.type, group.planId));
+            var subclient = Received<AppMsg.CreateSubClientRequest>(from).Single().subClientProperties;
+            Assert.Equal(("rg-new-periodic", group.planId, true, 821), (subclient.subClientEntity.subclientName, subclient.planEntity.planId, subclient.commonProperties.isSubclientHidden, subclient.subClientEntity.backupsetId));
+
+            Assert.Equal(("rg-new-periodic", TMMsgMsg.ReplicationType.PERIODIC), (group.replicationGroupName, group.type));
             Assert.Equal(("guest", "guest-pw"), (group.credential.userName, DM2WebLib.dmConf.GetDecryptedPassword(group.credential.password)));
             var audit = EvGuiAuditCppSharp.Written.Skip(audits).Single();
             Assert.Equal((1409286816, 1, 1426065150, "rg-new-periodic"), (audit.operation, audit.userId, audit.message.MessageId, audit.message.Params.Single()));
@@ -126,11 +126,11 @@ namespace Backend.Tests
         {
             var answer = await Server.Ok(VM + "CreateReplicationGroup", Create("rg-new-continuous", "RT_CONTINUOUS_REPLICATION"));
             var set = Server.LastRequest<EVGuiMsg.SetVMBlockLevelReplicationReq>();
-            Assert.Equal((870, EVGuiMsg.SetReplicationOPType.ADDVMS_PERIODICTOCONTINUOUS, 301), (set.subclientId, set.opType, set.subClientProperties.planEntity.planId));
+            var group = Db.Group((int)answer["replicationGroup"]["replicationGroupId"]);
+            Assert.Equal((870, EVGuiMsg.SetReplicationOPType.ADDVMS_PERIODICTOCONTINUOUS, group.planId), (set.subclientId, set.opType, set.subClientProperties.planEntity.planId));
             Assert.Contains("isBlockLevelReplication=\"true\"", set.blockLevelReplicationTaskXML);
             Assert.Contains("clientName=\"127.0.0.71\"", set.blockLevelReplicationTaskXML);
 
-            var group = Db.Group((int)answer["replicationGroup"]["replicationGroupId"]);
             Assert.Equal(TMMsgMsg.ReplicationType.RT_CONTINUOUS_REPLICATION, group.type);
             Assert.Contains("name=\"vm-a\"", group.replicationMask);
         }
@@ -150,13 +150,13 @@ namespace Backend.Tests
         {
             int moves = Db.OwnershipMoves.Count;
             int from = CommServ.Instance.Received.Count;
-            var (status, _) = await Server.Call(VM + "CreateReplicationGroup", Create("rg-tenant-" + hypervisor, "RT_CONTINUOUS_REPLICATION", hypervisor, 5), Server.TenantToken);
+            var (status, answer) = await Server.Call(VM + "CreateReplicationGroup", Create("rg-tenant-" + hypervisor, "RT_CONTINUOUS_REPLICATION", hypervisor, 5), Server.TenantToken);
             Assert.Equal(expected, status);
             if (expected == HttpStatusCode.OK)
             {
                 // The plan is made by the administrator and then handed to the user.
                 Assert.Equal(1, CommServ.Instance.Received.Skip(from).First(r => r.request is ApiMsg.CreatePlanReq).userId);
-                Assert.Equal((1, 5, 301), Db.OwnershipMoves.Skip(moves).Single());
+                Assert.Equal((1, 5, Db.Group((int)answer["replicationGroup"]["replicationGroupId"]).planId), Db.OwnershipMoves.Skip(moves).Single());
             }
         }
 
