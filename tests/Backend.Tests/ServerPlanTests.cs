@@ -104,6 +104,16 @@ namespace Backend.Tests
             Assert.False((bool)plan["allowPlanOverride"]);
         }
 
+        [Fact]
+        public async Task GetServerPlanDetailsOfAPlanWithoutContentOrScheduleAnswersThemEmpty()
+        {
+            var (plan, _) = await RunOk("GetServerPlanDetails", new { planId = 540 });
+
+            Assert.Equal("server-east", (string)plan["plan"]["name"]);
+            Assert.Empty(plan["backupContent"]["windowsIncludedPaths"]);
+            Assert.False((bool)plan["rpo"]["addFullBackup"]);
+        }
+
         [Theory]
         [InlineData(521, "incrementalBackupFrequency", "dailyFrequency", 2)]
         [InlineData(521, "fullBackupFrequency", "monthlyFrequencyWeekOfMonth", (int)CVModelsMsg.WeekOfMonth.Second)]
@@ -305,6 +315,9 @@ namespace Backend.Tests
             Assert.NotEqual(AppMsg.FlagEnum.YES, rule.storage.copy[1].isDefault);
             Assert.Equal(AppMsg.CopyType.SELECTIVE, rule.storage.copy[1].copyType);
             Assert.Equal(AppMsg.FlagEnum.YES, rule.storage.copy[1].dedupeFlags.enableDeduplication);
+
+            var (plan, _) = await RunOk("GetServerPlanDetails", new { planId = 531 });
+            Assert.Equal(new[] { "Tape", "Cloud" }, plan["backupDestinations"].Where(d => (int)d["region"]["id"] == 12).Select(d => (string)d["planBackupDestination"]["name"]).ToArray());
         }
 
         [Fact]
