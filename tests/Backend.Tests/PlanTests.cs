@@ -201,6 +201,33 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task AnEdgeDriveUpdateCreatesThePlansPseudoClientForItsLocalUserGroup()
+        {
+            int before = CommServ.Instance.Received.Count;
+            var answer = await Server.Ok("CVEdgePlanV2/UpdatePlan", new
+            {
+                update = new
+                {
+                    summary = new { plan = new { planId = 550 } },
+                    laptop = new { features = new { feature = new { categoryPermission = new { categoriesPermissionList = new[] { new { permissionId = 150 } } } } } },
+                    featureInfo = new { edgedriveInfo = new { edgeDriveAssociations = new { } } }
+                },
+                options = Entity.OperationFlag.PrependEntityNamesWithPlanName,
+                propertyLevel = 0
+            });
+            var sent = CommServ.Instance.Received.Skip(before).Select(r => r.request).ToList();
+
+            Assert.Empty(answer["errors"]);
+            // The drive the plan holds is read with its subclient policy's details.
+            Assert.Equal(10737418240, (long)answer["plan"]["featureInfo"]["edgedriveInfo"]["edgeSubclientPolicyProp"]["quotaInBytes"]);
+            var association = sent.OfType<AppMsg.CreatePseudoClientRequest>().Single().clientInfo.edgeDrivePseudoClientProperties.edgeDriveAssociations;
+            Assert.Equal((7, 71, 650), (association.indexServer.clientId, association.userGroupCapabilities.Single().group.userGroupId, association.storagePolicy.storagePolicyId));
+            var saved = sent.OfType<ApiMsg.UpdatePlanReq>().Single().featureInfo.edgedriveInfo.edgeDriveAssociations.clientEntity;
+            Assert.True(saved.clientId > 9000);
+            Assert.Equal("laptop-edge Edge Drive", saved.clientName);
+        }
+
+        [Fact]
         public void UpdatePlanOfAMissingPlanIsAnsweredNotFound()
         {
             var error = Assert.Throws<GALLANIX.WebServer.Services.HandlerException>(() => Run(Update(999)));
