@@ -229,6 +229,17 @@ namespace Backend.Tests
         }
 
         [Theory]
+        [InlineData("rg-read-periodic", "PERIODIC")]
+        [InlineData("rg-read-continuous", "RT_CONTINUOUS_REPLICATION")]
+        public async Task AGroupJustCreatedReadsBackWithItsNewPlan(string name, string type)
+        {
+            var created = await Server.Ok(VM + "CreateReplicationGroup", Create(name, type));
+            int id = (int)created["replicationGroup"]["replicationGroupId"];
+            var answer = await Server.Ok(VM + "GetReplicationGroupDetails", new { replicationGroupId = id, LoggedInUserId = 1, CurrentLocaleId = 0 });
+            Assert.Equal((Db.Group(id).planId, name + "_ReplicationPlan"), ((int)answer["replicationInfo"]["summary"]["plan"]["planId"], (string)answer["replicationInfo"]["summary"]["plan"]["planName"]));
+        }
+
+        [Theory]
         [InlineData(99)]
         public async Task GroupDetailsOfAnUnknownGroupAreRefused(int id)
         {
