@@ -28,21 +28,6 @@ namespace Backend.Tests
 
         private static List<T> Received<T>(int from) => CommServ.Instance.Received.Skip(from).Select(r => r.request).OfType<T>().ToList();
 
-        /// <summary>Runs the calls with the CommServe's record of that type set, then takes it away.</summary>
-        private static async Task WithRecord(string type, object record, Func<Task> calls)
-        {
-            var saved = CommServ.Instance.Record<JToken>(type);
-            CommServ.Instance.SetRecord(type, record);
-            try
-            {
-                await calls();
-            }
-            finally
-            {
-                CommServ.Instance.SetRecord(type, saved);
-            }
-        }
-
         // Retire
 
         [Fact]
@@ -56,7 +41,7 @@ namespace Backend.Tests
             var all = CommServ.Instance.Record<JObject>("AppMsg.GetClientPropertiesResponse");
             var left = (JObject)all.DeepClone();
             ((JArray)left["clientProperties"]).First(c => (int)c["client"]["clientId"] == 601).Remove();
-            await WithRecord("AppMsg.GetClientPropertiesResponse", left, async () =>
+            await Server.WithRecord("AppMsg.GetClientPropertiesResponse", left, async () =>
             {
                 await Server.Ok("CVClient/RetireClient", new { userId = 1, localeId = 0, inClientId = 601 });
                 Assert.Equal(601, Server.LastRequest<AppMsg.RetireClientRequest>().client.clientId);
@@ -77,7 +62,7 @@ namespace Backend.Tests
         [Fact]
         public async Task RetireFailuresAnswerTheServersErrorOrCodeOne()
         {
-            await WithRecord("AppMsg.RetireClientResponse", new { response = new { errorCode = 7, errorString = "Client has running jobs" } }, async () =>
+            await Server.WithRecord("AppMsg.RetireClientResponse", new { response = new { errorCode = 7, errorString = "Client has running jobs" } }, async () =>
             {
                 var (status, answer) = await Server.Call("CVClient/RetireClient", new { userId = 1, localeId = 0, inClientId = 602 });
                 Assert.Equal((HttpStatusCode.InternalServerError, 7, "Error retiring client"), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
@@ -196,7 +181,7 @@ namespace Backend.Tests
             var requestObj = VsClient("hv-lab", "MSVS", new { hyperV = new { serverName = "hv.local", credentials = new { userName = "hv-admin" } } });
             var (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj });
             Assert.Equal((HttpStatusCode.Conflict, 3, "Client [hv-lab] already exists."), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
-            await WithRecord("AppMsg.CreatePseudoClientResponse", new { response = new { errorCode = 3, errorString = "Client name is not valid" } }, async () =>
+            await Server.WithRecord("AppMsg.CreatePseudoClientResponse", new { response = new { errorCode = 3, errorString = "Client name is not valid" } }, async () =>
             {
                 (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj });
                 Assert.Equal((HttpStatusCode.BadRequest, -1), (status, (int)answer["errorCode"]));
@@ -223,7 +208,7 @@ namespace Backend.Tests
             });
             int from = CommServ.Instance.Received.Count;
             var requestObj = VsClient("vendor-new", vendor, JObject.Parse(instance));
-            await WithRecord("AppMsg.GenericResp", answers, async () => await Server.Ok("CVClient/CreateClient", new { requestObj }));
+            await Server.WithRecord("AppMsg.GenericResp", answers, async () => await Server.Ok("CVClient/CreateClient", new { requestObj }));
             Assert.Single(Received<AppMsg.ValidateVSCredentialsReq>(from));
         }
 
@@ -518,7 +503,7 @@ namespace Backend.Tests
         [Fact]
         public async Task AddSoftwareToClientFailuresAnswer500()
         {
-            await WithRecord("TMMsgMsg.CreateTaskResp", new { taskId = 57, jobIds = new string[0] }, async () =>
+            await Server.WithRecord("TMMsgMsg.CreateTaskResp", new { taskId = 57, jobIds = new string[0] }, async () =>
             {
                 var (status, answer) = await Server.Call("CVClient/AddSoftwareToClient", new { request = new { clients = new[] { new { clientId = 606 } }, packages = new[] { new { packageId = 2001 } } }, userId = 1, localeId = 0 });
                 Assert.Equal((HttpStatusCode.InternalServerError, 10), (status, (int)answer["errorCode"]));

@@ -10,20 +10,6 @@ namespace Backend.Tests
 {
     public class JobTests
     {
-        private static async Task WithRecord(string name, object record, Func<Task> test)
-        {
-            var saved = CommServ.Instance.Record<JToken>(name);
-            CommServ.Instance.SetRecord(name, record);
-            try
-            {
-                await test();
-            }
-            finally
-            {
-                CommServ.Instance.SetRecord(name, saved);
-            }
-        }
-
         [Fact]
         public async Task GetJobsSummaryHandlerAnswersTheSummary()
         {
@@ -34,7 +20,7 @@ namespace Backend.Tests
         [Fact]
         public async Task JobsSummaryFailureIsA500WithTheExceptionText()
         {
-            await WithRecord("JobManagerMsg.JobSummaryResp", "unreadable", async () =>
+            await Server.WithRecord("JobManagerMsg.JobSummaryResp", "unreadable", async () =>
             {
                 var (status, answer) = await Server.Call("CVJob/GetJobsSummaryHandler", new { request = new { } });
                 Assert.Equal(HttpStatusCode.InternalServerError, status);
@@ -50,7 +36,7 @@ namespace Backend.Tests
             var errors = await Server.Ok("CVJob/GetTopMostJobErrorsHandler", new { request = new { count = 5 } });
             Assert.Equal("Media not found", (string)errors["jobErrors"][0]["description"]);
 
-            await WithRecord("JobManagerMsg.JobsSucessFailCountResp", "unreadable", async () =>
+            await Server.WithRecord("JobManagerMsg.JobsSucessFailCountResp", "unreadable", async () =>
                 Assert.Equal(0, (int)(await Server.Ok("CVJob/GetJobSuccessFailCountHandler", new { request = new { } }))["successCount"]));
         }
 
@@ -61,7 +47,7 @@ namespace Backend.Tests
             Assert.Equal((40, 100), ((int)info["jobStreamInfo"]["activeStreams"], (int)info["jobStreamInfo"]["highWatermark"]));
             Assert.Equal("Success", (string)info["errors"][0]["errList"][0]["errLogMessage"]);
 
-            await WithRecord("jobActivity", null, async () =>
+            await Server.WithRecord("jobActivity", null, async () =>
             {
                 var failed = await Server.Ok("CVJob/GetJobStreamInfoHandler", new { request = new { } });
                 Assert.Equal(0, (int)failed["jobStreamInfo"]["activeStreams"]);
@@ -89,17 +75,17 @@ namespace Backend.Tests
         public async Task GenericRespAnswerIsAGenericError()
         {
             CommServ.Instance.SetResponseType("JobManagerMsg.GetJobCompletedDetailsReq", "CVGuiMsg.GenericResp");
-            var saved = CommServ.Instance.Record<object>("CVGuiMsg.GenericResp");
-            CommServ.Instance.SetRecord("CVGuiMsg.GenericResp", new CVGuiMsg.GenericResp { errorCode = 9, errorMessage = "Calendar unavailable" });
             try
             {
-                var (status, answer) = await Server.Call("CVJob/GetCompletedBackupJobDetails", new { request = new { days = 7 }, userId = 1, localeId = 0 });
-                Assert.Equal((HttpStatusCode.InternalServerError, 9, "Calendar unavailable"), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
+                await Server.WithRecord("CVGuiMsg.GenericResp", new CVGuiMsg.GenericResp { errorCode = 9, errorMessage = "Calendar unavailable" }, async () =>
+                {
+                    var (status, answer) = await Server.Call("CVJob/GetCompletedBackupJobDetails", new { request = new { days = 7 }, userId = 1, localeId = 0 });
+                    Assert.Equal((HttpStatusCode.InternalServerError, 9, "Calendar unavailable"), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
+                });
             }
             finally
             {
                 CommServ.Instance.SetResponseType("JobManagerMsg.GetJobCompletedDetailsReq", "JobManagerMsg.GetJobCompletedDetailsResp");
-                CommServ.Instance.SetRecord("CVGuiMsg.GenericResp", saved);
             }
         }
 
@@ -141,7 +127,7 @@ namespace Backend.Tests
         public async Task PerformJobOperationReportsTheFirstError()
         {
             var failure = new PerformMultiCellJobOpResp { errList = new List<JobOpError> { new JobOpError { error = new Error { errorCode = 12, errLogMessage = "Job already completed" } }, new JobOpError { error = new Error { errorCode = 13 } } } };
-            await WithRecord("JobManagerMsg.PerformMultiCellJobOpResp", failure, async () =>
+            await Server.WithRecord("JobManagerMsg.PerformMultiCellJobOpResp", failure, async () =>
             {
                 var answer = await Server.Ok("CVJob/PerformJobOperation", new { req = new { jobId = 101 }, userId = 1, localeId = 0 });
                 Assert.Equal((12, "Job already completed"), ((int)answer["errors"][0]["errList"][0]["errorCode"], (string)answer["errors"][0]["errList"][0]["errLogMessage"]));

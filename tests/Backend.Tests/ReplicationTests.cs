@@ -16,20 +16,6 @@ namespace Backend.Tests
 
         private static List<T> Received<T>(int from) => CommServ.Instance.Received.Skip(from).Select(r => r.request).OfType<T>().ToList();
 
-        private static async Task WithRecord(string type, object record, Func<Task> calls)
-        {
-            var saved = CommServ.Instance.Record<JToken>(type);
-            CommServ.Instance.SetRecord(type, record);
-            try
-            {
-                await calls();
-            }
-            finally
-            {
-                CommServ.Instance.SetRecord(type, saved);
-            }
-        }
-
         /// <summary>A replication group creation request from hypervisor 801 (or the one given).</summary>
         private static JObject Create(string name, string type, int clientId = 801, int userId = 1, bool credentials = false)
         {
@@ -176,7 +162,7 @@ namespace Backend.Tests
         {
             int cleanups = Db.Cleanups;
             object answer = failing == "ApiMsg.CreatePlanResp" ? new { plan = new { summary = new { plan = new { planId = 0 } } } } : new { errorCode = 4, errorMessage = "Pair creation failed." };
-            await WithRecord(failing, answer, async () =>
+            await Server.WithRecord(failing, answer, async () =>
             {
                 var (status, _) = await Server.Call(VM + "CreateReplicationGroup", Create("rg-failing", "RT_CONTINUOUS_REPLICATION"));
                 Assert.Equal(expected, status);
@@ -190,7 +176,7 @@ namespace Backend.Tests
         {
             await Server.Ok(VM + "CreateContinuousReplicationGroup", new { request = new { blockLevelReplicationTaskXML = "<TaskInfo/>" } });
             Assert.Equal("<TaskInfo/>", Server.LastRequest<EVGuiMsg.SetBlockLevelReplicationRequest>().blockLevelReplicationTaskXML);
-            await WithRecord("EVGuiMsg.SetBlockLevelReplicationResp", new { errorCode = 6, errorMessage = "No store." }, async () =>
+            await Server.WithRecord("EVGuiMsg.SetBlockLevelReplicationResp", new { errorCode = 6, errorMessage = "No store." }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + "CreateContinuousReplicationGroup", new { request = new { } });
                 Assert.Equal((HttpStatusCode.InternalServerError, 6), (status, (int)answer["errorCode"]));
@@ -202,7 +188,7 @@ namespace Backend.Tests
         {
             await Server.Ok(VM + "PerformReplicationStoreOperation", new { req = new { opType = 1, storeName = "store-1" } });
             Assert.Equal("store-1", Server.LastRequest<EVGuiMsg.RPStoreLibraryReq>().storeName);
-            await WithRecord("EVGuiMsg.RPStoreLibraryResp", new { errorCode = 9, errorMessage = "Store is full." }, async () =>
+            await Server.WithRecord("EVGuiMsg.RPStoreLibraryResp", new { errorCode = 9, errorMessage = "Store is full." }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + "PerformReplicationStoreOperation", new { req = new { } });
                 Assert.Equal((HttpStatusCode.InternalServerError, 9), (status, (int)answer["errorCode"]));
@@ -380,7 +366,7 @@ namespace Backend.Tests
             var monitors = Received<BlockReplicationMsg.SetBlockReplicationInfoReq>(from).Single();
             Assert.All(monitors.siteInfo, p => Assert.Equal(BlockReplicationMsg.BlockReplicationStatus.MONITOR_RUNNING_SUSPENED, p.status));
 
-            await WithRecord("CVGuiMsg.GenericResp", new { errorCode = 14, errorMessage = "Monitor busy." }, async () =>
+            await Server.WithRecord("CVGuiMsg.GenericResp", new { errorCode = 14, errorMessage = "Monitor busy." }, async () =>
             {
                 var answer = await Server.Ok(VM + "EnableDisableReplicationGroup", new { replicationGroupIds = "12", LoggedInUserId = 1, CurrentLocaleId = 0, toEnable = true });
                 Assert.Equal(14, (int)answer["errorCode"]);

@@ -46,6 +46,21 @@ namespace Backend.Tests
             return answer;
         }
 
+        /// <summary>Runs the calls with the CommServe's record of that type set, then puts the data's record back.</summary>
+        public static async Task WithRecord(string type, object record, Func<Task> calls)
+        {
+            var saved = CommServ.Instance.Record<JToken>(type);
+            CommServ.Instance.SetRecord(type, record);
+            try
+            {
+                await calls();
+            }
+            finally
+            {
+                CommServ.Instance.SetRecord(type, saved);
+            }
+        }
+
         /// <summary>The last request that reached the CommServe stand-in.</summary>
         public static T LastRequest<T>() => (T)(object)CommServ.Instance.Received.Last().request;
 

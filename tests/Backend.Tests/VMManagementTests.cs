@@ -12,20 +12,6 @@ namespace Backend.Tests
 
         private static List<T> Received<T>(int from) => CommServ.Instance.Received.Skip(from).Select(r => r.request).OfType<T>().ToList();
 
-        private static async Task WithRecord(string type, object record, Func<Task> calls)
-        {
-            var saved = CommServ.Instance.Record<JToken>(type);
-            CommServ.Instance.SetRecord(type, record);
-            try
-            {
-                await calls();
-            }
-            finally
-            {
-                CommServ.Instance.SetRecord(type, saved);
-            }
-        }
-
         private static object Browse(int iClientId, string inventoryPath, int iSortOrder = 0, string server = "", int userId = 1) =>
             new { iClientId, server, username = "", password = "", inventoryPath, delimiter_1 = "", delimiter_2 = "", iSortOrder, userId, localeId = 0 };
 
@@ -85,7 +71,7 @@ namespace Backend.Tests
             CommServ.Instance.SetExitCode("VirtualServerMsg.GetBrowseInventoryReq", exitCode);
             try
             {
-                await WithRecord("CVGuiMsg.GenericResp", new { errorCode = 30, errorMessage = "Server unreachable." }, async () =>
+                await Server.WithRecord("CVGuiMsg.GenericResp", new { errorCode = 30, errorMessage = "Server unreachable." }, async () =>
                 {
                     var (status, answer) = await Server.Call(VM + "BrowseVSPseudoClientInventory", Browse(801, "VS_OBJECT_TYPE_DATACENTER:dc9"));
                     Assert.Equal((expected, errorCode), (status, (int)answer["errorCode"]));
@@ -199,7 +185,7 @@ namespace Backend.Tests
             var req = Server.LastRequest<AppMsg.UpdateInstancePropertiesRequest>();
             Assert.Equal((801, 603), (req.association.entity[0].clientId, req.instanceProperties.virtualServerInstance.associatedClients.memberServers[0].client.clientId));
 
-            await WithRecord("AppMsg.UpdateInstancePropertiesResponse", new { response = new[] { new { errorCode = 7, errorString = "Proxy is retired." } } }, async () =>
+            await Server.WithRecord("AppMsg.UpdateInstancePropertiesResponse", new { response = new[] { new { errorCode = 7, errorString = "Proxy is retired." } } }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + "UpdateHypervisorProxies", new { hypervisorId = 801, updateProxyInfoReq = new { entity = new[] { new { clientId = 603 } } } });
                 Assert.Equal((HttpStatusCode.InternalServerError, 7), (status, (int)answer["errorCode"]));
@@ -227,7 +213,7 @@ namespace Backend.Tests
         {
             await Server.Ok(VM + "UpdateContinuousReplicationMonitorRecoveryOptions", new { req = new { pairId = 31, subClientId = 841 } });
             Assert.Equal(841, Server.LastRequest<BlockReplicationMsg.BLRUpdateRecoveryOptionsReq>().subClientId);
-            await WithRecord("BlockReplicationMsg.BLRUpdateRecoveryOptionsResp", new { errorCode = 13, errorMsg = "Pair is failed over." }, async () =>
+            await Server.WithRecord("BlockReplicationMsg.BLRUpdateRecoveryOptionsResp", new { errorCode = 13, errorMsg = "Pair is failed over." }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + "UpdateContinuousReplicationMonitorRecoveryOptions", new { req = new { pairId = 31 } });
                 Assert.Equal((HttpStatusCode.InternalServerError, 13), (status, (int)answer["errorCode"]));
@@ -324,7 +310,7 @@ namespace Backend.Tests
             Assert.Equal(TMMsgMsg.TaskOpType.DELETE, delete.opType);
             Assert.Equal(new uint[] { 81, 82 }, delete.taskEntities.Select(t => t.taskId));
 
-            await WithRecord("TMMsgMsg.GenericResp", new { errorCode = 3 }, async () =>
+            await Server.WithRecord("TMMsgMsg.GenericResp", new { errorCode = 3 }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + "DeleteDRGroup", new { drGroupId = 61, LoggedInUserId = 1, CurrentLocaleId = 0 });
                 Assert.Equal((HttpStatusCode.InternalServerError, -1), (status, (int)answer["errorCode"]));
@@ -378,7 +364,7 @@ namespace Backend.Tests
             {
                 body["vmGroupInfoReq"]["vmGroupInfo"]["clientEntity"]["clientId"] = 803;
             }
-            await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0 } }, async () =>
+            await Server.WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0 } }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + "CreateVmGroup", body);
                 Assert.Equal(expected, status);
@@ -451,7 +437,7 @@ namespace Backend.Tests
             Assert.StartsWith("System_Created_vmGroup_for_vCD_backup_", req.subClientEntity.subclientName);
             Assert.Equal((803, 503, "vapp-guid-5"), (req.subClientEntity.clientId, req.planEntity.planId, req.vmContent.children.Single().name));
 
-            await WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 0 } } }, async () =>
+            await Server.WithRecord("AppMsg.CreateSubClientResponse", new { response = new { errorCode = 0, entity = new { subclientId = 0 } } }, async () =>
             {
                 var (status, failed) = await Server.Call(VM + "VCloudDirectorContentManage", VcdRequest("VCDContentAdd", null, 503, ("vapp-guid-5", "vApp Five", 9)));
                 Assert.Equal((HttpStatusCode.InternalServerError, 8), (status, (int)failed["errorCode"]));
@@ -470,7 +456,7 @@ namespace Backend.Tests
             var filter = Server.LastRequest<AppMsg.UpdateSubClientPropertiesRequest>().subClientProperties.vmFilter;
             Assert.Equal(new[] { "vapp-guid-9", "org-guid-1" }, filter.children.Select(c => c.name));
 
-            await WithRecord("AppMsg.UpdateSubClientPropertiesResponse", new { response = new[] { new { errorCode = 3 } } }, async () =>
+            await Server.WithRecord("AppMsg.UpdateSubClientPropertiesResponse", new { response = new[] { new { errorCode = 3 } } }, async () =>
             {
                 var (status, failed) = await Server.Call(VM + "VCloudDirectorContentManage", VcdRequest("VCDContentRemove", 811, null, ("org-guid-1", "Org One", 7)));
                 Assert.Equal((HttpStatusCode.InternalServerError, 10), (status, (int)failed["errorCode"]));
@@ -521,7 +507,7 @@ namespace Backend.Tests
             var body = new { request = new { operationType = 1, datastore = new { datastoreName = "ds-1" } } };
             await Server.Ok(VM + job, body);
             Assert.Equal("ds-1", Server.LastRequest<TMMsgMsg.VMProvisioningOption>().datastore.datastoreName);
-            await WithRecord("TMMsgMsg.GenericResp", new { errorCode = 21, errorMessage = "Datastore in use." }, async () =>
+            await Server.WithRecord("TMMsgMsg.GenericResp", new { errorCode = 21, errorMessage = "Datastore in use." }, async () =>
             {
                 var (status, answer) = await Server.Call(VM + job, body);
                 Assert.Equal((HttpStatusCode.InternalServerError, 21), (status, (int)answer["errorCode"]));
