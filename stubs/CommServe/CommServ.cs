@@ -69,7 +69,7 @@ namespace GALLANIX.WebServer.CommServe
         /// <summary>The record of the response type, or an empty (successful) response.</summary>
         public T Answer<T>() where T : new()
         {
-            return Record<T>(typeof(T).FullName) ?? new T();
+            return Answer<T>(new { });
         }
 
         /// <summary>
