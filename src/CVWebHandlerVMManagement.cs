@@ -80,15 +80,12 @@ namespace GALLANIX.WebServer.Handlers
                     dbException.Message, null, nameof(BrowseVSPseudoClientInventory));
             }
 
-            if (string.IsNullOrEmpty(server))
-            {
-                var authDataProvider = GetService<ICVAuthDbContext>();
-                if (!authDataProvider.UserHasCapabilityOnClient(userId, iClientId, Capabilities.Browse))
-                    throw new HandlerException(HandlerError.PermissionDenied, ErrorCodes.CVP_ERR_UNDEFINED_ERROR_CODE,
-                        $"Browse content of server represented by pseudo client [{iClientId}] could not be completed. User [{userId}] has no necessary permissions. Browse aborted.",
-                        null, nameof(BrowseVSPseudoClientInventory));
-            }
-            else
+            var authDataProvider = GetService<ICVAuthDbContext>();
+            if (!authDataProvider.UserHasCapabilityOnClient(userId, iClientId, Capabilities.Browse))
+                throw new HandlerException(HandlerError.PermissionDenied, ErrorCodes.CVP_ERR_UNDEFINED_ERROR_CODE,
+                    $"Browse content of server represented by pseudo client [{iClientId}] could not be completed. User [{userId}] has no necessary permissions. Browse aborted.",
+                    null, nameof(BrowseVSPseudoClientInventory));
+            if (!string.IsNullOrEmpty(server))
             {
                 serverToBrowse = server;
             }

@@ -55,11 +55,12 @@ namespace Backend.Tests
         }
 
         [Theory]
-        [InlineData("", HttpStatusCode.Forbidden)]
-        [InlineData("127.0.0.91", HttpStatusCode.OK)]
-        public async Task BrowseInventoryChecksBrowseRightsOnlyWithoutAServer(string server, HttpStatusCode expected)
+        [InlineData("", 5, HttpStatusCode.Forbidden)]
+        [InlineData("127.0.0.91", 5, HttpStatusCode.Forbidden)]
+        [InlineData("127.0.0.91", 1, HttpStatusCode.OK)]
+        public async Task BrowseInventoryChecksBrowseRightsWithOrWithoutAServer(string server, int userId, HttpStatusCode expected)
         {
-            var (status, _) = await Server.Call(VM + "BrowseVSPseudoClientInventory", Browse(801, "VS_OBJECT_TYPE_DATACENTER:dc1", server: server, userId: 5), Server.TenantToken);
+            var (status, _) = await Server.Call(VM + "BrowseVSPseudoClientInventory", Browse(801, "VS_OBJECT_TYPE_DATACENTER:dc1", server: server, userId: userId), userId == 1 ? Server.AdminToken : Server.TenantToken);
             Assert.Equal(expected, status);
         }
 
