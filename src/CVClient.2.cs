@@ -81,7 +81,7 @@ namespace GALLANIX.WebServer.Handlers
                     createReq.clientInfo.virtualServerClientProperties.virtualServerInstanceInfo.vmwareVendor.virtualCenter = new CommonMsg.UserPassword
                     {
                         userName = login,
-                        password = System.Text.Encoding.ASCII.GetBytes(sPwd)
+                        password = System.Text.Encoding.ASCII.GetBytes(sPwd ?? string.Empty)
                     };
                 }
                 validateReq.userPassword = createReq.clientInfo.virtualServerClientProperties.virtualServerInstanceInfo.vmwareVendor.virtualCenter;
@@ -145,7 +145,7 @@ namespace GALLANIX.WebServer.Handlers
                     createReq.clientInfo.virtualServerClientProperties.virtualServerInstanceInfo.hyperV.credentials = new CommonMsg.UserPassword
                     {
                         userName = login,
-                        password = System.Text.Encoding.ASCII.GetBytes(sPwd)
+                        password = System.Text.Encoding.ASCII.GetBytes(sPwd ?? string.Empty)
                     };
                 }
                 validateReq.userPassword = createReq.clientInfo.virtualServerClientProperties.virtualServerInstanceInfo.hyperV.credentials;
@@ -640,7 +640,7 @@ namespace GALLANIX.WebServer.Handlers
                         }
                     }
                     userPassword.userName = accessKey;
-                    userPassword.password = System.Text.Encoding.ASCII.GetBytes(pwd);
+                    userPassword.password = System.Text.Encoding.ASCII.GetBytes(pwd ?? string.Empty);
                 }
             }
             else

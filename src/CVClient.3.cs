@@ -557,7 +557,7 @@ namespace GALLANIX.WebServer.Handlers
                         string clientIds1Ststring = string.Empty;
                         string clientIds2Ndstring = string.Empty;
                         // Builds a comma-separated id list, e.g. clients 4, 7 and 9 give "4,7,9".
-                        for (int i = 0; i < request.clients.Count; i++)
+                        for (int i = 0; i < (request.clients?.Count ?? 0); i++)
                         {
                             clientIds2Ndstring += i == 0 ? request.clients[i].clientId.ToString() : "," + request.clients[i].clientId.ToString();
                         }

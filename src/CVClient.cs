@@ -488,9 +488,9 @@ namespace GALLANIX.WebServer.Handlers
             var creationResult = CommServRef.HandleMessage(createReq, false, userId, (int)localeId);
             createClientResp = creationResult.Item2 as CreatePseudoClientResponse;
 
-            // A null or non-matching payload together with a non-zero transport code throws here,
-            // before createClientResp is dereferenced below.
-            if (createClientResp == null && creationResult.Item1 != 0)
+            // A null or non-matching payload throws here, before createClientResp is dereferenced
+            // below.
+            if (createClientResp == null)
             {
                 throw new HandlerException(HandlerError.HandlerError_UI, 0, responseString, null);
             }

@@ -186,6 +186,11 @@ namespace Backend.Tests
                 (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj });
                 Assert.Equal((HttpStatusCode.BadRequest, -1), (status, (int)answer["errorCode"]));
             });
+            await Server.WithRecord("AppMsg.CreatePseudoClientResponse", new[] { new { answerType = "AppMsg.GenericResp", exitCode = 0, answer = new { errorCode = 0 } } }, async () =>
+            {
+                (status, answer) = await Server.Call("CVClient/CreateClient", new { requestObj });
+                Assert.Equal("Error creating Pseudo Client", (string)answer["errorMessage"]);
+            });
         }
 
         [Theory]
@@ -197,6 +202,9 @@ namespace Backend.Tests
         [InlineData("Openstack", "{ vmwareVendor: { vcenterHostName: 'os.local' }, openStack: { credentials: { userName: 'ops', domainName: 'dom' } } }", "os.local", "dom\\ops", null, "dom")]
         [InlineData("AlibabaCloud", "{ vmwareVendor: { vcenterHostName: 'ali.local' }, alibabaCloud: { accessKey: 'LTAI1' } }", "ali.local", "LTAI1", null, null)]
         [InlineData("Amazon", "{ vmwareVendor: { vcenterHostName: 'aws.local' }, virtualServerCredentialinfo: { credentialId: 82 } }", "aws.local", "arn:role/backup", "role-secret", null)]
+        [InlineData("VCENTER", "{ vmwareVendor: { vcenterHostName: 'vc.local' }, virtualServerCredentialinfo: { credentialId: 83 } }", "vc.local", "no-pass", "", null)]
+        [InlineData("MSVS", "{ hyperV: { serverName: 'hv.local' }, virtualServerCredentialinfo: { credentialId: 83 } }", "hv.local", "no-pass", "", null)]
+        [InlineData("Amazon", "{ vmwareVendor: { vcenterHostName: 'aws.local' }, virtualServerCredentialinfo: { credentialId: 83 } }", "aws.local", "no-pass", "", null)]
         public async Task VendorValidationRequestsCarryTheVendorsServerAndUserName(string vendor, string instance, string serverName, string userName, string password, string domainName)
         {
             // The credentials are checked as they are sent: only these validate.
@@ -442,6 +450,8 @@ namespace Backend.Tests
             Assert.False(IntelliSnapDbContext.ArrayOfClient.ContainsKey(603));
             update = Server.LastRequest<AppMsg.UpdateSubclientsPlanAssociationReq>();
             Assert.Equal((0, true), (update.planId, update.removePlan));
+
+            await Server.Ok("CVClient/UpdateSnapArrayAssociation", new { userId = 1, locale = 0, request = new { arrayId = 901, planId = 44, includeAllAppTypes = true } });
         }
 
         [Theory]
