@@ -390,10 +390,11 @@ namespace GALLANIX.WebServer.Handlers.Edge
                             shareDetails.allowPermissions.Add(SharePermission.ViewPermission);
                         }
 
-                        // Users and external users match on user.userId, and groups on their group
-                        // id. Since && binds tighter than ||, the user test and the group test are
-                        // alternatives.
-                        var dupList = permissionsResp.permissions.Find(d => (d.userInfo.userType == ShareUserType.User || d.userInfo.userType == ShareUserType.ExternalUser) && d.userInfo.user.userId == item.id || (d.userInfo.userType == ShareUserType.UserGroup || d.userInfo.userType == ShareUserType.ExternalGroup) && ((d.userInfo.userGroup != null ? d.userInfo.userGroup.userGroupId == item.id : (d.userInfo.externalGroup != null ? d.userInfo.externalGroup.groupId == item.id : false))));
+                        // A user or external user row matches users on user.userId, and a group row
+                        // groups on their group id. Since && binds tighter than ||, the user test and
+                        // the group test are alternatives.
+                        bool isUserRow = item.userType == ShareUserType.User || item.userType == ShareUserType.ExternalUser;
+                        var dupList = permissionsResp.permissions.Find(d => isUserRow && (d.userInfo.userType == ShareUserType.User || d.userInfo.userType == ShareUserType.ExternalUser) && d.userInfo.user.userId == item.id || !isUserRow && (d.userInfo.userType == ShareUserType.UserGroup || d.userInfo.userType == ShareUserType.ExternalGroup) && ((d.userInfo.userGroup != null ? d.userInfo.userGroup.userGroupId == item.id : (d.userInfo.externalGroup != null ? d.userInfo.externalGroup.groupId == item.id : false))));
                         if (dupList != null)
                         {
                             // A repeated row can only upgrade an earlier entry to Edit, replacing

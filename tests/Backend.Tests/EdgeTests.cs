@@ -57,6 +57,8 @@ namespace Backend.Tests
         [InlineData(Server.TenantToken, "share-pass-1", 101, true, false, 403, "User does not have edit access to this share.")]
         [InlineData(Server.TenantToken, null, 105, true, false, 200, null)]
         [InlineData(Server.TenantToken, null, 103, false, false, 200, null)]
+        [InlineData(Server.TenantToken, null, 103, true, false, 403, "User does not have edit access to this share.")]
+        [InlineData(Server.AdminToken, null, 103, true, false, 200, null)]
         [InlineData(Server.TenantToken, null, 106, false, false, 403, "Share owner does not have view rights to the share.")]
         [InlineData(Server.TenantToken, null, 104, false, true, 403, "Share owner does not have download permission on share client.")]
         [InlineData(Server.TenantToken, null, 104, true, false, 403, "User does not have edit access to this share.")]
@@ -279,8 +281,10 @@ namespace Backend.Tests
             SignIn(Server.AdminToken);
             var context = new EdgeUserContext();
             int clientId = 0;
-            Assert.Equal(found, context.GetEdgeDriveInfoForUser(-40, ref syncWebFolderId, ref clientId, ref subclientId, false));
+            string rootGUID = "";
+            Assert.Equal(found, context.GetEdgeDriveInfoForUser(-40, ref syncWebFolderId, ref clientId, ref subclientId, ref rootGUID, false));
             Assert.Equal(resolvedFolder, found ? context.syncWebFolderId : 0);
+            Assert.Equal(found ? (resolvedFolder, 30, context.subclientId, context.rootGUID) : (syncWebFolderId, 0, subclientId, ""), (syncWebFolderId, clientId, subclientId, rootGUID));
         }
 
         [Fact]
@@ -391,8 +395,10 @@ namespace Backend.Tests
                 new UserGroupDetails { id = 5, userType = AppMsg.ShareUserType.User, permission = AppMsg.SharePermission.ViewPermission },
                 new UserGroupDetails { id = 5, userType = AppMsg.ShareUserType.User, permission = AppMsg.SharePermission.EditPermission },
                 new UserGroupDetails { id = 8, userType = AppMsg.ShareUserType.ExternalUser, email = "eve@example.org", permission = AppMsg.SharePermission.EditPermission | AppMsg.SharePermission.ViewPermission },
-                new UserGroupDetails { id = 20, userType = AppMsg.ShareUserType.UserGroup, permission = AppMsg.SharePermission.None });
-            Assert.Equal(2, resp.permissions.Count);
+                new UserGroupDetails { id = 20, userType = AppMsg.ShareUserType.UserGroup, permission = AppMsg.SharePermission.None },
+                new UserGroupDetails { id = 5, userType = AppMsg.ShareUserType.UserGroup, permission = AppMsg.SharePermission.ViewPermission });
+            Assert.Equal(3, resp.permissions.Count);
+            Assert.Equal(new[] { AppMsg.SharePermission.ViewPermission }, resp.permissions[2].allowPermissions);
             Assert.Equal(new[] { AppMsg.SharePermission.EditPermission }, resp.permissions[0].allowPermissions);
             Assert.Equal("eve@example.org", resp.permissions[1].userInfo.user.userName);
             Assert.Equal(new[] { AppMsg.SharePermission.EditPermission }, resp.permissions[1].allowPermissions);

@@ -255,8 +255,9 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
       return GetEdgeDriveInfoForUser(userId, ref syncWebFolderId, ref edgeClientId, ref edgeSubclientId, ref rootGUID, create);
     }
     /// <summary>
-    /// The ref arguments are only read, as lookup ids in the -40 case. Resolved values land in this
-    /// object's properties. With -40 and neither id positive, no lookup runs and false is returned.
+    /// The ref arguments are read as lookup ids in the -40 case. Resolved values land in this
+    /// object's properties and in the ref arguments. With -40 and neither id positive, no lookup
+    /// runs and false is returned.
     /// </summary>
     public bool GetEdgeDriveInfoForUser(int userId, ref int syncWebFolderId, ref int edgeClientId, ref int edgeSubclientId, ref string rootGUID, bool create = true)
     {
@@ -281,6 +282,10 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         if (ret)
         {
           foundItems = true;
+          syncWebFolderId = this.syncWebFolderId;
+          edgeClientId = clientId;
+          edgeSubclientId = subclientId;
+          rootGUID = this.rootGUID;
         }
       }
       catch (Exception excp)

@@ -189,7 +189,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
                     }
 
                     // User has access/token to view the share. Check for view/edit permissions
-                    if (resp.errorCode == (int)Constants.Common.HttpStatusCode.OK && !isPublicShare && !isGetShareInfo)
+                    if (resp.errorCode == (int)Constants.Common.HttpStatusCode.OK && (!isPublicShare || isEditOperation) && !isGetShareInfo)
                     {
                         if (!(isEditOperation ? CanEditShare(shareInfo) : CanViewShare(shareInfo)))
                         {
