@@ -221,6 +221,7 @@ namespace GALLANIX.WebServer.Handlers
                         {
                             // process the messages from the Queue list cache
                             List<string> lstMsgBody = dmConf.GetEdgeClientMessageList();
+                            List<string> lstRequeued = new List<string>();
                             // Messages saved by earlier failed Adds are re-queued only after this
                             // message was queued.
                             if (lstMsgBody != null && lstMsgBody.Count > 0)
@@ -235,14 +236,19 @@ namespace GALLANIX.WebServer.Handlers
                                     if (resp.errorCode == 0)
                                     {
                                         cachenotdeleted = true;
+                                        lstRequeued.Add(strMsgBody);
                                     }
                                 }
                             }
-                            // The whole cached list is removed once any one of its messages was
-                            // queued.
+                            // Once any cached message was queued, the list is cleared and filled
+                            // again with what is left of it now: the messages that failed to queue
+                            // and those cached meanwhile.
                             if (cachenotdeleted)
                             {
+                                List<string> lstLeft = dmConf.GetEdgeClientMessageList();
+                                lstRequeued.ForEach(strMsgBody => lstLeft.Remove(strMsgBody));
                                 CacheImpl.Remove("EdgeClientCIMessageList", CacheImpl.CacheEntity.EDGE_CI_LIST);  // If Message added and Cache list flushed successfully then clear cache.
+                                lstLeft.ForEach(dmConf.AddMessageToEdgeClientList);
                             }
                             // Wakes the loop only after at least this message was queued.
                             eventAdd.Set();
