@@ -464,9 +464,15 @@ namespace GALLANIX.WebServer.Handlers
                 string errorString = "SUCCESS.";
                 object processingInfo = CVWebHandlerQAPI.ProcessMessageQAPI(requestMultiCellOPReq);
                 oResponse = processingInfo as PerformMultiCellJobOpResp;
-                // Only the first error entry is examined, and only a positive errorCode counts as
+                // An error reply (a GenericResp) is reported with its code and message. Otherwise
+                // only the first error entry is examined, and only a positive errorCode counts as
                 // failure; zero or negative codes report success.
-                if (oResponse.errList != null && oResponse.errList.Count > 0) // if any error.
+                if (processingInfo is CVGuiMsg.GenericResp genericResponse && genericResponse.errorCode != 0)
+                {
+                    nErrCode = genericResponse.errorCode;
+                    errorString = genericResponse.errorMessage;
+                }
+                else if (oResponse?.errList != null && oResponse.errList.Count > 0) // if any error.
                 {
                     var error = oResponse.errList[0].error;
                     if (error is JobManagerMsg.Error && error.errorCode > 0)

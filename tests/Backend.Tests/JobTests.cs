@@ -136,6 +136,24 @@ namespace Backend.Tests
             Assert.Equal(400, new CVJob().PerformJobOperation(null, 1, 0).errors[0].errList[0].errorCode);
         }
 
+        [Fact]
+        public async Task PerformJobOperationReportsAnErrorReply()
+        {
+            CommServ.Instance.SetResponseType("JobManagerMsg.PerformMultiCellJobOpReq", "CVGuiMsg.GenericResp");
+            try
+            {
+                await Server.WithRecord("CVGuiMsg.GenericResp", new CVGuiMsg.GenericResp { errorCode = 9, errorMessage = "Job manager unavailable" }, async () =>
+                {
+                    var answer = await Server.Ok("CVJob/PerformJobOperation", new { req = new { jobId = 101 }, userId = 1, localeId = 0 });
+                    Assert.Equal((9, "Job manager unavailable"), ((int)answer["errors"][0]["errList"][0]["errorCode"], (string)answer["errors"][0]["errList"][0]["errLogMessage"]));
+                });
+            }
+            finally
+            {
+                CommServ.Instance.SetResponseType("JobManagerMsg.PerformMultiCellJobOpReq", "JobManagerMsg.PerformMultiCellJobOpResp");
+            }
+        }
+
         [Theory]
         [InlineData(101, 55)]
         [InlineData(102, 58)]
