@@ -21,15 +21,15 @@ namespace GALLANIX.WebServer.Handlers
             // These handlers take no user or locale id and pass -1 for both to ProcessMessage.
             // Only an errorCode of exactly 0 counts as success; a null response or null error also
             // enters this branch, because the lifted != operator returns true when comparing 0
-            // with a null int?.
+            // with a null int?, and is reported with code -1 and the log's message.
             if (0 != response?.error?.errorCode)
             {
                 Logger.Write(Severity.Error,
-                    $"Failed to register distributed storages, errorCode: [{response.error.errorCode}], errorMessage: [{response.error.errorMessage}]",
+                    $"Failed to register distributed storages, errorCode: [{response?.error?.errorCode}], errorMessage: [{response?.error?.errorMessage}]",
                     "RegisterDistributedStorage", 36);
                 // The backend's error code and message are passed through unchanged, unlike the
                 // fixed codes 1 and 2 this class raises for bad ids.
-                throw new HandlerException(HandlerError.GeneralError, response.error.errorCode, response.error.errorMessage, null, "RegisterDistributedStorage", 37);
+                throw new HandlerException(HandlerError.GeneralError, response?.error?.errorCode ?? -1, response?.error?.errorMessage ?? "Failed to register distributed storages", null, "RegisterDistributedStorage", 37);
             }
 
             Logger.Write(Severity.Info, $"Successfully registered distributed storage, name: [{response.distributedStorage.distributedStorageName}], id: [{response.distributedStorage.distributedStorageId}]", "RegisterDistributedStorage", 40);
@@ -73,9 +73,9 @@ namespace GALLANIX.WebServer.Handlers
 
             if (0 != response?.error?.errorCode)
             {
-                Logger.Write(Severity.Error, $"Failed to get distributed storages, errorCode: [{response.error.errorCode}], errorMessage: [{response.error.errorMessage}]",
+                Logger.Write(Severity.Error, $"Failed to get distributed storages, errorCode: [{response?.error?.errorCode}], errorMessage: [{response?.error?.errorMessage}]",
                     "GetDistributedStorages", 72);
-                throw new HandlerException(HandlerError.GeneralError, response.error.errorCode, response.error.errorMessage, null, "GetDistributedStorages", 73);
+                throw new HandlerException(HandlerError.GeneralError, response?.error?.errorCode ?? -1, response?.error?.errorMessage ?? "Failed to get distributed storages", null, "GetDistributedStorages", 73);
             }
 
             // The log message follows the request flag, which was set only when the id was 0.
@@ -137,9 +137,9 @@ namespace GALLANIX.WebServer.Handlers
             if (0 != response?.error?.errorCode)
             {
                 Logger.Write(Severity.Error,
-                    $"Failed to update distributed storage, id: [{distributedStorageId}], errorCode: [{response.error.errorCode}], errorMessage: [{response.error.errorMessage}]",
+                    $"Failed to update distributed storage, id: [{distributedStorageId}], errorCode: [{response?.error?.errorCode}], errorMessage: [{response?.error?.errorMessage}]",
                     "UpdateDistributedStorage", 121);
-                throw new HandlerException(HandlerError.GeneralError, response.error.errorCode, response.error.errorMessage, null, "UpdateDistributedStorage", 122);
+                throw new HandlerException(HandlerError.GeneralError, response?.error?.errorCode ?? -1, response?.error?.errorMessage ?? "Failed to update distributed storage", null, "UpdateDistributedStorage", 122);
             }
           
             Logger.Write(Severity.Info, $"Successfully updated distributed storage, id: [{distributedStorageId}]", "UpdateDistributedStorage", 125);
@@ -172,9 +172,9 @@ namespace GALLANIX.WebServer.Handlers
             if (0 != response?.error?.errorCode)
             {
                 Logger.Write(Severity.Error,
-                    $"Failed to delete distributed storage, id: [{distributedStorageId}], errorCode: [{response.error.errorCode}], errorMessage: [{response.error.errorMessage}]",
+                    $"Failed to delete distributed storage, id: [{distributedStorageId}], errorCode: [{response?.error?.errorCode}], errorMessage: [{response?.error?.errorMessage}]",
                     "DeleteDistributedStorage", 150);
-                throw new HandlerException(HandlerError.GeneralError, response.error.errorCode, response.error.errorMessage, null, "DeleteDistributedStorage", 151);
+                throw new HandlerException(HandlerError.GeneralError, response?.error?.errorCode ?? -1, response?.error?.errorMessage ?? "Failed to delete distributed storage", null, "DeleteDistributedStorage", 151);
             }
 
             Logger.Write(Severity.Info, $"Successfully deleted distributed storage, id: [{distributedStorageId}]", "DeleteDistributedStorage", 154);
@@ -219,9 +219,9 @@ namespace GALLANIX.WebServer.Handlers
 
             if (0 != response?.error?.errorCode)
             {
-                Logger.Write(Severity.Error, $"Failed to sync distributed storages, errorCode: [{response.error.errorCode}], errorMessage: [{response.error.errorMessage}]",
+                Logger.Write(Severity.Error, $"Failed to sync distributed storages, errorCode: [{response?.error?.errorCode}], errorMessage: [{response?.error?.errorMessage}]",
                     "SyncDistributedStorage", 189);
-                throw new HandlerException(HandlerError.GeneralError, response.error.errorCode, response.error.errorMessage, null, "SyncDistributedStorage", 190);
+                throw new HandlerException(HandlerError.GeneralError, response?.error?.errorCode ?? -1, response?.error?.errorMessage ?? "Failed to sync distributed storages", null, "SyncDistributedStorage", 190);
             }
 
             // As in GetDistributedStorages, the message depends on the request flag, which is set

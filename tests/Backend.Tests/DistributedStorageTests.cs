@@ -97,6 +97,22 @@ namespace Backend.Tests
             }
         }
 
+        [Theory]
+        [InlineData("RegisterDistributedStorage", "Register", false, "Failed to register distributed storages")]
+        [InlineData("GetDistributedStorages", "Get", true, "Failed to get distributed storages")]
+        [InlineData("UpdateDistributedStorage", "Update", false, "Failed to update distributed storage")]
+        [InlineData("DeleteDistributedStorage", "Delete", true, "Failed to delete distributed storage")]
+        [InlineData("SyncDistributedStorage", "Sync", false, "Failed to sync distributed storages")]
+        public async Task AnAnswerWithoutAnErrorIsAFailure(string method, string type, bool refused, string message)
+        {
+            object record = refused ? new[] { new { answerType = "AppMsg.GenericResp", answer = new { errorCode = 5 } } } : new { };
+            await Server.WithRecord($"AppMsg.{type}DistributedStorageResponse", record, async () =>
+            {
+                var (status, answer) = await Server.Call("DistributedStorage/" + method, new { distributedStorageId = 3, request = new { distributedStorageInfo = new { } } });
+                Assert.Equal((HttpStatusCode.InternalServerError, -1, message), (status, (int)answer["errorCode"], (string)answer["errorMessage"]));
+            });
+        }
+
         private static int CommServeCount() => GALLANIX.WebServer.CommServe.CommServ.Instance.Received.Count;
     }
 }
