@@ -44,11 +44,12 @@ namespace GALLANIX.WebServer.Handlers
             var commServResults = CommServRef.HandleMessageAppManager(req, typeof(AppMsg.SetAgentPropertiesResponse), false, userId, localeId, nameof(UpdateAgentProperties));
             resp = commServResults.response as AppMsg.SetAgentPropertiesResponse;
             // Any nonzero exit code fails the update. The first entry's error string and code are
-            // reported; with no entries, a fixed message and sub-error 0 are used.
+            // reported; with no entries, or an answer of another type, a fixed message and
+            // sub-error 0 are used.
             if (commServResults.exitCode != 0)
             {
                 long subError = 0;
-                if (resp.response != null && resp.response.Count > 0)
+                if (resp?.response != null && resp.response.Count > 0)
                 {
                     errString = resp.response[0].errorString;
                     subError = resp.response[0].errorCode;

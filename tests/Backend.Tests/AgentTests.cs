@@ -66,6 +66,10 @@ namespace Backend.Tests
                 CommServ.Instance.SetRecord("AppMsg.SetAgentPropertiesResponse", null);
                 answer = await Server.Call("CVWebHandlerAgent/UpdateAgentProperties", new { req = new { }, userId = 1, localeId = 0 });
                 Assert.Equal((status, 0, "Update Agent properties request processing failed"), (answer.status, (int)answer.answer["errorCode"], (string)answer.answer["errorMessage"]));
+
+                CommServ.Instance.SetRecord("AppMsg.SetAgentPropertiesResponse", new[] { new { answerType = "AppMsg.GenericResp", answer = new { errorCode = 17 } } });
+                answer = await Server.Call("CVWebHandlerAgent/UpdateAgentProperties", new { req = new { }, userId = 1, localeId = 0 });
+                Assert.Equal((status, 0, "Update Agent properties request processing failed"), (answer.status, (int)answer.answer["errorCode"], (string)answer.answer["errorMessage"]));
             }
             finally
             {
