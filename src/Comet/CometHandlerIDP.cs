@@ -550,6 +550,7 @@ namespace GALLANIX.WebServer.Handlers.Comet
                 int anomalousEventsCount = 0;
 
                 // creating this totalcount object for masterresp to update its property in a clean way instead of nullchecks at many places at below code
+                if (masterResp.totalCountResp == null) masterResp.totalCountResp = new AppMsg.GetAnomalousEntityCountResp();
                 if (masterResp != null && masterResp.commcellEntityRespList != null && masterResp.commcellEntityRespList.Count > 0)
                 {
                     var anomalousEntityCountResp = masterResp.commcellEntityRespList[0];
@@ -570,6 +571,7 @@ namespace GALLANIX.WebServer.Handlers.Comet
                 masterResp.totalCountResp.CountOfAnomalousJobs = anomalousJobsCount;
                 masterResp.totalCountResp.CountOfAnomalousEvents = anomalousEventsCount;
 
+                if (masterResp.commcellEntityRespList == null) masterResp.commcellEntityRespList = new List<AppMsg.GetAnomalousEntityCountResp>();
                 webResult.serviceCommcells.ForEach(x =>
                 {
                     AppMsg.GetCometAnomalousEntityCountResp childResp = new AppMsg.GetCometAnomalousEntityCountResp();

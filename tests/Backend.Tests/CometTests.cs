@@ -114,6 +114,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void IdpAddsTheServiceCommcellsAnomalyCountsToAFreshResponse()
+        {
+            Request("GET", "/CommServ/Anomaly/Entity/Count");
+            var child = new AppMsg.GetCometAnomalousEntityCountResp { commcellEntityRespList = new List<AppMsg.GetAnomalousEntityCountResp> { new AppMsg.GetAnomalousEntityCountResp { CountOfAnomalousServers = 2 } } };
+            var webResult = new AppMsg.CometServiceCCWebOperationList { serviceCommcells = new List<AppMsg.CometServiceCCWebOperationInfo> { Answer(200, child) } };
+            var merged = (AppMsg.GetCometAnomalousEntityCountResp)new CometHandlerIDP().PostResponseProcess<AppMsg.GetCometAnomalousEntityCountResp>(webResult, null);
+            Assert.Equal((1, 2), (merged.commcellEntityRespList.Count, merged.totalCountResp.CountOfAnomalousServers));
+        }
+
+        [Fact]
         public void ClientListMergeAppendsSortsAndPages()
         {
             Request("GET", "/Client", "?sort=client.clientName:desc&start=1&limit=2");
