@@ -281,8 +281,8 @@ namespace GALLANIX.WebServer.Handlers.Authentication
 
                 if (port == 0)
                 {
-                    // A port of 0 means the default LDAP port 389.
-                    port = 389;
+                    // A port of 0 means the default LDAP port: 636 with SSL, else 389.
+                    port = useSSL ? 636 : 389;
                 }
 
                 // Connect runs on every call, so each bind on the shared connection connects again
