@@ -284,10 +284,11 @@ namespace GALLANIX.WebServer.Handlers.Plan
                         if (i == 0 && update?.storage?.storagePolicy != null && update.storage.storagePolicy.storagePolicyId != 0)//this is plan storage resource
                         {
                             rule.storage.storagePolicy.storagePolicyId = update.storage.storagePolicy.storagePolicyId;
+                            isNewStoragePolicy = false;
                         }
                         else
                         {
-                            storageHelper.CreateStoragePolicy(plan, rule.storage, options, errors, Id, userId, localeId);
+                            isNewStoragePolicy = storageHelper.CreateStoragePolicy(plan, rule.storage, options, errors, Id, userId, localeId);
                         }
 
                         // The rule id passed here is always 0, because the rule itself is created
@@ -321,7 +322,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                             Logger.Write(Severity.Warning, $@"[{plan.summary.plan.planId}]:[{_entity_}]: rule creation failed. Error: [{createError.errorCode}: {createError.errorMessage}].", nameof(Create_implement), 427);
 
                             // remove previously created entities.
-                            if ((rule.rule?.ruleId ?? 0) == 0)
+                            if (isNewStoragePolicy)
                             {
                                 Logger.Write(Severity.Warning, $@"[{plan.summary.plan.planId}]:[{_entity_}]: deleting storagePolicy [{rule.storage.storagePolicy.storagePolicyId}].", nameof(Create_implement), 432);
 

@@ -352,6 +352,21 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task AStorageRuleThatCannotBeMadeOnThePlansOwnStoragePolicyLeavesThatPolicy()
+        {
+            int before = CommServ.Instance.Received.Count;
+            // 503's rule already uses its storage policy 700: the database refuses the new rule.
+            await Server.Ok("CVEdgePlanV2/UpdatePlan", new
+            {
+                update = new { summary = new { plan = new { planId = 503 } }, storage = new { storagePolicy = new { storagePolicyId = 700 } }, storageRules = new { rules = new[] { new { storage = new { storagePolicy = new { } } } } } },
+                options = Entity.OperationFlag.PrependEntityNamesWithPlanName,
+                propertyLevel = 0
+            });
+
+            Assert.Empty(CommServ.Instance.Received.Skip(before).Select(r => r.request).OfType<AppMsg.DeleteStoragePolicyReq>());
+        }
+
+        [Fact]
         public void ConvertFromACreateRequestCopiesTheComponentsDefinitions()
         {
             Server.SignIn(Server.AdminToken);
