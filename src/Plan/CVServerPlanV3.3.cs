@@ -165,8 +165,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 Logger.Write(Severity.Info, "Updating plan override settings");
 
                 // A sealed plan accepts override changes only when the request carries
-                // allowPlanOverride.
-                if (planInfo.inheritance.isSealed && !plan.isallowPlanOverrideSet)
+                // allowPlanOverride set to true.
+                if (planInfo.inheritance.isSealed && !(plan.isallowPlanOverrideSet && plan.allowPlanOverride))
                 {
                     throw new HandlerException(HandlerError.InvalidInput, -1, "Property allowPlanOverride must be true to update override plan settings", (CvEntitiesMsg.GenericEntity)null);
                 }

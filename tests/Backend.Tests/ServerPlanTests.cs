@@ -463,10 +463,17 @@ namespace Backend.Tests
             Assert.Null(inheritance.privateEntities);
         }
 
-        [Fact]
-        public async Task UpdateServerPlanRefusesOverrideSettingsOfASealedPlanWithoutAllowPlanOverride()
+        [Theory]
+        [InlineData(null)]
+        [InlineData(false)]
+        public async Task UpdateServerPlanRefusesOverrideSettingsOfASealedPlanWithoutAllowPlanOverride(bool? allowPlanOverride)
         {
-            var (status, answer, sent) = await Run("UpdateServerPlan", new { planId = 530, plan = new { overrideSettings = new { rpo = "MUST" } } });
+            var plan = new JObject { ["overrideSettings"] = new JObject { ["rpo"] = "MUST" } };
+            if (allowPlanOverride != null)
+            {
+                plan["allowPlanOverride"] = allowPlanOverride;
+            }
+            var (status, answer, sent) = await Run("UpdateServerPlan", new { planId = 530, plan });
 
             Assert.Equal(HttpStatusCode.BadRequest, status);
             Assert.Equal("Property allowPlanOverride must be true to update override plan settings", (string)answer["errorMessage"]);
