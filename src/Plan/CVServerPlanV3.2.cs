@@ -649,7 +649,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
                     updatePlanReq.storageRules.rules[0].regions.region.Add(
                         new CvEntitiesMsg.RegionEntity
                         {
-                            regionId = destinations.region.id
+                            regionId = destinations.region.id,
+                            regionName = regionName
                         }
                     );
 

@@ -7,8 +7,8 @@ namespace Backend.Tests
 {
     /// <summary>
     /// Server plans through POST /api/CVServerPlanV3/..., against the CommServe stand-in's plans
-    /// 520 (on its own storage policy 620), 530 and 531 (with a storage rule for region 11), 540
-    /// (plain)
+    /// 520 (on its own storage policy 620), 530, 531 and 532 (with a storage rule for region 11),
+    /// 540 (plain)
     /// and 521-525 (one schedule each).
     /// </summary>
     public class ServerPlanTests
@@ -318,6 +318,16 @@ namespace Backend.Tests
 
             var (plan, _) = await RunOk("GetServerPlanDetails", new { planId = 531 });
             Assert.Equal(new[] { "Tape", "Cloud" }, plan["backupDestinations"].Where(d => (int)d["region"]["id"] == 12).Select(d => (string)d["planBackupDestination"]["name"]).ToArray());
+        }
+
+        [Fact]
+        public async Task AddBackupDestinationsForANewRegionGivenByNameKeepsTheRegionsNameOnTheRule()
+        {
+            var (_, sent) = await RunOk("AddBackupDestinations", new { planId = 532, destinations = new { region = new { name = "eu-west" }, destinations = new[] { new { backupDestinationName = "Tape", storagePool = new { id = 802 } } } } });
+
+            Assert.Equal("eu-west", sent.OfType<ApiMsg.UpdatePlanReq>().Single().storageRules.rules.Single().regions.region.Single().regionName);
+            var (plan, _) = await RunOk("GetServerPlanDetails", new { planId = 532 });
+            Assert.Equal("Tape", (string)plan["backupDestinations"].Single(d => (string)d["region"]["name"] == "eu-west")["planBackupDestination"]["name"]);
         }
 
         [Fact]
