@@ -474,8 +474,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
         /// <summary>
         /// Splits the first subclient's entries into included and excluded paths. An entry with
-        /// both path and excludePath set counts only as included. A null subclient list gives two
-        /// empty lists.
+        /// both path and excludePath set counts only as included. A null content entry or subclient
+        /// list gives two empty lists.
         /// </summary>
         private static (List<string> includedList, List<string> excludedList) GetV3ContentsFromV2Contents(AppMsg.SubClientPolicy v1content)
         {
@@ -483,7 +483,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
             List<string> excludedPaths = new List<string>();
 
-            List<AppMsg.SubClientContents> contents = v1content.subClientPolicy.subClientList?[0]?.content;
+            List<AppMsg.SubClientContents> contents = v1content?.subClientPolicy.subClientList?[0]?.content;
 
             if (contents != null)
             {

@@ -28,10 +28,13 @@ namespace GALLANIX.WebServer.Handlers.Plan
             serverPlan.backupContent.windowsExcludedPaths = includedExcludedWindowsContent.excludedList;
             serverPlan.backupContent.windowsIncludedPaths = includedExcludedWindowsContent.includedList;
             // The system state options are taken from the first subclient of the Windows content
-            // entry only.
-            serverPlan.backupContent.useVSSForSystemState = windowsContent.subClientPolicy.subClientList[0].fsSubClientProp.useVSSForSystemState;
-            serverPlan.backupContent.backupSystemState = windowsContent.subClientPolicy.subClientList[0].fsSubClientProp.backupSystemState;
-            serverPlan.backupContent.backupSystemStateOnlyWithFullBackup = windowsContent.subClientPolicy.subClientList[0].fsSubClientProp.backupSystemStateforFullBkpOnly;
+            // entry only. A plan without Windows content keeps their defaults.
+            if (windowsContent is object)
+            {
+                serverPlan.backupContent.useVSSForSystemState = windowsContent.subClientPolicy.subClientList[0].fsSubClientProp.useVSSForSystemState;
+                serverPlan.backupContent.backupSystemState = windowsContent.subClientPolicy.subClientList[0].fsSubClientProp.backupSystemState;
+                serverPlan.backupContent.backupSystemStateOnlyWithFullBackup = windowsContent.subClientPolicy.subClientList[0].fsSubClientProp.backupSystemStateforFullBkpOnly;
+            }
 
             var macContent = planInfo.laptop.content.backupContent.Where(cn => cn.idatype == 4).FirstOrDefault();
             var includedExcludedMacContent = GetV3ContentsFromV2Contents(macContent);

@@ -8,7 +8,7 @@ namespace Backend.Tests
     /// <summary>
     /// Server plans through POST /api/CVServerPlanV3/..., against the CommServe stand-in's plans
     /// 520 (on its own storage policy 620), 530, 531 and 532 (with a storage rule for region 11),
-    /// 540 (plain)
+    /// 540 (plain), 541 (Unix content only)
     /// and 521-525 (one schedule each).
     /// </summary>
     public class ServerPlanTests
@@ -112,6 +112,16 @@ namespace Backend.Tests
             Assert.Equal("server-east", (string)plan["plan"]["name"]);
             Assert.Empty(plan["backupContent"]["windowsIncludedPaths"]);
             Assert.False((bool)plan["rpo"]["addFullBackup"]);
+        }
+
+        [Fact]
+        public async Task GetServerPlanDetailsOfAPlanWithUnixContentOnlyAnswersItWithoutSystemState()
+        {
+            var (plan, _) = await RunOk("GetServerPlanDetails", new { planId = 541 });
+
+            Assert.Equal(new[] { "/srv" }, plan["backupContent"]["unixIncludedPaths"].ToObject<string[]>());
+            Assert.Empty(plan["backupContent"]["windowsIncludedPaths"]);
+            Assert.False((bool)plan["backupContent"]["backupSystemState"]);
         }
 
         [Theory]
