@@ -155,8 +155,11 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 {
                     // For these frequency types the week and day come from daysToRun rather than
                     // the freq fields. Both are shifted from one-based to zero-based.
-                    serverPlan.rpo.fullBackupFrequency.monthlyFrequencyWeekOfMonth = (WeekOfMonth)((int)full.daysToRun.week - 1);
-                    serverPlan.rpo.fullBackupFrequency.monthlyFrequencyDayOfTheWeek = (DayOfTheWeek)((int)full.daysToRun.day - 1);
+                    if (full.daysToRun is object)
+                    {
+                        serverPlan.rpo.fullBackupFrequency.monthlyFrequencyWeekOfMonth = (WeekOfMonth)((int)full.daysToRun.week - 1);
+                        serverPlan.rpo.fullBackupFrequency.monthlyFrequencyDayOfTheWeek = (DayOfTheWeek)((int)full.daysToRun.day - 1);
+                    }
                 }
                 else if ((int)full.freq_type == 128)
                 {

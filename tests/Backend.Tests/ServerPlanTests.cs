@@ -9,7 +9,7 @@ namespace Backend.Tests
     /// Server plans through POST /api/CVServerPlanV3/..., against the CommServe stand-in's plans
     /// 520 (on its own storage policy 620), 530, 531 and 532 (with a storage rule for region 11),
     /// 540 (plain), 541 (Unix content only)
-    /// and 521-525 (one schedule each).
+    /// and 521-526 (one schedule each).
     /// </summary>
     public class ServerPlanTests
     {
@@ -140,6 +140,7 @@ namespace Backend.Tests
         [InlineData(524, "incrementalBackupFrequency", "yearlyFrequencyMonthOfYear", (int)CVModelsMsg.MonthOfYear.January)]
         [InlineData(524, "fullBackupFrequency", "dailyFrequency", 1)]
         [InlineData(525, "incrementalBackupFrequency", "weeklyFrequency", 3)]
+        [InlineData(526, "fullBackupFrequency", "startTime", 7200)]
         public async Task GetServerPlanDetailsReadsEachKindOfSchedulePattern(int planId, string frequency, string field, int expected)
         {
             var (plan, _) = await RunOk("GetServerPlanDetails", new { planId });
