@@ -31,7 +31,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
             return _CopyDefinition(subClient?.fsSubClientProp,
                                    src?.subClientPoliciesInfo
                                       ?.subClientPolicy
-                                       ?.subClientList[0]
+                                       ?.subClientList?[0]
                                         ?.fsSubClientProp);
         }
         protected override bool _CopyDefinition(ApiMsg.UpdatePlanReq dest, AppMsg.SubClientInfo src)

@@ -16,7 +16,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
             _CopyDefinition(ApiMsg.UpdatePlanReq dest, AppMsg.GetSubClientPolicyInfoResponse src)
         {
             bool result = false;
-            var subClient = src?.subClientPoliciesInfo?.subClientPolicy?.subClientList[0];
+            var subClient = src?.subClientPoliciesInfo?.subClientPolicy?.subClientList?[0];
             if (subClient != null)
             {
                 int idaType =   (Id == ApiMsg.PlanEntities.SUBCLIENT_CONTENT_WIN)? SubclientPolicyIds.SUBCLIENT_POLICY_ID_CONTENT_WINDOWS

@@ -34,7 +34,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
             return _CopyDefinition(subClient?.fsSubClientProp,
                                    src?.subClientPoliciesInfo
                                       ?.subClientPolicy
-                                       ?.subClientList[0]
+                                       ?.subClientList?[0]
                                         ?.fsSubClientProp);
         }
         /// <summary>

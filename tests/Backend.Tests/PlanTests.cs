@@ -366,6 +366,18 @@ namespace Backend.Tests
             Assert.Empty(CommServ.Instance.Received.Skip(before).Select(r => r.request).OfType<AppMsg.DeleteStoragePolicyReq>());
         }
 
+        [Theory]
+        [InlineData(ApiMsg.PlanEntities.Subclient3Content)]
+        [InlineData(ApiMsg.PlanEntities.Subclient3Retention)]
+        [InlineData(ApiMsg.PlanEntities.Subclient3ArcRules)]
+        public void AComponentCopiesNothingFromASubclientPolicyWithoutSubclients(ApiMsg.PlanEntities component)
+        {
+            Server.SignIn(Server.AdminToken);
+            var policy = new AppMsg.GetSubClientPolicyInfoResponse { subClientPoliciesInfo = new AppMsg.SubClientPoliciesInfo { subClientPolicy = new AppMsg.BackupSetInfo() } };
+
+            Assert.False(Factory.Entity(component).CopyDefinition(Update(501), policy));
+        }
+
         [Fact]
         public void ConvertFromACreateRequestCopiesTheComponentsDefinitions()
         {
