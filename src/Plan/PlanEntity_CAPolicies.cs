@@ -342,13 +342,13 @@ namespace GALLANIX.WebServer.Handlers.Plan
         }
 
         /// <summary>
-        /// Only a missing featureInfo is replaced with an empty one. A missing association returns
-        /// an empty EdgeDriveAssociation unless doNotReturnNull is false.
+        /// Only a missing featureInfo is replaced with an empty one. A missing edge drive info or
+        /// association returns an empty EdgeDriveAssociation unless doNotReturnNull is false.
         /// </summary>
         public override ProcessingInfoBase GetDefintion(PlanInfo plan, bool doNotReturnNull = true)
         {
             var featureInfo = plan.featureInfo ?? new AdditionalFeatureInfo();
-            return featureInfo.edgedriveInfo.edgeDriveAssociations ?? (doNotReturnNull ? new EdgeDriveAssociation() : null);
+            return featureInfo.edgedriveInfo?.edgeDriveAssociations ?? (doNotReturnNull ? new EdgeDriveAssociation() : null);
         }
         /// <summary>
         /// A null update always yields Ignore.

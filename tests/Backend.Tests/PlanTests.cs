@@ -378,6 +378,20 @@ namespace Backend.Tests
             Assert.False(Factory.Entity(component).CopyDefinition(Update(501), policy));
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheEdgeDriveDefinitionOfAPlanWithoutOneIsEmpty(bool hasFeatureInfo)
+        {
+            var plan = new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 501 } } };
+            if (hasFeatureInfo)
+            {
+                plan.featureInfo = new ApiMsg.AdditionalFeatureInfo();
+            }
+
+            Assert.IsType<ApiMsg.EdgeDriveAssociation>(Factory.Entity(ApiMsg.PlanEntities.EdgeDrive).GetDefintion(plan));
+        }
+
         [Fact]
         public void ConvertFromACreateRequestCopiesTheComponentsDefinitions()
         {
