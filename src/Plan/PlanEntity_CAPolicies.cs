@@ -256,7 +256,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                         : false);
             if (!_r)
                 Logger.Write(Severity.ERROR, "[" + ((dest.summary != null  && dest.summary.plan != null) ? (dest.summary.plan.planId != 0 ? dest.summary.plan.planId.ToString()
-                    : dest.summary.plan.planName) : "*new*") + "]:[edgedrive]: unable to set edge drive info. bad request type " + src.GetType().ToString() + ".");
+                    : dest.summary.plan.planName) : "*new*") + "]:[edgedrive]: unable to set edge drive info. bad request type " + src?.GetType().ToString() + ".");
 
             return _r;
         }

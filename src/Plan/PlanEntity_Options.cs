@@ -128,7 +128,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
                 Logger.Write(Services.Severity.SeverityError,
                     String.Format("[{0}]:[{1}]: unable to set plan options. bad request type {2}.",
-                    s, _entity_, src.GetType()), "CopyDefinition");
+                    s, _entity_, src?.GetType()), "CopyDefinition");
             }
 
             return r;

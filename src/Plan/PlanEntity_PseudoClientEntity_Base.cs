@@ -123,7 +123,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
                 Logger.Write(Services.Severity.SeverityError,
                     String.Format("[{0}]:[{1}]: index server unable to set in plan eDiscovery definition. bad request type {2}.",
-                    s, _entity_, src.GetType()), "CopyDefinition");
+                    s, _entity_, src?.GetType()), "CopyDefinition");
             }
 
             return r;

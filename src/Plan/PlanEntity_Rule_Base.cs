@@ -92,7 +92,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 var planId = (dest.summary != null && dest.summary.plan != null)
                                 ? dest.summary.plan.planId != 0 ? dest.summary.plan.planId.ToString() : dest.summary.plan.planName
                                 : "*new*";
-                Logger.Write(Severity.Error, $"[{planId}]:[{_entity_}]: unable to set plan's rules definition. bad request type {src.GetType()}.");
+                Logger.Write(Severity.Error, $"[{planId}]:[{_entity_}]: unable to set plan's rules definition. bad request type {src?.GetType()}.");
             }
 
             return result;

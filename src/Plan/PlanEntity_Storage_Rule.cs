@@ -80,7 +80,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                     dest.summary.plan.planId != 0 ?
                     dest.summary.plan.planId.ToString() : dest.summary.plan.planName;
 
-                Logger.Write(Severity.Warning, string.Format(@"[{0}]:[{1}]: unable to set plan's storage rules definition. bad request type {2}.",planRef , _entity_, src.GetType()),nameof(CopyDefinition), 113);
+                Logger.Write(Severity.Warning, string.Format(@"[{0}]:[{1}]: unable to set plan's storage rules definition. bad request type {2}.",planRef , _entity_, src?.GetType()),nameof(CopyDefinition), 113);
 
             }
             return isCopied;

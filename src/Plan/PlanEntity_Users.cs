@@ -103,7 +103,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 // nonzero, otherwise planName. For example, planId 0 with planName "P1" logs
                 // "[P1]".
                 var name = dest?.summary?.plan == null ? "*new*" : dest.summary.plan.planId != 0 ? dest.summary.plan.planId.ToString() :  dest.summary.plan.planName;
-                Logger.Write(Services.Severity.ERROR, $"[{name}]:[{_entity_}]: unable to set plan user associations. bad request type {src.GetType()}.");
+                Logger.Write(Services.Severity.ERROR, $"[{name}]:[{_entity_}]: unable to set plan user associations. bad request type {src?.GetType()}.");
             }
             return res;
         }

@@ -379,6 +379,20 @@ namespace Backend.Tests
         }
 
         [Theory]
+        [InlineData(ApiMsg.PlanEntities.ePlanEntity_EDisc_AnalyticsEngine)]
+        [InlineData(ApiMsg.PlanEntities.ePlanEntity_Options)]
+        [InlineData(ApiMsg.PlanEntities.Users)]
+        [InlineData(ApiMsg.PlanEntities.StorageRules)]
+        [InlineData(ApiMsg.PlanEntities.EdgeDrive)]
+        [InlineData(ApiMsg.PlanEntities.EntityRules)]
+        public void AnEntityCopiesNothingFromNoSource(ApiMsg.PlanEntities entity)
+        {
+            Server.SignIn(Server.AdminToken);
+
+            Assert.False(Factory.Entity(entity).CopyDefinition(Update(501), null));
+        }
+
+        [Theory]
         [InlineData(false)]
         [InlineData(true)]
         public void TheEdgeDriveDefinitionOfAPlanWithoutOneIsEmpty(bool hasFeatureInfo)
