@@ -256,7 +256,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                         : false);
             if (!_r)
                 Logger.Write(Severity.ERROR, "[" + ((dest.summary != null  && dest.summary.plan != null) ? (dest.summary.plan.planId != 0 ? dest.summary.plan.planId.ToString()
-                    : dest.summary.plan.planName) : "*new*") + "]:[edgedrive]: unable to set edge drive info. bad request type " + src.GetType().ToString() + ".");
+                    : dest.summary.plan.planName) : "*new*") + "]:[edgedrive]: unable to set edge drive info. bad request type " + src?.GetType().ToString() + ".");
 
             return _r;
         }
@@ -342,13 +342,13 @@ namespace GALLANIX.WebServer.Handlers.Plan
         }
 
         /// <summary>
-        /// Only a missing featureInfo is replaced with an empty one. A missing association returns
-        /// an empty EdgeDriveAssociation unless doNotReturnNull is false.
+        /// Only a missing featureInfo is replaced with an empty one. A missing edge drive info or
+        /// association returns an empty EdgeDriveAssociation unless doNotReturnNull is false.
         /// </summary>
         public override ProcessingInfoBase GetDefintion(PlanInfo plan, bool doNotReturnNull = true)
         {
             var featureInfo = plan.featureInfo ?? new AdditionalFeatureInfo();
-            return featureInfo.edgedriveInfo.edgeDriveAssociations ?? (doNotReturnNull ? new EdgeDriveAssociation() : null);
+            return featureInfo.edgedriveInfo?.edgeDriveAssociations ?? (doNotReturnNull ? new EdgeDriveAssociation() : null);
         }
         /// <summary>
         /// A null update always yields Ignore.

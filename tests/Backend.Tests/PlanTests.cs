@@ -352,6 +352,61 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task AStorageRuleThatCannotBeMadeOnThePlansOwnStoragePolicyLeavesThatPolicy()
+        {
+            int before = CommServ.Instance.Received.Count;
+            // 503's rule already uses its storage policy 700: the database refuses the new rule.
+            await Server.Ok("CVEdgePlanV2/UpdatePlan", new
+            {
+                update = new { summary = new { plan = new { planId = 503 } }, storage = new { storagePolicy = new { storagePolicyId = 700 } }, storageRules = new { rules = new[] { new { storage = new { storagePolicy = new { } } } } } },
+                options = Entity.OperationFlag.PrependEntityNamesWithPlanName,
+                propertyLevel = 0
+            });
+
+            Assert.Empty(CommServ.Instance.Received.Skip(before).Select(r => r.request).OfType<AppMsg.DeleteStoragePolicyReq>());
+        }
+
+        [Theory]
+        [InlineData(ApiMsg.PlanEntities.Subclient3Content)]
+        [InlineData(ApiMsg.PlanEntities.Subclient3Retention)]
+        [InlineData(ApiMsg.PlanEntities.Subclient3ArcRules)]
+        public void AComponentCopiesNothingFromASubclientPolicyWithoutSubclients(ApiMsg.PlanEntities component)
+        {
+            Server.SignIn(Server.AdminToken);
+            var policy = new AppMsg.GetSubClientPolicyInfoResponse { subClientPoliciesInfo = new AppMsg.SubClientPoliciesInfo { subClientPolicy = new AppMsg.BackupSetInfo() } };
+
+            Assert.False(Factory.Entity(component).CopyDefinition(Update(501), policy));
+        }
+
+        [Theory]
+        [InlineData(ApiMsg.PlanEntities.ePlanEntity_EDisc_AnalyticsEngine)]
+        [InlineData(ApiMsg.PlanEntities.ePlanEntity_Options)]
+        [InlineData(ApiMsg.PlanEntities.Users)]
+        [InlineData(ApiMsg.PlanEntities.StorageRules)]
+        [InlineData(ApiMsg.PlanEntities.EdgeDrive)]
+        [InlineData(ApiMsg.PlanEntities.EntityRules)]
+        public void AnEntityCopiesNothingFromNoSource(ApiMsg.PlanEntities entity)
+        {
+            Server.SignIn(Server.AdminToken);
+
+            Assert.False(Factory.Entity(entity).CopyDefinition(Update(501), null));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheEdgeDriveDefinitionOfAPlanWithoutOneIsEmpty(bool hasFeatureInfo)
+        {
+            var plan = new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 501 } } };
+            if (hasFeatureInfo)
+            {
+                plan.featureInfo = new ApiMsg.AdditionalFeatureInfo();
+            }
+
+            Assert.IsType<ApiMsg.EdgeDriveAssociation>(Factory.Entity(ApiMsg.PlanEntities.EdgeDrive).GetDefintion(plan));
+        }
+
+        [Fact]
         public void ConvertFromACreateRequestCopiesTheComponentsDefinitions()
         {
             Server.SignIn(Server.AdminToken);

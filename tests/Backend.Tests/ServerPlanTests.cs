@@ -7,9 +7,9 @@ namespace Backend.Tests
 {
     /// <summary>
     /// Server plans through POST /api/CVServerPlanV3/..., against the CommServe stand-in's plans
-    /// 520 (on its own storage policy 620), 530 and 531 (with a storage rule for region 11), 540
-    /// (plain)
-    /// and 521-525 (one schedule each).
+    /// 520 (on its own storage policy 620), 530, 531 and 532 (with a storage rule for region 11),
+    /// 540 (plain), 541 (Unix content only)
+    /// and 521-526 (one schedule each).
     /// </summary>
     public class ServerPlanTests
     {
@@ -114,6 +114,16 @@ namespace Backend.Tests
             Assert.False((bool)plan["rpo"]["addFullBackup"]);
         }
 
+        [Fact]
+        public async Task GetServerPlanDetailsOfAPlanWithUnixContentOnlyAnswersItWithoutSystemState()
+        {
+            var (plan, _) = await RunOk("GetServerPlanDetails", new { planId = 541 });
+
+            Assert.Equal(new[] { "/srv" }, plan["backupContent"]["unixIncludedPaths"].ToObject<string[]>());
+            Assert.Empty(plan["backupContent"]["windowsIncludedPaths"]);
+            Assert.False((bool)plan["backupContent"]["backupSystemState"]);
+        }
+
         [Theory]
         [InlineData(521, "incrementalBackupFrequency", "dailyFrequency", 2)]
         [InlineData(521, "fullBackupFrequency", "monthlyFrequencyWeekOfMonth", (int)CVModelsMsg.WeekOfMonth.Second)]
@@ -130,6 +140,7 @@ namespace Backend.Tests
         [InlineData(524, "incrementalBackupFrequency", "yearlyFrequencyMonthOfYear", (int)CVModelsMsg.MonthOfYear.January)]
         [InlineData(524, "fullBackupFrequency", "dailyFrequency", 1)]
         [InlineData(525, "incrementalBackupFrequency", "weeklyFrequency", 3)]
+        [InlineData(526, "fullBackupFrequency", "startTime", 7200)]
         public async Task GetServerPlanDetailsReadsEachKindOfSchedulePattern(int planId, string frequency, string field, int expected)
         {
             var (plan, _) = await RunOk("GetServerPlanDetails", new { planId });
@@ -321,6 +332,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task AddBackupDestinationsForANewRegionGivenByNameKeepsTheRegionsNameOnTheRule()
+        {
+            var (_, sent) = await RunOk("AddBackupDestinations", new { planId = 532, destinations = new { region = new { name = "eu-west" }, destinations = new[] { new { backupDestinationName = "Tape", storagePool = new { id = 802 } } } } });
+
+            Assert.Equal("eu-west", sent.OfType<ApiMsg.UpdatePlanReq>().Single().storageRules.rules.Single().regions.region.Single().regionName);
+            var (plan, _) = await RunOk("GetServerPlanDetails", new { planId = 532 });
+            Assert.Equal("Tape", (string)plan["backupDestinations"].Single(d => (string)d["region"]["name"] == "eu-west")["planBackupDestination"]["name"]);
+        }
+
+        [Fact]
         public async Task UpdateServerPlanRenamesAndModifiesTheScheduleInPlace()
         {
             var (answer, sent) = await RunOk("UpdateServerPlan", new
@@ -463,10 +484,17 @@ namespace Backend.Tests
             Assert.Null(inheritance.privateEntities);
         }
 
-        [Fact]
-        public async Task UpdateServerPlanRefusesOverrideSettingsOfASealedPlanWithoutAllowPlanOverride()
+        [Theory]
+        [InlineData(null)]
+        [InlineData(false)]
+        public async Task UpdateServerPlanRefusesOverrideSettingsOfASealedPlanWithoutAllowPlanOverride(bool? allowPlanOverride)
         {
-            var (status, answer, sent) = await Run("UpdateServerPlan", new { planId = 530, plan = new { overrideSettings = new { rpo = "MUST" } } });
+            var plan = new JObject { ["overrideSettings"] = new JObject { ["rpo"] = "MUST" } };
+            if (allowPlanOverride != null)
+            {
+                plan["allowPlanOverride"] = allowPlanOverride;
+            }
+            var (status, answer, sent) = await Run("UpdateServerPlan", new { planId = 530, plan });
 
             Assert.Equal(HttpStatusCode.BadRequest, status);
             Assert.Equal("Property allowPlanOverride must be true to update override plan settings", (string)answer["errorMessage"]);
