@@ -94,7 +94,7 @@ namespace GALLANIX.WebServer.Handlers
                             addr = GetGlobalParam("WebConsoleURL", "AddSoftwareToClient");
                             if (!string.IsNullOrEmpty(addr))
                             {
-                                addr = addr.Substring(0, addr.IndexOf("webconsole/") + "webconsole/".Length);
+                                addr = addr.IndexOf("webconsole/") < 0 ? addr : addr.Substring(0, addr.IndexOf("webconsole/") + "webconsole/".Length);
                                 request.clientInfo.idaInfo.turboNasProperties.http_cifs_addr = addr;
                             }
                         }
@@ -430,7 +430,7 @@ namespace GALLANIX.WebServer.Handlers
             AppMsg.GetClientsForIPAddressRequest getClientsForIPAddressRequest = new AppMsg.GetClientsForIPAddressRequest();
             // Only the nodes of the first browse item are enriched. Other browse items are left
             // untouched.
-            var cassandraNodesList = machineBrowseResp?.browseItems?[0]?.cassandraItem?.nodes;
+            var cassandraNodesList = machineBrowseResp?.browseItems?.FirstOrDefault()?.cassandraItem?.nodes;
             if (cassandraNodesList != null && cassandraNodesList.Count > 0)
             {
                 getClientsForIPAddressRequest.ipAddress = new List<string>();

@@ -501,7 +501,7 @@ namespace GALLANIX.WebServer.Handlers
                     // An error string containing "already exist" maps to Conflict with the
                     // server's code. Any other server error becomes BadRequest with code -1 and
                     // the prefix "Invalid Parameter : ".
-                    throw (createClientResp.response.errorString.IndexOf("already exist") == -1)
+                    throw ((createClientResp.response.errorString?.IndexOf("already exist") ?? -1) == -1)
                         ? new HandlerException(HttpStatusCode.BadRequest, -1,
                         "Invalid Parameter : " + createClientResp.response.errorString, null)
                         : new HandlerException(HandlerError.HandlerError_Conflict, (int)createClientResp.response.errorCode, createClientResp.response.errorString, null);

@@ -394,7 +394,7 @@ namespace GALLANIX.WebServer.Handlers
                 createSubClientRequest.subClientProperties.planEntity.planId = createPlanResp.plan.summary.plan.planId;
                 // The subclient is hidden, and each VM entry is marked with allOrAnyChildren and
                 // equalsOrNotEquals set to true.
-                createSubClientRequest.subClientProperties.commonProperties.isSubclientHidden = true;
+                (createSubClientRequest.subClientProperties.commonProperties ??= new SubClientCommonProp()).isSubclientHidden = true;
                 foreach (VMSubClientEntity v in createSubClientRequest.subClientProperties.vmContent.children)
                 {
                     v.allOrAnyChildren = true;
@@ -485,7 +485,7 @@ namespace GALLANIX.WebServer.Handlers
                     associationEntity.applicationId = 106; //vsa
                     // With no vCenterInstance, clientId and instanceId fall back to 0.
                     associationEntity.clientId = clientEntity?.clientId ?? 0;
-                    associationEntity.clientName = restoreOptions.virtualServerRstOption?.diskLevelVMRestoreOption?.esxServerName;
+                    associationEntity.clientName = restoreOptions?.virtualServerRstOption?.diskLevelVMRestoreOption?.esxServerName;
                     associationEntity.instanceId = clientEntity?.instanceId ?? 0;
                     associationEntity.instanceName = "VMWare";
                     associationEntity.srmReportSet = 0;

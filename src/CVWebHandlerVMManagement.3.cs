@@ -209,7 +209,11 @@ namespace GALLANIX.WebServer.Handlers
                 // DB call to add new vm pairs to replication group
 
                 dbResponse = dbContext.updateReplicationGroupTables(ref replicationGroupId,0,xmlvmlist,"", planid, 2);
-
+                if (dbResponse.errorCode != 0)
+                {
+                    errorMessage = "DB error while adding vm pairs to replication group";
+                    throw new HandlerException(HttpStatusCode.InternalServerError, errorMessage);
+                }
 
             }
 

@@ -185,9 +185,9 @@ namespace GALLANIX.WebServer.Handlers
         {
             CVGuiMsg.GenericResp resp = ProcessMessage(req, typeof(CVGuiMsg.GenericResp)) as CVGuiMsg.GenericResp;
 
-            if (resp.errorCode != 0)
+            if ((resp?.errorCode ?? -1) != 0)
             {
-                throw new HandlerException(HandlerError.Error, resp.errorCode, resp.errorMessage, methodName: "PerformAutoFailover");
+                throw new HandlerException(HandlerError.Error, resp?.errorCode ?? -1, resp?.errorMessage ?? "Auto failover failed", methodName: "PerformAutoFailover");
             }
             return resp;
         }

@@ -94,6 +94,15 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task APeriodicGroupWithoutCommonPropertiesGetsAHiddenVMGroup()
+        {
+            var request = Create("rg-no-common", "PERIODIC");
+            ((JObject)request["req"]["replicationGroupInfo"]["sourceInfo"]).Remove("commonProperties");
+            await Server.Ok(VM + "CreateReplicationGroup", request);
+            Assert.True(Server.LastRequest<AppMsg.CreateSubClientRequest>().subClientProperties.commonProperties.isSubclientHidden);
+        }
+
+        [Fact]
         public async Task APeriodicGroupNamedLikeAnExistingSubclientGetsTheUsersNameInItsSubclient()
         {
             await Server.Ok(VM + "CreateReplicationGroup", Create("vcd-group-1", "PERIODIC", 802, 5), Server.TenantToken);
