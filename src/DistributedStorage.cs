@@ -111,6 +111,8 @@ namespace GALLANIX.WebServer.Handlers
                     distributedStorageId = distributedStorageId
                 };
 
+                request = request ?? new AppMsg.UpdateDistributedStorageRequest();
+                request.distributedStorageInfo = request.distributedStorageInfo ?? new AppMsg.DistributedStorageInfo();
                 request.distributedStorageInfo.distributedStorage = distributedStorage;
             }
             else

@@ -35,6 +35,12 @@ namespace Backend.Tests
 
             await Server.Ok("DistributedStorage/UpdateDistributedStorage", new { distributedStorageId = 6, request = new { distributedStorageInfo = new { } } });
             Assert.Equal(6, Server.LastRequest<AppMsg.UpdateDistributedStorageRequest>().distributedStorageInfo.distributedStorage.distributedStorageId);
+
+            foreach (var (id, request) in new[] { (8, new { }), (9, null) })
+            {
+                await Server.Ok("DistributedStorage/UpdateDistributedStorage", new { distributedStorageId = id, request });
+                Assert.Equal(id, Server.LastRequest<AppMsg.UpdateDistributedStorageRequest>().distributedStorageInfo.distributedStorage.distributedStorageId);
+            }
         }
 
         [Fact]
