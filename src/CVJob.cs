@@ -83,7 +83,7 @@ namespace GALLANIX.WebServer.Handlers
                 }
                 else
                 {
-                    JobManagerMsg.Error sucess = new JobManagerMsg.Error() { errorCode = (0), errLogMessage = "Failed to retrieve job activity level settings from database" };
+                    JobManagerMsg.Error sucess = new JobManagerMsg.Error() { errorCode = (1), errLogMessage = "Failed to retrieve job activity level settings from database" };
                     error.errList.Add(sucess);
                     response.errors.Add(error);
                 }

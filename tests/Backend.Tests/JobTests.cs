@@ -52,6 +52,7 @@ namespace Backend.Tests
                 var failed = await Server.Ok("CVJob/GetJobStreamInfoHandler", new { request = new { } });
                 Assert.Equal(0, (int)failed["jobStreamInfo"]["activeStreams"]);
                 Assert.StartsWith("Failed to retrieve", (string)failed["errors"][0]["errList"][0]["errLogMessage"]);
+                Assert.Equal(1, (int)failed["errors"][0]["errList"][0]["errorCode"]);
             });
         }
 
