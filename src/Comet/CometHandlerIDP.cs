@@ -611,6 +611,7 @@ namespace GALLANIX.WebServer.Handlers.Comet
                 int fileServerCount = 0;
                 int laptopCount = 0;
                 int vmCount = 0;
+                if (masterResp.totalCount == null) masterResp.totalCount = new ApiMsg.CometClientCount();
                 if (masterResp != null && masterResp.cometClientCount != null && masterResp.cometClientCount.Count > 0)
                 {
                     // This uses the same seeding rule as the anomalous counts: the first entry
@@ -630,6 +631,7 @@ namespace GALLANIX.WebServer.Handlers.Comet
                 masterResp.totalCount.laptopCount = laptopCount;
                 masterResp.totalCount.vmCount = vmCount;
 
+                if (masterResp.cometClientCount == null) masterResp.cometClientCount = new List<ApiMsg.CometClientCount>();
                 webResult.serviceCommcells.ForEach(x =>
                 {
                     ApiMsg.CometClientCounts childResp = new ApiMsg.CometClientCounts();

@@ -124,6 +124,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void IdpAddsTheServiceCommcellsClientCountsToAFreshResponse()
+        {
+            Request("GET", "/clients/count");
+            var child = new ApiMsg.CometClientCounts { cometClientCount = new List<ApiMsg.CometClientCount> { new ApiMsg.CometClientCount { laptopCount = 6 } } };
+            var webResult = new AppMsg.CometServiceCCWebOperationList { serviceCommcells = new List<AppMsg.CometServiceCCWebOperationInfo> { Answer(200, child) } };
+            var merged = (ApiMsg.CometClientCounts)new CometHandlerIDP().PostResponseProcess<ApiMsg.CometClientCounts>(webResult, null);
+            Assert.Equal((1, 6), (merged.cometClientCount.Count, merged.totalCount.laptopCount));
+        }
+
+        [Fact]
         public void ClientListMergeAppendsSortsAndPages()
         {
             Request("GET", "/Client", "?sort=client.clientName:desc&start=1&limit=2");
