@@ -101,14 +101,17 @@ namespace GALLANIX.WebServer.Handlers
         {
             try
             {
-                if (!initialized)
+                lock (eventAdd)
                 {
-                    // The loop starts once per process. The type from that first call fixes the
-                    // queue it reads, and later types are not picked up.
-                    if (QueueProcessor == null)
+                    if (!initialized)
                     {
-                        QueueProcessor = Task.Factory.StartNew(() => DoProcessing(type));
-                        initialized = true;
+                        // The loop starts once per process. The type from that first call fixes the
+                        // queue it reads, and later types are not picked up.
+                        if (QueueProcessor == null)
+                        {
+                            QueueProcessor = Task.Factory.StartNew(() => DoProcessing(type));
+                            initialized = true;
+                        }
                     }
                 }
             }
@@ -152,7 +155,7 @@ namespace GALLANIX.WebServer.Handlers
                                 {
                                     // The delete uses the first index item's guid as the message
                                     // id.
-                                    string messageId = itemReq.indexItems.First().guid;
+                                    string messageId = itemReq.indexItems?.FirstOrDefault()?.guid;
                                     if (itemReq.indexItems != null && !string.IsNullOrWhiteSpace(messageId))
                                     {
                                         AppMsg.GenericResp genericResp = (new ActiveMQHandler()).DeleteMessage(GetQueueName(queueType), messageId);
