@@ -625,7 +625,7 @@ namespace GALLANIX.WebServer.Handlers.Common
             System.Net.IPHostEntry host = Dns.GetHostEntry(hostName);
             System.Net.IPAddress[] hostAddrList = host.AddressList;
             IPAddress ipObj = hostAddrList.Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).FirstOrDefault();
-            return ipObj.ToString();
+            return ipObj?.ToString();
         }
         /// <summary>
         /// The lookup is scoped to the current session user's id.
