@@ -56,8 +56,8 @@ namespace GALLANIX.WebServer.Handlers.MultiCommcell
             if(!refreshCache)
             this.lastUsedWebEndPoint_ = ((string)CacheImpl.Get(cacheKey));
 
-            // if there is not last used webendpoint
-            if (string.IsNullOrEmpty(lastUsedWebEndPoint_))
+            // if there is not last used webendpoint, or a refresh is asked for
+            if (refreshCache || string.IsNullOrEmpty(lastUsedWebEndPoint_))
                 this.GetWebEndPointForServiceCommcell(commcellGuid);
 
             return lastUsedWebEndPoint_;
@@ -272,7 +272,7 @@ namespace GALLANIX.WebServer.Handlers.MultiCommcell
                    try
                    {
                        var reqStream = request.GetRequestStream();
-                       var data = System.Text.Encoding.ASCII.GetBytes(createOrgPayload);
+                       var data = System.Text.Encoding.UTF8.GetBytes(createOrgPayload);
 
                        reqStream.Write(data, 0, data.Length);
                        reqStream.Close();
