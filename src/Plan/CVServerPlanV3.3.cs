@@ -227,7 +227,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
                     req.subClientProperties.fsSubClientProp = new AppMsg.FSSubclientProp();
 
-                    AppMsg.FSSubclientProp currentFsProp = windowsContent.subClientPolicy.subClientList?[0].fsSubClientProp;
+                    AppMsg.FSSubclientProp currentFsProp = windowsContent?.subClientPolicy.subClientList?[0].fsSubClientProp;
 
                     if (currentFsProp != null)
                     {

@@ -445,6 +445,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task UpdateServerPlanContentOfSystemsThePlanHasNoContentForSendsTheirPaths()
+        {
+            var (_, sent) = await RunOk("UpdateServerPlan", new { planId = 541, plan = new { backupContent = new { windowsIncludedPaths = new[] { "D:\\Data" }, macIncludedPaths = new[] { "/Users" } } } });
+
+            var requests = sent.OfType<AppMsg.UpdateSubClientPropertiesRequest>().Select(r => r.subClientProperties).ToList();
+            Assert.Equal(new[] { "/Users", "D:\\Data" }, requests.Select(r => r.content.Single().path).OrderBy(p => p));
+            Assert.False(requests.Single(r => r.content.Single().path == "D:\\Data").fsSubClientProp.backupSystemState);
+        }
+
+        [Fact]
         public async Task UpdateServerPlanContentWithNoExcludedPathsDeletesTheCurrentOnes()
         {
             var (_, sent) = await RunOk("UpdateServerPlan", new { planId = 520, plan = new { backupContent = new { unixExcludedPaths = new string[0] } } });
