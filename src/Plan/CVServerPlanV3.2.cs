@@ -73,9 +73,12 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 // non-null then.
                 storagePolicyCopyInfo.sourceCopy = new CvEntitiesMsg.StoragePolicyCopyEntity()
                 {
-                    copyId = backupDestination.sourceCopy.id,
                     copyName = backupDestination.sourceCopy.name
                 };
+
+                // A source copy named without an id is checked by its name.
+                if (backupDestination.sourceCopy.isidSet)
+                    storagePolicyCopyInfo.sourceCopy.copyId = backupDestination.sourceCopy.id;
             }
 
             if (backupDestination.isretentionPeriodDaysSet)

@@ -249,6 +249,15 @@ namespace Backend.Tests
             Assert.Equal(-1, info.startTime.time);
         }
 
+        [Fact]
+        public async Task AddBackupDestinationsTakesASnapCopysSourceCopyByItsName()
+        {
+            var (_, sent) = await RunOk("AddBackupDestinations", new { planId = 520, destinations = new { destinations = new[] { new { backupDestinationName = "Replica", storagePool = new { id = 802 }, isSnapCopy = true, sourceCopy = new { name = "Primary" } } } } });
+
+            var source = sent.OfType<AppMsg.CreateStoragePolicyCopyReq>().Single().storagePolicyCopyInfo.sourceCopy;
+            Assert.Equal(("Primary", false), (source.copyName, source.iscopyIdSet));
+        }
+
         [Theory]
         [InlineData(false, null, 30, 0, AppMsg.FlagEnum.NO)]
         [InlineData(false, 7, 0, 1, AppMsg.FlagEnum.YES)]
