@@ -74,9 +74,9 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 }
                 else
                 {
-                    // When the new RPO builds no incremental subtask, the current one is copied in
-                    // so the modify request still carries it.
-                    scheduleTask.subTasks.Add(planInfo.schedule.subTasks.FirstOrDefault(st => st.options.backupOpts.backupLevel == TMMsgMsg.BackupLevel.INCREMENTAL));
+                    // When the new RPO builds no incremental subtask, the current one, if any, is
+                    // copied in so the modify request still carries it.
+                    scheduleTask.subTasks.AddRange(planInfo.schedule.subTasks.Where(st => st.options.backupOpts.backupLevel == TMMsgMsg.BackupLevel.INCREMENTAL).Take(1));
                 }
 
                 TMMsgMsg.SubTaskInfo synthFullSubTask = scheduleTask.subTasks.FirstOrDefault(st => st.options.backupOpts.backupLevel == TMMsgMsg.BackupLevel.SYNTHETIC_FULL);
@@ -91,7 +91,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 }
                 else
                 {
-                    scheduleTask.subTasks.Add(planInfo.schedule.subTasks.FirstOrDefault(st => st.options.backupOpts.backupLevel == TMMsgMsg.BackupLevel.SYNTHETIC_FULL));
+                    scheduleTask.subTasks.AddRange(planInfo.schedule.subTasks.Where(st => st.options.backupOpts.backupLevel == TMMsgMsg.BackupLevel.SYNTHETIC_FULL).Take(1));
                 }
 
                 // A full subtask is only handled when addFullBackup is true. Otherwise the full
@@ -115,7 +115,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                     }
                     else
                     {
-                        scheduleTask.subTasks.Add(planInfo.schedule.subTasks.FirstOrDefault(st => st.options.backupOpts.backupLevel == TMMsgMsg.BackupLevel.FULL));
+                        scheduleTask.subTasks.AddRange(planInfo.schedule.subTasks.Where(st => st.options.backupOpts.backupLevel == TMMsgMsg.BackupLevel.FULL).Take(1));
                     }
                 }
 
