@@ -223,8 +223,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
             var isDeduplicationStorage = this.IsDeduplicationStorage(new CVModelsMsg.IdName()
             {
-                id = backupDestination.storagePool.id,
-                name = backupDestination.storagePool.name
+                id = backupDestination.storagePool?.id ?? 0,
+                name = backupDestination.storagePool?.name
             });
 
             if (isDeduplicationStorage == null) //verify that the given StoragePool does indeed exist
@@ -233,7 +233,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                     HttpStatusCode.NotFound,
                     new CVModelsMsg.GenericResp
                     {
-                        errorMessage = String.Format("Storage [{0}][{1}] not valid", backupDestination.storagePool.id, backupDestination.storagePool.name),
+                        errorMessage = String.Format("Storage [{0}][{1}] not valid", backupDestination.storagePool?.id, backupDestination.storagePool?.name),
                         errorCode = -1
                     },
                     "Invalid storage supplied",
@@ -615,7 +615,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                         if (isDeduplicationStorage == null) //verify that the given StoragePool does indeed exist
                         {
                             throw new Services.HandlerException(HttpStatusCode.NotFound,
-                                new CVModelsMsg.GenericResp { errorMessage = String.Format("Storage [{0}][{1}] not valid", destination.storagePool.id, destination.storagePool.name), errorCode = -1 },
+                                new CVModelsMsg.GenericResp { errorMessage = String.Format("Storage [{0}][{1}] not valid", destination.storagePool?.id, destination.storagePool?.name), errorCode = -1 },
                                 "Invalid storage supplied",
                                 "AddBackupDestinations",
                                 944);
