@@ -631,7 +631,10 @@ namespace GALLANIX.WebServer.Handlers.Plan
                         && sp != null)
                     {
                         // The lock is held on the request's association object, so concurrent
-                        // creates on the same request are serialized.
+                        // creates on the same request are serialized. A request without one gets
+                        // an empty one.
+                        if (update.featureInfo.edgedriveInfo.edgeDriveAssociations == null)
+                            update.featureInfo.edgedriveInfo.edgeDriveAssociations = new EdgeDriveAssociation();
                         lock (update.featureInfo.edgedriveInfo.edgeDriveAssociations)
                         {
                             // configure edge drive server
@@ -659,13 +662,13 @@ namespace GALLANIX.WebServer.Handlers.Plan
                             {
                                 // Without an index server, no client is created. Only a client id
                                 // already in the request can still make this call succeed.
-                                if (edInfo.edgeDriveAssociations.clientEntity.clientId > 0)
+                                if (edInfo.edgeDriveAssociations.clientEntity?.clientId > 0)
                                     Logger.Write(Severity.ERROR, $"[{plan.summary.plan.planId}]:[{_entity_}]: index server id is not specified and automatic configuration failed. Plan will use pseudo client id [{edInfo.edgeDriveAssociations.clientEntity.clientId}] provided in the request.");
                                 else
                                     Logger.Write(Severity.ERROR, $"[{plan.summary.plan.planId}]:[{_entity_}]: index server id is not specified and automatic configuration failed. Edge drive pseudo client creation skipped. Plan can be in incomplete state.");
                             }
 
-                            _r = edInfo.edgeDriveAssociations.clientEntity.clientId > 0;
+                            _r = edInfo.edgeDriveAssociations.clientEntity?.clientId > 0;
                             // OnEntityCreated is reached only on the path without an index server,
                             // where a client id was supplied in the request.
                             if (!IsAutoSetup && _r)

@@ -200,8 +200,8 @@ namespace Backend.Tests
             Assert.Equal(path, derived.subClientProperties.content.Single().path);
         }
 
-        [Fact]
-        public async Task AnEdgeDriveUpdateCreatesThePlansPseudoClientForItsLocalUserGroup()
+        /// <summary>Updates plan 550 with edge drive settings, and gives the answer and the requests it sent.</summary>
+        private static async Task<(JToken answer, List<ProcessingInfoBase> sent)> UpdateEdgeDrive(object edgedriveInfo)
         {
             int before = CommServ.Instance.Received.Count;
             var answer = await Server.Ok("CVEdgePlanV2/UpdatePlan", new
@@ -210,12 +210,18 @@ namespace Backend.Tests
                 {
                     summary = new { plan = new { planId = 550 } },
                     laptop = new { features = new { feature = new { categoryPermission = new { categoriesPermissionList = new[] { new { permissionId = 150 } } } } } },
-                    featureInfo = new { edgedriveInfo = new { edgeDriveAssociations = new { } } }
+                    featureInfo = new { edgedriveInfo }
                 },
                 options = Entity.OperationFlag.PrependEntityNamesWithPlanName,
                 propertyLevel = 0
             });
-            var sent = CommServ.Instance.Received.Skip(before).Select(r => r.request).ToList();
+            return (answer, CommServ.Instance.Received.Skip(before).Select(r => r.request).ToList());
+        }
+
+        [Fact]
+        public async Task AnEdgeDriveUpdateCreatesThePlansPseudoClientForItsLocalUserGroup()
+        {
+            var (answer, sent) = await UpdateEdgeDrive(new { edgeDriveAssociations = new { } });
 
             Assert.Empty(answer["errors"]);
             // The drive the plan holds is read with its subclient policy's details.
@@ -225,6 +231,23 @@ namespace Backend.Tests
             var saved = sent.OfType<ApiMsg.UpdatePlanReq>().Single().featureInfo.edgedriveInfo.edgeDriveAssociations.clientEntity;
             Assert.True(saved.clientId > 9000);
             Assert.Equal("laptop-edge Edge Drive", saved.clientName);
+
+            // Settings without associations are taken as empty ones.
+            (answer, sent) = await UpdateEdgeDrive(new { });
+            Assert.Empty(answer["errors"]);
+            Assert.Equal(71, sent.OfType<AppMsg.CreatePseudoClientRequest>().Single().clientInfo.edgeDrivePseudoClientProperties.edgeDriveAssociations.userGroupCapabilities.Single().group.userGroupId);
+        }
+
+        [Fact]
+        public async Task AnEdgeDriveUpdateWhoseIndexServerCannotBeConfiguredCreatesNoPseudoClient()
+        {
+            await Server.WithRecord("AppMsg.ConfigureEdgeAnalyticsResp", new { error = new { errorCode = 12, errorMessage = "No index server available." } }, async () =>
+            {
+                var (answer, sent) = await UpdateEdgeDrive(new { edgeDriveAssociations = new { } });
+
+                Assert.Equal("Edge drive index server configuration failed.", (string)answer["errors"].Single()["status"]["errorMessage"]);
+                Assert.Empty(sent.OfType<AppMsg.CreatePseudoClientRequest>());
+            });
         }
 
         [Fact]
