@@ -585,7 +585,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                             clientId = PlanEntityImpl.INVALID_ENTITY_ID,
                             clientName = String.Empty
                         };
-                        Logger.Write(Severity.ERROR, $"[{plan.summary.plan.planId}]:[{_entity_}]: edge drive pseudo client creation failed : [{default_resp.errorCode}:{default_resp.errorMessage}].", __lM);
+                        Logger.Write(Severity.ERROR, $"[{plan.summary.plan.planId}]:[{_entity_}]: edge drive pseudo client creation failed : [{resp.response.errorCode}:{resp.response.errorString}].", __lM);
                         errors?.Add(new PlanComponentError().Set(Id, EntityType.ENT_CLIENT, (int)resp.response.errorCode, resp.response.errorString));
                     }
                 }
