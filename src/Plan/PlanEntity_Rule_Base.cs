@@ -394,7 +394,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                                 }
                                 else
                                 {
-                                    planRules.rules.AddRange(allPlanRules?.rules?.Where(p2 => planRules.rules.All(p1 => p1.rule.ruleId != p2.rule.ruleId)));
+                                    planRules.rules.AddRange(allPlanRules?.rules?.Where(p2 => planRules.rules.All(p1 => p1.rule?.ruleId != p2.rule.ruleId)));
                                 }
                             }
                         }
@@ -415,7 +415,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                             // logged and does not change this method's result.
                             if (deleteRuleError == 0)
                             {
-                                planRules?.rules?.RemoveAll(a => rulesToDelete?.rules?.Exists(w => w.rule.ruleId == a.rule.ruleId) == true);
+                                planRules?.rules?.RemoveAll(a => rulesToDelete?.rules?.Exists(w => w.rule.ruleId == a.rule?.ruleId) == true);
                                 Logger.Write(Severity.Verbose, $"[{plan.summary.plan.planId}]:[{_entity_}]: entity rules marked for deletion is now removed from request. Will now be updated in plan");
                             }
                             else

@@ -102,6 +102,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task CreatePlanMakesTheEntityRulesThatCanBeMadeAfterOneThatCannot()
+        {
+            var rules = new object[] { new { }, new { regions = new[] { new { regionId = 3 } } } };
+            var (created, _) = await Create(new { plan = new { summary = new { plan = new { planName = "assigned" }, subtype = ApiMsg.PlanSubtype.CVPlanServer }, entityRules = new { rules } } });
+
+            var plan = await ReadBack((int)created["plan"]["summary"]["plan"]["planId"]);
+            Assert.Equal(3, (int)plan["entityRules"]["rules"].Single()["regions"].Single()["regionId"]);
+        }
+
+        [Fact]
         public async Task CreatePlanSendsItsContentToTheSubclientPolicyTheCommServeMade()
         {
             var content = new { backupContent = new[] { new { idatype = 2, subClientPolicy = new { subClientList = new[] { new { content = new[] { new { path = "C:\\Users" } } } } } } } };
