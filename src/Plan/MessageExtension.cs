@@ -44,8 +44,9 @@ namespace GALLANIX.WebServer.Handlers.Plan
                     possible = new List<ApiMsg.PlanEntities>((planDefinition.PossibleEntities != null) ? planDefinition.PossibleEntities : new ApiMsg.PlanEntities[0])
                 };
 
-                // Skip PLAN_STORAGE_POLICY as it is a computed entity
-                foreach (var planEntity in Factory.PlanDefinition(update.summary.subtype).PossibleEntities.Where(e => (e != ApiMsg.PlanEntities.PLAN_STORAGE_POLICY)))
+                // Skip PLAN_STORAGE_POLICY as it is a computed entity. A subtype without a
+                // definition has no entities to copy.
+                foreach (var planEntity in (Factory.PlanDefinition(update.summary.subtype).PossibleEntities ?? new ApiMsg.PlanEntities[0]).Where(e => (e != ApiMsg.PlanEntities.PLAN_STORAGE_POLICY)))
                 {
                     IPlanEntity entity = Factory.Entity(planEntity);
                     if (entity != null)
@@ -96,7 +97,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 };
 
                 // Skip PLAN_STORAGE_POLICY as it is a computed entity
-                foreach (var planEntity in Factory.PlanDefinition(dest.summary.subtype).PossibleEntities.Where(e => (e != ApiMsg.PlanEntities.PLAN_STORAGE_POLICY)))
+                foreach (var planEntity in (Factory.PlanDefinition(dest.summary.subtype).PossibleEntities ?? new ApiMsg.PlanEntities[0]).Where(e => (e != ApiMsg.PlanEntities.PLAN_STORAGE_POLICY)))
                 {
                     IPlanEntity entity = Factory.Entity(planEntity);
 

@@ -102,6 +102,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task CreatePlanOfASubtypeWithoutADefinitionMakesThePlanAlone()
+        {
+            var (created, _) = await Create(new { plan = new { summary = new { plan = new { planName = "basic" }, subtype = ApiMsg.PlanSubtype.BASIC_LOCAL } } });
+
+            Assert.Empty(created["errors"]);
+            var plan = await ReadBack((int)created["plan"]["summary"]["plan"]["planId"]);
+            Assert.Equal("basic", (string)plan["summary"]["plan"]["planName"]);
+        }
+
+        [Fact]
         public async Task CreatePlanMakesTheEntityRulesThatCanBeMadeAfterOneThatCannot()
         {
             var rules = new object[] { new { }, new { regions = new[] { new { regionId = 3 } } } };
