@@ -142,7 +142,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                                                     .backupContent
                                                      .FirstOrDefault(e => e.idatype == idaType);
 
-                r = lst?.subClientPolicy.subClientList?[0]?.fsSubClientProp is not null;
+                r = lst?.subClientPolicy?.subClientList?[0]?.fsSubClientProp is not null;
             }
 
             return r;

@@ -421,6 +421,16 @@ namespace Backend.Tests
             Assert.False(Factory.Entity(component).CopyDefinition(Update(501), policy));
         }
 
+        [Fact]
+        public void ARetentionDefinedOnContentWithoutASubclientPolicyIsNoDefinition()
+        {
+            var update = Update(502);
+            update.laptop = new ApiMsg.UpdatePlanLaptopInfo { content = new ApiMsg.UpdatePlanContent { definesSubclientRetentionWin = new ApiMsg.EntityProperties { definesEntity = true }, backupContent = new List<AppMsg.SubClientPolicy> { new AppMsg.SubClientPolicy { idatype = 2 } } } };
+            var plan = new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 502 }, parent = new CvEntitiesMsg.PlanEntity { planId = 501 } } };
+
+            Assert.False(Factory.Entity(ApiMsg.PlanEntities.Subclient3Retention).CheckDefinition(update, plan));
+        }
+
         [Theory]
         [InlineData(ApiMsg.PlanEntities.ePlanEntity_EDisc_AnalyticsEngine)]
         [InlineData(ApiMsg.PlanEntities.ePlanEntity_Options)]
