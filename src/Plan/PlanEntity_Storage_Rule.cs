@@ -109,8 +109,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
                 if (Id == PlanEntities.StorageRules &&
                     (plan.summary.subtype == PlanSubtype.BASIC_LOCAL  ||
-                    plan.summary.subtype == PlanSubtype.BASIC_EXT_DEDUP) ||
-                    plan.summary.subtype == PlanSubtype.ADVANCED_PLAN4)
+                    plan.summary.subtype == PlanSubtype.BASIC_EXT_DEDUP ||
+                    plan.summary.subtype == PlanSubtype.ADVANCED_PLAN4))
 
                     storageRules = update.storageRules;
 
