@@ -256,8 +256,9 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
         private bool Create_implement(UpdatePlanReq update, PlanRulesInfoResp storageRules, PlanInfo plan, OperationFlag options, List<PlanComponentError> errors, int userId, int localeId)
         {
-            // Starts true and becomes false only when a rule's database creation fails. The loop
-            // still goes on to the remaining rules after a failure.
+            // Starts true and becomes false only when a rule has no storage policy or its
+            // database creation fails. The loop still goes on to the remaining rules after a
+            // failure.
             bool storageRuleCreated = true;
 
             // create plan storage rule(s)
@@ -344,6 +345,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
                         }
                     }
+                    else
+                        storageRuleCreated = false;
                 }
             }
             else
