@@ -73,9 +73,12 @@ namespace GALLANIX.WebServer.Handlers.Plan
                 // non-null then.
                 storagePolicyCopyInfo.sourceCopy = new CvEntitiesMsg.StoragePolicyCopyEntity()
                 {
-                    copyId = backupDestination.sourceCopy.id,
                     copyName = backupDestination.sourceCopy.name
                 };
+
+                // A source copy named without an id is checked by its name.
+                if (backupDestination.sourceCopy.isidSet)
+                    storagePolicyCopyInfo.sourceCopy.copyId = backupDestination.sourceCopy.id;
             }
 
             if (backupDestination.isretentionPeriodDaysSet)
@@ -220,8 +223,8 @@ namespace GALLANIX.WebServer.Handlers.Plan
 
             var isDeduplicationStorage = this.IsDeduplicationStorage(new CVModelsMsg.IdName()
             {
-                id = backupDestination.storagePool.id,
-                name = backupDestination.storagePool.name
+                id = backupDestination.storagePool?.id ?? 0,
+                name = backupDestination.storagePool?.name
             });
 
             if (isDeduplicationStorage == null) //verify that the given StoragePool does indeed exist
@@ -230,7 +233,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                     HttpStatusCode.NotFound,
                     new CVModelsMsg.GenericResp
                     {
-                        errorMessage = String.Format("Storage [{0}][{1}] not valid", backupDestination.storagePool.id, backupDestination.storagePool.name),
+                        errorMessage = String.Format("Storage [{0}][{1}] not valid", backupDestination.storagePool?.id, backupDestination.storagePool?.name),
                         errorCode = -1
                     },
                     "Invalid storage supplied",
@@ -612,7 +615,7 @@ namespace GALLANIX.WebServer.Handlers.Plan
                         if (isDeduplicationStorage == null) //verify that the given StoragePool does indeed exist
                         {
                             throw new Services.HandlerException(HttpStatusCode.NotFound,
-                                new CVModelsMsg.GenericResp { errorMessage = String.Format("Storage [{0}][{1}] not valid", destination.storagePool.id, destination.storagePool.name), errorCode = -1 },
+                                new CVModelsMsg.GenericResp { errorMessage = String.Format("Storage [{0}][{1}] not valid", destination.storagePool?.id, destination.storagePool?.name), errorCode = -1 },
                                 "Invalid storage supplied",
                                 "AddBackupDestinations",
                                 944);

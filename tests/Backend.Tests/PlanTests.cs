@@ -102,6 +102,26 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task CreatePlanOfASubtypeWithoutADefinitionMakesThePlanAlone()
+        {
+            var (created, _) = await Create(new { plan = new { summary = new { plan = new { planName = "basic" }, subtype = ApiMsg.PlanSubtype.BASIC_LOCAL } } });
+
+            Assert.Empty(created["errors"]);
+            var plan = await ReadBack((int)created["plan"]["summary"]["plan"]["planId"]);
+            Assert.Equal("basic", (string)plan["summary"]["plan"]["planName"]);
+        }
+
+        [Fact]
+        public async Task CreatePlanMakesTheEntityRulesThatCanBeMadeAfterOneThatCannot()
+        {
+            var rules = new object[] { new { }, new { regions = new[] { new { regionId = 3 } } } };
+            var (created, _) = await Create(new { plan = new { summary = new { plan = new { planName = "assigned" }, subtype = ApiMsg.PlanSubtype.CVPlanServer }, entityRules = new { rules } } });
+
+            var plan = await ReadBack((int)created["plan"]["summary"]["plan"]["planId"]);
+            Assert.Equal(3, (int)plan["entityRules"]["rules"].Single()["regions"].Single()["regionId"]);
+        }
+
+        [Fact]
         public async Task CreatePlanSendsItsContentToTheSubclientPolicyTheCommServeMade()
         {
             var content = new { backupContent = new[] { new { idatype = 2, subClientPolicy = new { subClientList = new[] { new { content = new[] { new { path = "C:\\Users" } } } } } } } };
@@ -200,8 +220,8 @@ namespace Backend.Tests
             Assert.Equal(path, derived.subClientProperties.content.Single().path);
         }
 
-        [Fact]
-        public async Task AnEdgeDriveUpdateCreatesThePlansPseudoClientForItsLocalUserGroup()
+        /// <summary>Updates plan 550 with edge drive settings, and gives the answer and the requests it sent.</summary>
+        private static async Task<(JToken answer, List<ProcessingInfoBase> sent)> UpdateEdgeDrive(object edgedriveInfo)
         {
             int before = CommServ.Instance.Received.Count;
             var answer = await Server.Ok("CVEdgePlanV2/UpdatePlan", new
@@ -210,12 +230,18 @@ namespace Backend.Tests
                 {
                     summary = new { plan = new { planId = 550 } },
                     laptop = new { features = new { feature = new { categoryPermission = new { categoriesPermissionList = new[] { new { permissionId = 150 } } } } } },
-                    featureInfo = new { edgedriveInfo = new { edgeDriveAssociations = new { } } }
+                    featureInfo = new { edgedriveInfo }
                 },
                 options = Entity.OperationFlag.PrependEntityNamesWithPlanName,
                 propertyLevel = 0
             });
-            var sent = CommServ.Instance.Received.Skip(before).Select(r => r.request).ToList();
+            return (answer, CommServ.Instance.Received.Skip(before).Select(r => r.request).ToList());
+        }
+
+        [Fact]
+        public async Task AnEdgeDriveUpdateCreatesThePlansPseudoClientForItsLocalUserGroup()
+        {
+            var (answer, sent) = await UpdateEdgeDrive(new { edgeDriveAssociations = new { } });
 
             Assert.Empty(answer["errors"]);
             // The drive the plan holds is read with its subclient policy's details.
@@ -225,6 +251,23 @@ namespace Backend.Tests
             var saved = sent.OfType<ApiMsg.UpdatePlanReq>().Single().featureInfo.edgedriveInfo.edgeDriveAssociations.clientEntity;
             Assert.True(saved.clientId > 9000);
             Assert.Equal("laptop-edge Edge Drive", saved.clientName);
+
+            // Settings without associations are taken as empty ones.
+            (answer, sent) = await UpdateEdgeDrive(new { });
+            Assert.Empty(answer["errors"]);
+            Assert.Equal(71, sent.OfType<AppMsg.CreatePseudoClientRequest>().Single().clientInfo.edgeDrivePseudoClientProperties.edgeDriveAssociations.userGroupCapabilities.Single().group.userGroupId);
+        }
+
+        [Fact]
+        public async Task AnEdgeDriveUpdateWhoseIndexServerCannotBeConfiguredCreatesNoPseudoClient()
+        {
+            await Server.WithRecord("AppMsg.ConfigureEdgeAnalyticsResp", new { error = new { errorCode = 12, errorMessage = "No index server available." } }, async () =>
+            {
+                var (answer, sent) = await UpdateEdgeDrive(new { edgeDriveAssociations = new { } });
+
+                Assert.Equal("Edge drive index server configuration failed.", (string)answer["errors"].Single()["status"]["errorMessage"]);
+                Assert.Empty(sent.OfType<AppMsg.CreatePseudoClientRequest>());
+            });
         }
 
         [Fact]
@@ -376,6 +419,16 @@ namespace Backend.Tests
             var policy = new AppMsg.GetSubClientPolicyInfoResponse { subClientPoliciesInfo = new AppMsg.SubClientPoliciesInfo { subClientPolicy = new AppMsg.BackupSetInfo() } };
 
             Assert.False(Factory.Entity(component).CopyDefinition(Update(501), policy));
+        }
+
+        [Fact]
+        public void ARetentionDefinedOnContentWithoutASubclientPolicyIsNoDefinition()
+        {
+            var update = Update(502);
+            update.laptop = new ApiMsg.UpdatePlanLaptopInfo { content = new ApiMsg.UpdatePlanContent { definesSubclientRetentionWin = new ApiMsg.EntityProperties { definesEntity = true }, backupContent = new List<AppMsg.SubClientPolicy> { new AppMsg.SubClientPolicy { idatype = 2 } } } };
+            var plan = new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 502 }, parent = new CvEntitiesMsg.PlanEntity { planId = 501 } } };
+
+            Assert.False(Factory.Entity(ApiMsg.PlanEntities.Subclient3Retention).CheckDefinition(update, plan));
         }
 
         [Theory]

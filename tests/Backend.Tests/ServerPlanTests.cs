@@ -249,6 +249,15 @@ namespace Backend.Tests
             Assert.Equal(-1, info.startTime.time);
         }
 
+        [Fact]
+        public async Task AddBackupDestinationsTakesASnapCopysSourceCopyByItsName()
+        {
+            var (_, sent) = await RunOk("AddBackupDestinations", new { planId = 520, destinations = new { destinations = new[] { new { backupDestinationName = "Replica", storagePool = new { id = 802 }, isSnapCopy = true, sourceCopy = new { name = "Primary" } } } } });
+
+            var source = sent.OfType<AppMsg.CreateStoragePolicyCopyReq>().Single().storagePolicyCopyInfo.sourceCopy;
+            Assert.Equal(("Primary", false), (source.copyName, source.iscopyIdSet));
+        }
+
         [Theory]
         [InlineData(false, null, 30, 0, AppMsg.FlagEnum.NO)]
         [InlineData(false, 7, 0, 1, AppMsg.FlagEnum.YES)]
@@ -442,6 +451,16 @@ namespace Backend.Tests
             Assert.Equal(expected, request.fsSubClientProp.backupSystemState);
             Assert.True(request.fsSubClientProp.useVSSForSystemState);
             Assert.False(request.fsSubClientProp.isbackupSystemStateforFullBkpOnlySet);
+        }
+
+        [Fact]
+        public async Task UpdateServerPlanContentOfSystemsThePlanHasNoContentForSendsTheirPaths()
+        {
+            var (_, sent) = await RunOk("UpdateServerPlan", new { planId = 541, plan = new { backupContent = new { windowsIncludedPaths = new[] { "D:\\Data" }, macIncludedPaths = new[] { "/Users" } } } });
+
+            var requests = sent.OfType<AppMsg.UpdateSubClientPropertiesRequest>().Select(r => r.subClientProperties).ToList();
+            Assert.Equal(new[] { "/Users", "D:\\Data" }, requests.Select(r => r.content.Single().path).OrderBy(p => p));
+            Assert.False(requests.Single(r => r.content.Single().path == "D:\\Data").fsSubClientProp.backupSystemState);
         }
 
         [Fact]
